@@ -1,0 +1,18 @@
+using BestHTTP.Decompression.Zlib;
+using BestHTTP.Extensions;
+
+#if !BESTHTTP_DISABLE_CACHING
+using BestHTTP.Caching;
+#endif
+
+namespace BestHTTP.ServerSentEvents
+{
+    public delegate void OnErrorDelegate(EventSource eventSource, string error);
+    public delegate void OnEventDelegate(EventSource eventSource, Message message);
+    public delegate void OnGeneralEventDelegate(EventSource eventSource);
+    public delegate void OnMessageDelegate(EventSource eventSource, Message message);
+    public delegate bool OnRetryDelegate(EventSource eventSource);
+    public delegate void OnStateChangedDelegate(EventSource eventSource, States oldState, States newState);
+
+    public enum States { Initial, Connecting, Open, Retrying, Closing, Closed }
+}

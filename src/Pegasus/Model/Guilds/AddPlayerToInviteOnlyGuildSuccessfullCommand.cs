@@ -1,0 +1,31 @@
+namespace Pegasus.Model.Guilds
+{
+  using System;
+  using Brivatec.Sdk;
+  using Brivatec.Collections;
+  
+  public class AddPlayerToInviteOnlyGuildSuccessfullCommand : Brivatec.Sdk.TrustedCommand
+  {
+    public System.Guid GuildId;
+    
+    public Brivatec.Sdk.ModelRef<PlayerModel> Player;
+    
+    public AddPlayerToInviteOnlyGuildSuccessfullCommand()
+    {
+    }
+    
+    public override void Execute(Brivatec.Sdk.ModelCommandContext context)
+    {
+      context.PublishCommand(this.Player.Ref.InboxId, new Model.Guilds.RemoveGuildInvitationNotificationSharedCommand
+          {
+              GuildId = this.GuildId
+          });
+    }
+
+    public override Brivatec.Sdk.ModelRef[] GetModelRefs()
+    {
+      return new Brivatec.Sdk.ModelRef[] {
+                this.Player};
+    }
+  }
+}
