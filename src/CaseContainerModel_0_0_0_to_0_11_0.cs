@@ -2,7 +2,6 @@ using System;
 using Brivatec.Sdk;
 using Brivatec.Sdk.ModelMigration;
 using Brivatec.Sdk.Serializers;
-using Logging;
 using Pegasus.Model.Missions;
 
 /// <summary>

@@ -3,7 +3,6 @@ using Brivatec.Sdk;
 using Brivatec.Sdk.ModelMigration;
 using Brivatec.Sdk.Serializers;
 using Pegasus.Model.Character;
-using Logging;
 
 /// <summary>
 /// Sets VisualId equal to Id for a single character saved before 0.10.0.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Brivatec.Sdk;
 using Brivatec.Sdk.ModelMigration;
 using Brivatec.Sdk.Serializers;
-using Logging;
 using Pegasus.Model.FirstTimeUserExperience;
 
 /// <summary>

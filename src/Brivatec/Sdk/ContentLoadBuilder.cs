@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivatec.Sdk.Communication;
-using Brivatec.Sdk.Brivatec;
 using static Brivatec.Sdk.Communication.BrivatecMessageBuilderExtensions; // Needed for the fluent write methods.
 
 namespace Brivatec.Sdk {

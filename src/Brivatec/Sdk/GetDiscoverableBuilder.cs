@@ -1,6 +1,5 @@
 using System;
 using Brivatec.Sdk.Communication;
-using Brivatec.Sdk.Brivatec;
 using static Brivatec.Sdk.Communication.BrivatecMessageBuilderExtensions; // Needed for the fluent write methods.
 
 namespace Brivatec.Sdk {

@@ -72,7 +72,7 @@ namespace Brivatec.Sdk
 
 			var modelEnvelope = new ModelEnvelope();
 
-			byte envelopeVersion = data[9];
+			byte envelopeVersion = data[13];
 			switch (envelopeVersion)
 			{
 				case _currentEnvelopeVersion:

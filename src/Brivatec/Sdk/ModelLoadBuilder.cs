@@ -1,5 +1,4 @@
 using Brivatec.Sdk.Communication;
-using Brivatec.Sdk.Brivatec;
 using static Brivatec.Sdk.Communication.BrivatecMessageBuilderExtensions; // Needed for the fluent write methods.
 
 namespace Brivatec.Sdk {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Brivatec.Sdk.Analytics;
 using Brivatec.Sdk.ModelMigration;
-using Brivatec.Sdk.Notification;
 using Brivatec.Sdk.Serializers;
 using Newtonsoft.Json;
 

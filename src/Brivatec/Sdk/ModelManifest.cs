@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Brivatec.Sdk.Iap;
 using Brivatec.Sdk.ModelMigration;
-using Brivatec.Sdk.Notification;
 using Brivatec.Sdk.Serializers;
 using UnityEngine;
 using ContentLoad = Brivatec.Sdk.ContentLoad;

@@ -179,7 +179,7 @@ namespace Brivatec.Sdk
             public void Update(Guid id, long sequence) {
                 _highestExecutedSequences.TryGetValue(id, out long currentSequence);
                 // Never lowers a stored watermark.
-                _highestExecutedSequences[id] = Math.Max(sequence, currentSequence);
+                _highestExecutedSequences[id] = System.Math.Max(sequence, currentSequence);
             }
         }
     }

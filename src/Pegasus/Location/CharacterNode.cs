@@ -5,14 +5,12 @@ namespace Pegasus.Location
 	using QuareTor.Sdk.Core;
 	using Model;
 	using Model.Discovery;
-    using Model.Player;
 	using Model.FirstTimeUserExperience;
     using Model.Missions;
     using Navigation;
     using System;
     using System.Collections;
     using System.Collections.Generic;
-    using Pegasus.Core.Services;
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.Events;

@@ -1,9 +1,6 @@
-using Brivatec.Sdk.ContentPipeline.Managers;
-using Brivatec.Sdk.Models;
 
 using QuareTor.Sdk.Core;
 
-using Pegasus.Frontend.Data;
 using Pegasus.Model;
 using Pegasus.Model.Missions;
 using Pegasus.UX;

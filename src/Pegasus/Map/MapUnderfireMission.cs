@@ -1,9 +1,6 @@
-using Brivatec.Sdk.ContentPipeline.Managers;
-using Brivatec.Sdk.Models;
 
 using QuareTor.Sdk.Core;
 
-using Pegasus.Frontend.Missions;
 using Pegasus.Model.Missions;
 using Pegasus.UX;
 using Pegasus.Utils;

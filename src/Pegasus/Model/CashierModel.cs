@@ -327,7 +327,7 @@ namespace Pegasus.Model
             return rewards;
         }
 
-        public RewardEntry PullGachabox(string boxId, ModelCommandContext context, CurrencySource currencySource, RewardSource rewardSource, int amountOfPulls = 1, int rarityOverride = 0, bool availableToPlayer = true, int randomState = 0)
+        public RewardEntry PullGachabox(string boxId, ModelCommandContext context, CurrencySource currencySource, RewardSource rewardSource, int amountOfPulls = 1, int rarityOverride = 0, bool availableToPlayer = true, int randomState = 0, bool logEvent = false)
         {
             try
             {
@@ -363,6 +363,11 @@ namespace Pegasus.Model
                     SaveRandomAfterPull(boxId, amountOfPulls, rarityOverride);
                 }
                 AddRewardEntry(rewardEntry);
+                if (logEvent)
+                {
+                    context.AnalyticsManager.Analytics.RecordField("Gacha_BoxId", boxId);
+                    context.AnalyticsManager.Analytics.RecordField("Gacha_RewardIds", string.Join(";", rewardEntry.RewardItems.Select(item => item.RewardId)));
+                }
                 return rewardEntry;
             }
             catch (Exception)

@@ -1,6 +1,5 @@
 using Brivatec.Sdk;
 using Pegasus.Model.Character;
-using Pegasus.Packets;
 using UnityEngine;
 
 namespace Pegasus.Model

@@ -1,6 +1,5 @@
 using System;
 using Brivatec.Sdk;
-using Pegasus.Logic;
 using Pegasus.Model.Character;
 using Pegasus.Model.Guilds;
 using Pegasus.Model.Missions;

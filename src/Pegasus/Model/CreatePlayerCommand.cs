@@ -1,11 +1,8 @@
 using System;
 using Brivatec.Sdk;
-using Pegasus.Logic;
 using Pegasus.Model.Character;
 using Pegasus.Model.Missions;
-using Pegasus.Model.Missions.Cases;
 using Pegasus.Model.Shop;
-using Pegasus.Model.Social;
 using Pegasus.Model.Guilds;
 
 namespace Pegasus.Model {

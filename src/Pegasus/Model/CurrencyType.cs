@@ -1,5 +1,3 @@
-using Pegasus.Types;
-
 namespace Pegasus.Model
 {
     /// <summary>
@@ -69,5 +67,6 @@ namespace Pegasus.Model
         Gas = 7,
         Evidence = 8,
         Iap = 9,
+        Dust = 10,
     }
 }

@@ -6,7 +6,7 @@ namespace Pegasus.Model
     /// <summary>
     /// One piece of evidence placed on a map location, tied to a reward entry already pulled.
     /// </summary>
-    public class EvidenceItemModel : Model, IAnalyzable
+    public class EvidenceItemModel : Brivatec.Sdk.Model, IAnalyzable
     {
         public string MapLocationId;
         /// <summary>

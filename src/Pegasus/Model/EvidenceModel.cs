@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Brivatec.Sdk;
 using Brivatec.Sdk.Analytics;
-using Brivatec.Sdk.Authentication;
 using Pegasus.Model.Missions;
 
 namespace Pegasus.Model
@@ -11,7 +10,7 @@ namespace Pegasus.Model
     /// Holds the evidence currently placed on the map and the seeded random source used to choose
     /// locations.
     /// </summary>
-    public class EvidenceModel : Model, IAnalyzable
+    public class EvidenceModel : Brivatec.Sdk.Model, IAnalyzable
     {
         public List<EvidenceItemModel> Evidences = new List<EvidenceItemModel>();
         public RandomModel Random;
@@ -146,9 +145,9 @@ namespace Pegasus.Model
         /// <summary>
         /// Exposes the evidence items as child models of this one.
         /// </summary>
-        public override Model[] GetModels()
+        public override Brivatec.Sdk.Model[] GetModels()
         {
-            var evidences = new List<Model>();
+            var evidences = new List<Brivatec.Sdk.Model>();
 
             evidences.AddRange(Evidences.ToArray());
 

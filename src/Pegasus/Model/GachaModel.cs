@@ -1,14 +1,13 @@
 using System;
 using Brivatec.Sdk;
 using System.Collections.Generic;
-using Brivatec.Sdk.Authentication;
 
 namespace Pegasus.Model
 {
     /// <summary>
     /// Prize draws, each with its own last draw time driving a free refresh.
     /// </summary>
-    public class GachaModel : Model
+    public class GachaModel : Brivatec.Sdk.Model
     {
         public RandomModel Random;
         public Dictionary<string, long> LastDrawTime;

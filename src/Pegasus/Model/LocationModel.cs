@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Brivatec.Sdk;
 using Brivatec.Sdk.Analytics;
-using Logging;
 
 namespace Pegasus.Model
 {

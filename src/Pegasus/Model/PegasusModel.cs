@@ -247,11 +247,21 @@ namespace Pegasus.Model
 
         public IGameSession CreateSession(CreateSessionContext context)
         {
-            // No migration service is supplied, so the game manager receives null for it.
-            ModelMigrationService migrationService = null;
+            // Old saves of these types are migrated on load by the migration classes in this
+            // assembly. The client passes no logging service, so migrations log through Unity's.
+            ILoggingService log = context.LoggingService ?? new QuareTor.Sdk.UnityLoggingService("ModelMigration");
+            ModelMigrationService migrationService = new ModelMigrationService(new ModelMigrationContext(_serializer, log))
+                .WithModel<PegasusModel>()
+                .WithModel<PlayerModel>()
+                .WithModel<CashierModel>()
+                .WithModel<CharacterInventoryModel>()
+                .WithModel<CharacterModel>()
+                .WithModel<CaseContainerModel>()
+                .WithModel<LocationModel>()
+                .WithModel<FTUEModel>();
 
             // NOTE: Create a new game manager passing in it's dependancies
-            var gameManager = new GameManager(
+            var gameManager = new Brivatec.Sdk.GameManager(
                 _serializer,
                 _contentDefinitions,
                 SupportViewDefinitions,

@@ -1,4 +1,3 @@
-using Pegasus.Types;
 using UnityEngine;
 
 namespace Pegasus.Model

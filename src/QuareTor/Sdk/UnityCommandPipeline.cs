@@ -82,6 +82,12 @@ namespace QuareTor.Sdk
 
       pipelineComponent._pipeline = new CommandPipeline(game, platformOS, pipelineComponent._context, storage, pipelineComponent._transport, logger);
 
+      if (offline)
+      {
+        // No server keeps the shared models offline, so each change is saved on the device.
+        pipelineComponent._pipeline.OnSharedModelChanged += storage.SaveModel;
+      }
+
       // Recording is on only when the preference holds exactly 1; a missing key reads as 0.
       var enabled = PlayerPrefs.GetInt(RECORDING_ENABLED);
 			if (enabled == 1)

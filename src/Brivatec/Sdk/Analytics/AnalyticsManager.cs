@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brivatec.Sdk.Brivatec;
 
 namespace Brivatec.Sdk.Analytics {
   /// <summary>

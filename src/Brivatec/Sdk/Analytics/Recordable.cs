@@ -73,6 +73,7 @@ namespace Brivatec.Sdk.Analytics {
     public bool HasRecords => _fields.Count > 0;
 
     public void RecordField(string key, string value) {
+      _fields[key] = value;
     }
 
     public void RecordField(string key, int value) {

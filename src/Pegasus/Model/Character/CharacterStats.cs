@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
  using Brivatec.Sdk;
  using Brivatec.Sdk.Math;
- using Pegasus.Data.Model;
- using Pegasus.Model.Battle;
- using Pegasus.Model.Simulation;
- using Pegasus.Util;
  using UnityEngine;
 
  namespace Pegasus.Model.Character

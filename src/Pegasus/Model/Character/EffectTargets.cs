@@ -6,6 +6,8 @@ namespace Pegasus.Model.Character
     [Serializable, Flags]
     public enum EffectTargets
     {
+        None = 0,
+
         /// <summary>
         /// Same bit values as PrimaryTargets; keep the two enums aligned when editing.
         /// </summary>

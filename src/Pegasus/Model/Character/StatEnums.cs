@@ -81,6 +81,7 @@ namespace Pegasus.Model.Character
         DamageOverTime = 54,
         HealOverTime = 55,
         Count = 56, // this is a pseudo name for the count of stats, should not be used or loaded
+        End = Count,
 
         // Compound stats
         BothDefences = 57,

@@ -1,6 +1,5 @@
 using Brivatec.Sdk;
 using Brivatec.Sdk.Analytics;
-using Pegasus.Utilities;
 using UnityEngine;
 
 namespace Pegasus.Model.Character

@@ -1,6 +1,5 @@
 using Brivatec.Sdk;
 using Pegasus.Model;
-using Pegasus.Model.Account;
 using Pegasus.Model.Missions;
 
 namespace Pegasus.Model.Combat

@@ -1,5 +1,4 @@
 using Brivatec.Sdk;
-using Pegasus.Model.Inventory;
 
 namespace Pegasus.Model.Combat
 {

@@ -6,8 +6,10 @@ namespace Pegasus.Model.Combat
     [Serializable, Flags]
     public enum PrimaryTargets
     {
+        None = 0,
+
         /// <summary>
-        /// No zero member; the bit values match EffectTargets, including Random at 65536.
+        /// The bit values match EffectTargets, including Random at 65536.
         /// </summary>
         User = 1 << 0,
         Enemy = 1 << 1,

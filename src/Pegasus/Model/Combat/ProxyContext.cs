@@ -2,9 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Pegasus.Model.Character;
-using Pegasus.Model.Character.Buff;
 using Brivatec.Sdk.Math;
-using SkillInvoker = System.Func<Pegasus.Model.Character.ISkillContext, Pegasus.Model.Character.ISkill, bool, System.Collections.IEnumerator>;
+using SkillInvoker = System.Func<Pegasus.Model.Character.ISkillContext, Pegasus.Model.Combat.ISkill, bool, System.Collections.IEnumerator>;
 
 namespace Pegasus.Model.Combat
 {

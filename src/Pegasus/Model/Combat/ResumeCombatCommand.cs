@@ -1,5 +1,4 @@
 using Brivatec.Sdk;
-using Pegasus.Model.Deck;
 using Pegasus.Model.Missions;
 using Pegasus.Model.FirstTimeUserExperience;
 using System.Collections.Generic;

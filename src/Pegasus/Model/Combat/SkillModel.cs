@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Pegasus.Model.Character;
-using Pegasus.Logic.Combat;
 using Brivatec.Sdk;
 using Pegasus.Utils;
 using Math = Brivatec.Sdk.Math;

@@ -1,5 +1,3 @@
-using Pegasus.Logic.Combat;
-using Pegasus.Logic.CombatCommands;
 using Pegasus.Utils;
 
 namespace Pegasus.Model.Combat {

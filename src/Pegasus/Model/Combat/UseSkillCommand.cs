@@ -1,5 +1,3 @@
-using Pegasus.Logic.Combat;
-using Pegasus.Logic.CombatCommands;
 using Pegasus.Model.Character;
 using Pegasus.Utils;
 

@@ -8,7 +8,7 @@ namespace Pegasus.Model.FirstTimeUserExperience
     /// <summary>
     /// Tracks which tutorial battles are done and the reward entries reserved for the next one.
     /// </summary>
-    public class FTUEBattlesModel : Model
+    public class FTUEBattlesModel : Brivatec.Sdk.Model
     {
         public List<string> CompletedFTUEBattles;
         public List<long> RewardEntriesForNextFTUEBattle;

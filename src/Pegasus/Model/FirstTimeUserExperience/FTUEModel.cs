@@ -7,7 +7,7 @@ namespace Pegasus.Model.FirstTimeUserExperience
     /// <summary>
     /// Tutorial step state: steps still to do in content order, and ids of finished steps.
     /// </summary>
-    public class FTUEModel : Model
+    public class FTUEModel : Brivatec.Sdk.Model
     {
         public FTUEList RemainingFTUEList;
         public List<string> CompletedFTUESteps;

@@ -2,7 +2,6 @@ namespace Pegasus.Model.Guilds
 {
   using System;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class AcceptJoinFailedCommand : Brivatec.Sdk.TrustedCommand
   {
@@ -25,9 +24,9 @@ namespace Pegasus.Model.Guilds
     
     public override void Execute(Brivatec.Sdk.ModelCommandContext context)
     {
-      context.PublishCommand(this.InboxId, new Model.Guilds.AddGuildResponseSharedCommand
+      context.PublishCommand(this.InboxId, new AddGuildResponseSharedCommand
           {
-              Response = new Pegasus.Model.InboxModel.GuildResponse
+              Response = new InboxModel.GuildResponse
               {
                   GuildId = this.GuildId, 
                   Accepted = false, 

@@ -3,7 +3,6 @@ namespace Pegasus.Model.Guilds
   using System;
   using System.Collections.Generic;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class AcceptJoinRequestCommand : Brivatec.Sdk.ModelCommand
   {
@@ -29,9 +28,9 @@ namespace Pegasus.Model.Guilds
     
     public override void Execute(Brivatec.Sdk.ModelCommandContext context)
     {
-      Pegasus.Model.ConfigList config = context.ContentManager.GetContent<Model.ConfigList>("BinaryGed/ConfigList");
+      Pegasus.Model.ConfigList config = context.ContentManager.GetContent<Pegasus.Model.ConfigList>("BinaryGed/ConfigList");
       int guildMax = config[0].GuildMemberCap;
-      System.Collections.Generic.List<GuildRanksCopy> ranks = GuildModel.GetGuildRanksCopy(context.ContentManager.GetContent<Model.GuildRanksList>("BinaryGed/GuildRanksList"));
+      System.Collections.Generic.List<GuildRanksCopy> ranks = GuildModel.GetGuildRanksCopy(context.ContentManager.GetContent<Pegasus.Model.GuildRanksList>("BinaryGed/GuildRanksList"));
       context.PublishCommand(this.GuildId, new AcceptJoinRequestSharedCommand
           {
               PlayerId = this.PlayerId, 

@@ -4,7 +4,6 @@ namespace Pegasus.Model.Guilds
   using System.Collections.Generic;
   using System.Linq;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   /// <summary>
   /// Accepts a join request from a player

@@ -2,7 +2,6 @@ namespace Pegasus.Model.Guilds
 {
   using System;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class AddGuildResponseSharedCommand : Brivatec.Sdk.ISharedCommand
   {
@@ -14,7 +13,7 @@ namespace Pegasus.Model.Guilds
     
     public AddGuildResponseSharedCommand(System.Guid guildId, bool accepted, long time, PendingGuildJoinRequest request)
     {
-      this.Response = new Pegasus.Model.InboxModel.GuildResponse
+      this.Response = new InboxModel.GuildResponse
       {
           GuildId = guildId, 
           Accepted = accepted, 
@@ -33,7 +32,7 @@ namespace Pegasus.Model.Guilds
         return;
       }
       
-      Pegasus.Model.InboxModel model = ((InboxModel)(context.SharedModel));
+      InboxModel model = ((InboxModel)(context.SharedModel));
       model.GuildResponses.Add(this.Response);
     }
   }

@@ -3,7 +3,6 @@ namespace Pegasus.Model.Guilds
   using System;
   using System.Collections.Generic;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   /// <summary>
   /// Add player to the guild after he clicked "Accept" on invite.

@@ -2,7 +2,6 @@ namespace Pegasus.Model.Guilds
 {
   using System;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class AddPlayerToInviteOnlyGuildSuccessfullCommand : Brivatec.Sdk.TrustedCommand
   {
@@ -16,7 +15,7 @@ namespace Pegasus.Model.Guilds
     
     public override void Execute(Brivatec.Sdk.ModelCommandContext context)
     {
-      context.PublishCommand(this.Player.Ref.InboxId, new Model.Guilds.RemoveGuildInvitationNotificationSharedCommand
+      context.PublishCommand(this.Player.Ref.InboxId, new RemoveGuildInvitationNotificationSharedCommand
           {
               GuildId = this.GuildId
           });

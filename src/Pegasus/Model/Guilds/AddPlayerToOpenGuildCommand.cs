@@ -2,7 +2,6 @@ namespace Pegasus.Model.Guilds
 {
   using System;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class AddPlayerToOpenGuildCommand : Brivatec.Sdk.ModelCommand
   {
@@ -22,7 +21,7 @@ namespace Pegasus.Model.Guilds
     
     public override void Execute(Brivatec.Sdk.ModelCommandContext context)
     {
-      Pegasus.Model.ConfigList config = context.ContentManager.GetContent<Model.ConfigList>("BinaryGed/ConfigList");
+      Pegasus.Model.ConfigList config = context.ContentManager.GetContent<Pegasus.Model.ConfigList>("BinaryGed/ConfigList");
       int guildMax = config[0].GuildMemberCap;
       context.PublishCommand(this.GuildId, new Pegasus.Model.Guilds.AddPlayerToOpenGuildSharedCommand
           {

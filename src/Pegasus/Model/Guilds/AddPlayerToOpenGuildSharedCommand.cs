@@ -2,7 +2,6 @@ namespace Pegasus.Model.Guilds
 {
   using System;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   /// <summary>
   /// Add player to an open guild.

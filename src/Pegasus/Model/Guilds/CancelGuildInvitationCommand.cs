@@ -3,7 +3,6 @@ namespace Pegasus.Model.Guilds
   using System;
   using System.Collections.Generic;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class CancelGuildInvitationCommand : Brivatec.Sdk.ModelCommand
   {
@@ -26,7 +25,7 @@ namespace Pegasus.Model.Guilds
     
     public override void Execute(Brivatec.Sdk.ModelCommandContext context)
     {
-      System.Collections.Generic.List<GuildRanksCopy> ranks = GuildModel.GetGuildRanksCopy(context.ContentManager.GetContent<Model.GuildRanksList>("BinaryGed/GuildRanksList"));
+      System.Collections.Generic.List<GuildRanksCopy> ranks = GuildModel.GetGuildRanksCopy(context.ContentManager.GetContent<Pegasus.Model.GuildRanksList>("BinaryGed/GuildRanksList"));
       context.PublishCommand(this.Player.Ref.GuildId, new Pegasus.Model.Guilds.CancelGuildInvitationCommandSharedCommand
           {
               TargetId = this.TargetId, 

@@ -3,7 +3,6 @@ namespace Pegasus.Model.Guilds
   using System;
   using System.Collections.Generic;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class CancelGuildInvitationCommandSharedCommand : Brivatec.Sdk.ISharedCommand
   {
@@ -30,7 +29,7 @@ namespace Pegasus.Model.Guilds
       
       Pegasus.Model.Guilds.GuildModel model = ((GuildModel)(context.SharedModel));
       
-      GuildRankAction guildAction = (model.JoinType == GuildJoinType.Open) ? GuildRankAction.CancelJoinRequest : GuildRankAction.CancelJoinInviation;
+      GuildRankAction guildAction = (model.JoinType == GuildJoinType.Open) ? GuildRankAction.InviteOpen : GuildRankAction.InviteClosed;
       if (model.IsActionAllowed(context.SenderId, this.TargetId, guildAction, this.GuildRanks))
       {
         model.PendingInvites.Remove(this.TargetId);

@@ -2,7 +2,6 @@ namespace Pegasus.Model.Guilds
 {
   using System;
   using Brivatec.Sdk;
-  using Brivatec.Collections;
   
   public class CancelGuildInviteSuccessfulCommand : Brivatec.Sdk.TrustedCommand
   {
@@ -16,7 +15,7 @@ namespace Pegasus.Model.Guilds
     
     public override void Execute(Brivatec.Sdk.ModelCommandContext context)
     {
-      context.PublishCommand(this.InboxId, new Model.Guilds.CancelGuildInvitationNotificationSharedCommand
+      context.PublishCommand(this.InboxId, new CancelGuildInvitationNotificationSharedCommand
           {
               GuildId = this.GuildId
           });

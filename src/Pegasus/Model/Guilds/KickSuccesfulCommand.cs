@@ -25,7 +25,7 @@ namespace Pegasus.Model.Guilds
 					IsSystemMessage = true, 
 					TargetId = TargetId,
 					SenderId = context.PublicId, 
-					SystemMessageType = Permanent? SystemMessageType.MemberBanned : SystemMessageType.PlayerKicked
+					SystemMessageType = Permanent? SystemMessageType.PlayerBannedFromTheGuild : SystemMessageType.PlayerKickedFromTheGuild
 				});
 		}
 

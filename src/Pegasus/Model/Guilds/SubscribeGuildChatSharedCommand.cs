@@ -1,6 +1,5 @@
 using System;
 using Brivatec.Sdk;
-using Logging;
 
 namespace Pegasus.Model.Guilds
 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Pegasus.Model.Missions
 {
-  public class CaseContainerModel : Model, IAnalyzable
+  public class CaseContainerModel : Brivatec.Sdk.Model, IAnalyzable
   {
     public int CurrentCaseId
     {
@@ -75,7 +75,7 @@ namespace Pegasus.Model.Missions
       CurrentCaseId = selectedCaseId;
     }
 
-    public override Model[] GetModels()
+    public override Brivatec.Sdk.Model[] GetModels()
     {
       return CurrentCases.ToArray();
     }

@@ -16,7 +16,7 @@ namespace Pegasus.Model.Missions
   /// Progress through one case file on one route at one difficulty; mission ids are 1-based, so
   /// per-mission content arrays are indexed with CurrentMissionId - 1.
   /// </summary>
-  public class CaseProgressionModel : Model, IAnalyzable
+  public class CaseProgressionModel : Brivatec.Sdk.Model, IAnalyzable
   {
     public enum CaseStatus
     {

@@ -129,7 +129,7 @@ namespace Pegasus.Model.Missions
 		}
 		public override ModelRef[] GetModelRefs()
 		{
-			return new[] { Inventory, SocialMissions, Cashier };
+			return new ModelRef[] { Inventory, SocialMissions, Cashier };
 		}
 	}
 }

@@ -55,7 +55,7 @@ namespace Pegasus.Model.Missions
 
 		public override ModelRef[] GetModelRefs()
 		{
-			return new[] { MissionSet, Cashier };
+			return new ModelRef[] { MissionSet, Cashier };
 		}
 	}
 }

@@ -130,7 +130,7 @@ namespace Pegasus.Model.Missions
 
 		public override ModelRef[] GetModelRefs()
 		{
-			return new[] { Player, TimedMission, Cashier, CharacterInventory };
+			return new ModelRef[] { Player, TimedMission, Cashier, CharacterInventory };
 		}
 	}
 }

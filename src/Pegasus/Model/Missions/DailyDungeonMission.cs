@@ -9,7 +9,7 @@ namespace Pegasus.Model.Missions
 	/// One daily dungeon offered today, with its config row, its generated enemy waves and its
 	/// reward rarity weights.
 	/// </summary>
-	public class DailyDungeonMission : Model, IAnalyzable
+	public class DailyDungeonMission : Brivatec.Sdk.Model, IAnalyzable
 	{
 		public DailyDungeonMission()
 		{

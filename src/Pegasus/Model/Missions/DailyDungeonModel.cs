@@ -6,7 +6,7 @@ using Pegasus.Utils;
 
 namespace Pegasus.Model.Missions
 {
-	public class DailyDungeonModel : Model, IAnalyzable
+	public class DailyDungeonModel : Brivatec.Sdk.Model, IAnalyzable
 	{
 		public RandomModel Random;
 		public int CurrentDay;

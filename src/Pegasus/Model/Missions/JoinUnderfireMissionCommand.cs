@@ -67,7 +67,7 @@ namespace Pegasus.Model.Missions
 
 		public override ModelRef[] GetModelRefs()
 		{
-			return new[] { Player, Inventory, SocialMissions };
+			return new ModelRef[] { Player, Inventory, SocialMissions };
 		}
 	}
 }

@@ -36,7 +36,7 @@ namespace Pegasus.Model.Missions
 
 		public override ModelRef[] GetModelRefs()
 		{
-			return new[] { SocialMissions, Inventory };
+			return new ModelRef[] { SocialMissions, Inventory };
 		}
 	}
 }

@@ -10,6 +10,11 @@ namespace Pegasus.Model.Shop
         NotCurrentlyAvailable,
         NoPurchasesLeft,
         RepurchaseNotYetAvailable,
-        NotEnoughFunds
+        NotEnoughFunds,
+
+        // Older names of CanPurchase, still read by the test shop tiles.
+        Visible = CanPurchase,
+        Now = CanPurchase,
+        Available = CanPurchase
     }
 }

@@ -1,5 +1,4 @@
 using Brivatec.Sdk;
-using Pegasus.Model.ModelCommands;
 using Pegasus.Model.Support;
 
 namespace Pegasus.Model.SupportCommands

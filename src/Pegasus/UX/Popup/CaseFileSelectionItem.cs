@@ -3,7 +3,6 @@ using Pegasus.Model;
 using Pegasus.Model.Missions;
 using I2.Loc;
 using QuareTor.Sdk.Core;
-using Pegasus.Model.Input;
 using UnityAnalyticsService;
 using UnityEngine;
 using TMPro;

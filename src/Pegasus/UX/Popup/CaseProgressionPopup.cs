@@ -6,10 +6,7 @@ using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
 using Pegasus.Model;
 using Pegasus.Model.Missions;
-using Pegasus.UX.Menu;
 using System.Collections.Generic;
-using QuareTor.Sdk.DebugManagement;
-using Pegasus.UI;
 using Pegasus.Utils;
 using UnityEngine.UI;
 
@@ -391,7 +388,7 @@ namespace Pegasus.UX.Popup
             {
                 if (currentTargetItem != null)
                 {
-                    currentTargetItem.ForceStatus(SuspectConclusion.Unknown, clearText: true, animate: false);
+                    currentTargetItem.ForceStatus(SuspectConclusion.Unknown, isCurrentTarget: true, revealed: false);
                 }
 
                 _animator.SetBool("JoshiCallTargetReveal", true);
@@ -485,12 +482,12 @@ namespace Pegasus.UX.Popup
                 // Both items are blanked before the completion animation and restored in order:
                 // lastTargetItem after "Mission Completed", then currentTargetItem after the
                 // target's "Completed" callback.
-                lastTargetItem.ForceStatus(SuspectConclusion.Unknown, clearText: true, animate: true);    
+                lastTargetItem.ForceStatus(SuspectConclusion.Unknown, isCurrentTarget: true, revealed: true);    
             }
             
             if (currentTargetItem != null)
             {
-                currentTargetItem.ForceStatus(SuspectConclusion.Unknown, clearText: false, animate: currentTargetItem.Revealed);
+                currentTargetItem.ForceStatus(SuspectConclusion.Unknown, isCurrentTarget: false, revealed: currentTargetItem.Revealed);
             }
 
             // Assumes at least one completed mission, which holds in the MissionJustCompleted
@@ -543,7 +540,7 @@ namespace Pegasus.UX.Popup
             SetupTargets(showPreviousRouteIfAvailable: false);
             if (currentTargetItem != null)
             {
-                currentTargetItem.ForceStatus(SuspectConclusion.Unknown, clearText: false, animate: currentTargetItem.Revealed);
+                currentTargetItem.ForceStatus(SuspectConclusion.Unknown, isCurrentTarget: false, revealed: currentTargetItem.Revealed);
             }
             UpdateTargetVisuals();
         }

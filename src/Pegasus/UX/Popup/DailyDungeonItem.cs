@@ -1,7 +1,5 @@
 using Pegasus.Model.Missions;
-using QuareTor.Sdk.Mission;
 using QuareTor.Sdk.Core;
-using Pegasus.Content.NGMission;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

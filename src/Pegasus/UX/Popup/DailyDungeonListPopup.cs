@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
 using Pegasus;
-using Pegasus.Controller;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.Model.Missions;
-using Pegasus.Model.Resource;
 using TMPro;
 using UnityEngine;
 

@@ -309,14 +309,12 @@ namespace Pegasus.UX.Popup
                 return;
             }
             MainCamera.Instance.ApplyOverrideSceneCameraSettings(
-              vignetteActive: SceneCameraSettings.Instance.CameraData.DialogueVignetteEnabled,
+              vignetteEnabled: SceneCameraSettings.Instance.CameraData.DialogueVignetteEnabled,
               vignetteIntensity: SceneCameraSettings.Instance.CameraData.DialogueVignetteIntensity,
-              vignetteChromaticAberrationIntensity: SceneCameraSettings.Instance.CameraData.DialogueVignetteChromaticAberration,
-              bloomActive: null,
+              vignetteChromaticAberration: SceneCameraSettings.Instance.CameraData.DialogueVignetteChromaticAberration,
+              bloomEnabled: null,
               bloomThreshold: null,
-              bloomCurve: null,
-              bloomLutTexture: null,
-              depthOfFieldActive: SceneCameraSettings.Instance.CameraData.DialogueDepthOfFieldEnabled,
+              depthOfFieldEnabled: SceneCameraSettings.Instance.CameraData.DialogueDepthOfFieldEnabled,
               depthOfFieldFocalLength: SceneCameraSettings.Instance.CameraData.DialogueDepthOfFieldFocalLength,
               depthOfFieldFocalSize: SceneCameraSettings.Instance.CameraData.DialogueDepthOfFieldFocalSize,
               depthOfFieldAperture: SceneCameraSettings.Instance.CameraData.DialogueDepthOfFieldAperture,

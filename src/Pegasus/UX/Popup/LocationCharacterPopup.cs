@@ -3,8 +3,6 @@ namespace Pegasus.UX.Popup
     using System.Collections.Generic;
 
     using Model;
-    using Model.Inbox;
-    using Model.Cashier;
     using Guilds;
     using CharacterRoster;
 
@@ -20,7 +18,6 @@ namespace Pegasus.UX.Popup
     using Model.Discovery;
     using Model.Missions;
     using Model.FirstTimeUserExperience;
-    using UX.Missions;
     using Pegasus.ClientAnalytics;
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Brivatec.Sdk.Core;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
 using Pegasus.Model;

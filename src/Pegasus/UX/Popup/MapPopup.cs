@@ -3,27 +3,17 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Brivatec.Sdk;
-using Brivatec.Sdk.CommandPipeline;
 using QuareTor.Sdk.Utils;
 using QuareTor.Sdk.Audio;
 using QuareTor.Sdk.Core;
-using QuareTor.Sdk.Environment;
 using QuareTor.Sdk.UX.Popup;
-using Pegasus.Cases;
 using Pegasus.Map;
 using Pegasus.Model;
 using Pegasus.Model.Missions;
 using Pegasus.Model.Character;
 using Pegasus.Model.Discovery;
-using Pegasus.Model.Unity;
-using Pegasus.Models;
 using Pegasus.ClientAnalytics;
-using Pegasus.Models.Missions;
-using Pegasus.UXAssets;
-using Pegasus.UnityUtils;
 using Pegasus.Utils;
-using Pegasus.UX.Components;
-using Pegasus.UX.Components.ShareMission;
 
 namespace Pegasus.UX.Popup
 {

@@ -1,8 +1,5 @@
-using Brivatec.Sdk.UX.Table;
-using Ged.Sdk;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
-using Pegasus.Battle;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.UX.Popup;

@@ -8,7 +8,6 @@ using Pegasus.Model.Character;
 using QuareTor.Sdk.Core;
 using Pegasus.Utils;
 using System;
-using Generated;
 using QuareTor.Sdk.UX.Popup;
 using System.Collections.Generic;
 

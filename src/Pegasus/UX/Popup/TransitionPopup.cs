@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using Pegasus.VFX;
-using Generated;
 
 namespace Pegasus.UX.Popup
 {

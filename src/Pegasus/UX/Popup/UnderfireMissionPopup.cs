@@ -13,7 +13,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Pegasus.UX.AnimatedRewards;
 
 namespace Pegasus.UX.Popup
 {

@@ -379,7 +379,7 @@ namespace QuareTor.Sdk.Audio.Experimental
             {
                 if (CurrentParts[i].PartType == PartType.Transition)
                 {
-                    CurrentParts[i].StopScheduled();
+                    CurrentParts[i].StopScheduled(0);
                     CurrentParts.RemoveAt(i);
                 }
             }

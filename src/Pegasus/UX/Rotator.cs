@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Pegasus.UX
+{
+    /// <summary>
+    /// Turns its object steadily; RotationSpeed is in degrees per second about each local axis.
+    /// </summary>
+    public class Rotator : MonoBehaviour
+    {
+        public Vector3 RotationSpeed;
+
+        private void Update()
+        {
+            transform.Rotate(RotationSpeed * Time.deltaTime);
+        }
+    }
+}

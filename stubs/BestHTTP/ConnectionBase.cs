@@ -1,0 +1,7 @@
+// Stands in for the BestHTTP library's ConnectionBase (empty: the stand-in keeps no connections of its own).
+namespace BestHTTP
+{
+  public abstract class ConnectionBase
+  {
+  }
+}

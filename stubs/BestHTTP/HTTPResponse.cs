@@ -1,0 +1,40 @@
+// Stands in for the BestHTTP library's HTTPResponse: the status and the whole body of a finished request.
+using System.Text;
+
+namespace BestHTTP
+{
+  public class HTTPResponse
+  {
+    private string _dataAsText;
+
+    internal HTTPResponse(int statusCode, string message, byte[] data)
+    {
+      StatusCode = statusCode;
+      Message = message;
+      Data = data;
+    }
+
+    public int StatusCode { get; private set; }
+
+    public string Message { get; private set; }
+
+    public byte[] Data { get; private set; }
+
+    public bool IsSuccess
+    {
+      get { return StatusCode >= 200 && StatusCode < 300; }
+    }
+
+    public string DataAsText
+    {
+      get
+      {
+        if (_dataAsText == null && Data != null)
+        {
+          _dataAsText = Encoding.UTF8.GetString(Data);
+        }
+        return _dataAsText;
+      }
+    }
+  }
+}

@@ -1,0 +1,23 @@
+// Stand-in for UnityEngine.Analytics (Unity Analytics): events are accepted and sent nowhere.
+using System.Collections.Generic;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult
+    {
+        Ok
+    }
+
+    public static class Analytics
+    {
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            return AnalyticsResult.Ok;
+        }
+
+        public static AnalyticsResult FlushEvents()
+        {
+            return AnalyticsResult.Ok;
+        }
+    }
+}

@@ -1,0 +1,51 @@
+// Stands in for Unity's UnityEngine.WWW for local paths: the file is read at once in the constructor,
+// so isDone is true straight away (spin loops on MoveNext end). Other URLs end with an error.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+  public class WWW : CustomYieldInstruction, IDisposable
+  {
+    public WWW(string url)
+    {
+      string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? url.Substring("file://".Length) : url;
+      if (path.Contains("://"))
+      {
+        error = "The stand-in WWW reads local files only: " + url;
+        return;
+      }
+      try
+      {
+        bytes = File.ReadAllBytes(path);
+      }
+      catch (Exception e)
+      {
+        error = e.Message;
+      }
+    }
+
+    public byte[] bytes { get; private set; } = new byte[0];
+
+    public string text
+    {
+      get { return System.Text.Encoding.UTF8.GetString(bytes); }
+    }
+
+    public string error { get; }
+
+    public bool isDone
+    {
+      get { return true; }
+    }
+
+    public override bool keepWaiting
+    {
+      get { return false; }
+    }
+
+    public void Dispose()
+    {
+    }
+  }
+}
