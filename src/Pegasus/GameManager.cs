@@ -4,7 +4,6 @@ using Brivatec.Sdk.Communication;
 using Logger = UnityEngine.Debug;
 using Localization = Pegasus.UX.Localization;
 using Brivatec.Sdk.Serializers;
-using Brivatec.Sdk.Utils;
 
 using QuareTor.Sdk;
 using QuareTor.Sdk.Analytics;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using UnityEngine;
-using UT.System.Net.Mail;
-using UT.System.Net.Mime;
+using System.Net.Mail;
 
 namespace UT
 {
@@ -92,7 +91,7 @@ namespace UT
 				client.DeliveryMethod = SmtpDeliveryMethod.Network;
 
 				// clone message
-				message = new MailMessage(message);
+				message = MailUtil.Copy(message);
 				// Works on a copy, so the caller's message keeps its own From and is never
 				// disposed here.
 				message.From = new MailAddress(senderEmail);

@@ -6,7 +6,6 @@ using Pegasus.Model.Character;
 using Pegasus.Navigation;
 using UnityEngine;
 using RangeAttribute = UnityEngine.RangeAttribute;
-using EasingUtil = Pegasus.Utils.Easing;
 
 namespace Pegasus.Combat
 {

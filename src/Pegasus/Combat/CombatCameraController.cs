@@ -9,7 +9,6 @@ using Pegasus.Model.Combat;
 using Pegasus.Navigation;
 using Pegasus.Utils;
 using UnityEngine;
-using EasingUtil = Pegasus.Utils.Easing;
 
 namespace Pegasus.Combat
 {

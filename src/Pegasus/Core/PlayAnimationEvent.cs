@@ -1,6 +1,5 @@
 using QuareTor.Sdk.Audio;
 using QuareTor.Sdk.UX.Effect;
-using Pegasus.Audio;
 using UnityEngine;
 
 namespace Pegasus.Core

@@ -2,7 +2,6 @@ using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
 using Pegasus.Combat;
 using Pegasus.Externals;
-using Pegasus.Generated;
 using Pegasus.Model;
 using Pegasus.Model.Combat;
 using Pegasus.UX.Popup;

@@ -1011,7 +1011,7 @@ namespace Pegasus.Guilds {
 		{
 			if(target == Guid.Empty) { return false; }
 			// Open guilds check a separate invite permission.
-			return Guild.IsActionAllowed(Pipeline.PublicId, target, Guild.JoinType == GuildJoinType.Open ? GuildRankAction.InviteOpen : GuildRankAction.Invite, 
+			return Guild.IsActionAllowed(Pipeline.PublicId, target, Guild.JoinType == GuildJoinType.Open ? GuildRankAction.InviteOpen : GuildRankAction.InviteClosed, 
 				GuildModel.GetGuildRanksCopy(_pipeline.ContentManager.GetContent<GuildRanksList>("BinaryGed/GuildRanksList")));
 		}
 

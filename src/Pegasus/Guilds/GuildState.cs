@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Pegasus.Authentication;
 using Pegasus.Model.Guilds;
-using Pegasus.Network;
 using Pegasus.UX;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -127,7 +127,7 @@ namespace Pegasus.Location
 
 		public void QueryPlayersOwnInfo()
 		{
-			SingletonMonoBehaviour<GameManager>.Instance.StartCoroutine(CoQueryPlayersOwnInfo());
+			SingletonMonoBehaviour<Pegasus.GameManager>.Instance.StartCoroutine(CoQueryPlayersOwnInfo());
 		}
 
 		IEnumerator CoQueryPlayersOwnInfo()
@@ -170,7 +170,7 @@ namespace Pegasus.Location
 
 		public void QueryPlayers(string[] playerIds, Action callback)
 		{
-			SingletonMonoBehaviour<GameManager>.Instance.StartCoroutine(CoQueryPlayerInfos(playerIds, callback));
+			SingletonMonoBehaviour<Pegasus.GameManager>.Instance.StartCoroutine(CoQueryPlayerInfos(playerIds, callback));
 		}
 
 		IEnumerator CoQueryPlayerInfos(string[] playerIds, Action callback)
@@ -514,7 +514,7 @@ namespace Pegasus.Location
 
 		public void UpdatePlayerDiscovery(PegasusModel model)
 		{
-			SingletonMonoBehaviour<GameManager>.Instance.SubscribeToModelLoading(model.CharacterInventoryDynamic, inventoryModel =>
+			SingletonMonoBehaviour<Pegasus.GameManager>.Instance.SubscribeToModelLoading(model.CharacterInventoryDynamic, inventoryModel =>
 			{
 				// Compute new discovery data and our new discovery list
 				HashSet<PlayerCharacterDiscovery> newDiscoveryData = new HashSet<PlayerCharacterDiscovery>();

@@ -15,7 +15,7 @@ namespace Pegasus.Location
         private SceneCameraSettings _parent = null;
 
         private MainCamera _mainCamera = null;
-        public SceneCameraSettingsData CameraData = null;
+        public SceneCameraSettingsData CameraData;
         // Skybox
         public Material SkyBoxMaterial = null;
 

@@ -187,6 +187,8 @@ namespace Pegasus.Model
         }
 
         #region IClientGameEntryPoint
+        // The entry-point members are not saved with the model.
+        [Newtonsoft.Json.JsonIgnore]
         public string GameCode
         {
             get
@@ -195,6 +197,7 @@ namespace Pegasus.Model
             }
         }
 
+        [Newtonsoft.Json.JsonIgnore]
         public Version Version
         {
             get
@@ -203,6 +206,7 @@ namespace Pegasus.Model
             }
         }
 
+        [Newtonsoft.Json.JsonIgnore]
         public ContentDefinition[] ContentDefinitions
         {
             get
@@ -211,6 +215,7 @@ namespace Pegasus.Model
             }
         }
 
+        [Newtonsoft.Json.JsonIgnore]
         public SupportViewDefinition[] SupportViewDefinitions
         {
             get

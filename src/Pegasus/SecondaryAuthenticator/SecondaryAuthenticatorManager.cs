@@ -51,7 +51,7 @@ namespace Pegasus.SecondaryAuthenticator
             // auto-login on.
             SetFlag(this.PlatformType, _autoLogin, true);
             SetFlag(this.PlatformType, _declinedLogin, false);
-            Social.localUser.Authenticate(
+            UnityEngine.Social.localUser.Authenticate(
                 (success, error) => {
                     this._log.Info(() => $"Login {this.PlatformType} {(success ? "Success" : error)}");
                     if (success) {
@@ -59,7 +59,7 @@ namespace Pegasus.SecondaryAuthenticator
                         this._authenticated = true;
                         var service = new SecondaryAuthenticatorService{
                             Type = PlatformType,
-                            Platform = Social.Active,
+                            Platform = UnityEngine.Social.Active,
                         };
                         // onLogin fires only once the backend answers; a successful sign-in never
                         // calls back earlier.
@@ -108,7 +108,7 @@ namespace Pegasus.SecondaryAuthenticator
                 return;
 
             // Reports 100, marking the achievement complete.
-            Social.ReportProgress(achievementId, 100.0f, (success) => {
+            UnityEngine.Social.ReportProgress(achievementId, 100.0f, (success) => {
                 if (!success) 
                 {
                     if (errorCount <= maxErrorCount)
@@ -134,7 +134,7 @@ namespace Pegasus.SecondaryAuthenticator
                 return;
             }
             
-            Social.ReportProgress(achievementId, progress, (success) => {
+            UnityEngine.Social.ReportProgress(achievementId, progress, (success) => {
                 if (!success) 
                 {
                     if (errorCount <= maxErrorCount)

@@ -4,7 +4,6 @@ using QuareTor.Sdk.Core;
 using Pegasus.Model;
 using Pegasus.Model.Combat;
 using Pegasus.Model.Character;
-using QuareTor.Sdk.Core.Attribute;
 using System;
 using Brivatec.Sdk.Math;
 

@@ -1,5 +1,4 @@
 using QuareTor.Sdk.Core;
-using Pegasus.TerrainManipulation;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

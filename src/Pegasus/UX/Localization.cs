@@ -8,7 +8,6 @@ using QuareTor.Sdk.Core;
 using Pegasus.Model.Character;
 using Pegasus.Model;
 using Pegasus.Model.Shop;
-using Pegasus.Model.Chat;
 using Pegasus.Model.Guilds;
 using Brivatec.Sdk.Math;
 using UnityEngine;

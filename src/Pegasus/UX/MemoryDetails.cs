@@ -3,7 +3,6 @@ using UnityEngine;
 using TMPro;
 using Pegasus.Model.Character;
 using Pegasus.Model;
-using Pegasus.UX.Utils;
 using QuareTor.Sdk.UX.Popup;
 using Pegasus.UX.Popup;
 

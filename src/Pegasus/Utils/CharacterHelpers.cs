@@ -34,7 +34,7 @@ namespace Pegasus.Utils
         /// Throws when the id is not in the character list; an entry with an empty VisualId falls
         /// back to the character id itself.
         /// </summary>
-        public static string GetCharacterVisualId(string characterId)
+        public static string GetCharacterVisualId(this string characterId)
         {
             var characterEntry = GameManager.Instance.Pipeline.ContentManager.GetContent<Model.CharactersList>("BinaryGed/CharactersList").Find((item) => { return item.Id == characterId; });
 

@@ -4,7 +4,6 @@ using Pegasus.Core;
 using Pegasus.Navigation;
 using Random = UnityEngine.Random;
 using System;
-using QuareTor.Sdk.GameEntities;
 
 namespace Pegasus.Utils
 {

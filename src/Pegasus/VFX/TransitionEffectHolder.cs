@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Generated;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Pegasus.UX.Popup.FTUE;
 using UnityEngine;
 using UEui = UnityEngine.UI;
 

@@ -6,13 +6,11 @@ using QuareTor.Sdk.Audio;
 using QuareTor.Sdk.Utils;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
-using QuareTor.Sdk.UX.Screen;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using PipCommand = Brivatec.Sdk.Pipeline.Command;
 
 namespace Pegasus.UX.Popup
 {

@@ -56,7 +56,7 @@ namespace Pegasus.UX.Popup
             SingletonMonoBehaviour<GameManager>.Instance.PlayerInfoController.UpdatePlayerInfo(x =>
             {
                 x.PlayerName = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Player.Name;
-            });
+            }, true);
             SingletonMonoBehaviour<PopupManager>.Instance.Close<EnterNamePopup>();
             SingletonMonoBehaviour<PopupManager>.Instance.Get<StreetHUD>(x =>
             {

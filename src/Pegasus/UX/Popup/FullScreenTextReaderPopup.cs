@@ -24,12 +24,12 @@ namespace Pegasus.UX.Popup
             _type = type;
         }
         /// <summary>
-        /// Init must run before opening, or the default type, TermsOfServices, is shown. Any type
+        /// Init must run before opening, or the default type, TermsOfService, is shown. Any type
         /// other than the first two falls through to credits.
         /// </summary>
         public override void OnOpen()
         {
-            if (_type == FullScreenTextReaderPopupType.TermsOfServices)
+            if (_type == FullScreenTextReaderPopupType.TermsOfService)
                 SetupTermsOfService();
             else if (_type == FullScreenTextReaderPopupType.PrivacyPolicy)
                 SetupPrivacyPolicy();
@@ -89,12 +89,5 @@ namespace Pegasus.UX.Popup
             // A value of (0, 1) scrolls to the top, so reading starts at the first line.
             _scrollRect.normalizedPosition = new Vector2(0f, 1f);
         }
-    }
-
-    public enum FullScreenTextReaderPopupType
-    {
-        TermsOfServices,
-        PrivacyPolicy,
-        Credits
     }
 }

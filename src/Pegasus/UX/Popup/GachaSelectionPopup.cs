@@ -112,7 +112,7 @@ namespace Pegasus.UX.Popup
 				//Check if gacha is available to use
 				var availability = item.CanPurchase(SingletonMonoBehaviour<GameManager>.Instance.Pipeline.Time, gachas[i],
 					SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier);
-				if (availability == Purchasability.Purchasable)
+				if (availability == ItemAvailability.CanPurchase)
 				{
 					_availableGachas.Add(gachas[i].ShopProductDefinitionId);
 				}

@@ -156,7 +156,7 @@ namespace Pegasus.UX.Popup
 
 		private Guid _guildId;
 
-		private Model.Config _config;
+		private Pegasus.Model.Config _config;
 
 		private GuildDiscovery _guildDiscovery;
 
@@ -171,7 +171,7 @@ namespace Pegasus.UX.Popup
 			this._guildId = guildId;
 			// Only the first entry of the config list is used; it supplies the member cap for the
 			// members title.
-			this._config = SingletonMonoBehaviour<GameManager>.Instance.Pipeline.ContentManager.GetContent<Model.ConfigList>("BinaryGed/ConfigList")[0];
+			this._config = SingletonMonoBehaviour<Pegasus.GameManager>.Instance.Pipeline.ContentManager.GetContent<Pegasus.Model.ConfigList>("BinaryGed/ConfigList")[0];
 
 			if (this._guildController != null)
 			{
@@ -179,7 +179,7 @@ namespace Pegasus.UX.Popup
 				this._guildController.GuildCommandExecuted -= this.OnGuildCommandExecuted;
 			}
 
-			this._guildController = SingletonMonoBehaviour<GameManager>.Instance.GuildController;
+			this._guildController = SingletonMonoBehaviour<Pegasus.GameManager>.Instance.GuildController;
 			this._guildController.GuildStateChanged += this.OnGuildStateChanged;
 			this._guildController.GuildCommandExecuted += this.OnGuildCommandExecuted;
 
@@ -210,7 +210,7 @@ namespace Pegasus.UX.Popup
 		{
 			this._loadingIndicator.SetActive(true);
 
-			SingletonMonoBehaviour<GameManager>.Instance.GuildController.GetGuildInfoById(this._guildId, (GuildDiscovery guild, bool success) =>
+			SingletonMonoBehaviour<Pegasus.GameManager>.Instance.GuildController.GetGuildInfoById(this._guildId, (GuildDiscovery guild, bool success) =>
 			{
 				// On failure only the indicator is hidden; whatever was shown before stays on
 				// screen.
@@ -262,12 +262,12 @@ namespace Pegasus.UX.Popup
 					// Order matters: a pending join request takes priority over an invitation, and
 					// both take priority over the guild's join type. OnJoinClick checks in the
 					// same order, so the button text and the click action stay in step.
-					if (SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Player.GuildJoinRequests.ContainsKey(this._guildDiscovery.GuildId))
+					if (SingletonMonoBehaviour<Pegasus.GameManager>.Instance.PegasusModel.Player.GuildJoinRequests.ContainsKey(this._guildDiscovery.GuildId))
 					{
 						this._joinButtonText.text = Localization.Instance.GetText("LOC_UI_BUTTON_GUILD_CANCEL_REQUEST");
 						this._joinButton.interactable = true;
 					}
-					else if (SingletonMonoBehaviour<GameManager>.Instance.InboxController.Inbox.GuildInvitations.ContainsKey(guild.GuildId))
+					else if (SingletonMonoBehaviour<Pegasus.GameManager>.Instance.InboxController.Inbox.GuildInvitations.ContainsKey(guild.GuildId))
 					{
 						this._joinButtonText.text = Localization.Instance.GetText("LOC_UI_BUTTON_GUILD_ACCEPT_INVITE");
 						this._joinButton.interactable = true;
@@ -280,11 +280,11 @@ namespace Pegasus.UX.Popup
 								this._joinButtonText.text = Localization.Instance.GetText("LOC_UI_BUTTON_JOIN_GUILD");
 								// Joining or requesting is only possible for a player who is in no
 								// guild at all.
-								this._joinButton.interactable = SingletonMonoBehaviour<GameManager>.Instance.GuildController.GuildState == GuildState.None;
+								this._joinButton.interactable = SingletonMonoBehaviour<Pegasus.GameManager>.Instance.GuildController.GuildState == GuildState.None;
 								break;
 							case GuildJoinType.RequestOnly:
 								this._joinButtonText.text = Localization.Instance.GetText("LOC_UI_BUTTON_REQUEST_JOIN_GUILD");
-								this._joinButton.interactable = SingletonMonoBehaviour<GameManager>.Instance.GuildController.GuildState == GuildState.None;
+								this._joinButton.interactable = SingletonMonoBehaviour<Pegasus.GameManager>.Instance.GuildController.GuildState == GuildState.None;
 								break;
 							case GuildJoinType.InviteOnly:
 								// Invite-only guilds replace the description text and disable the
@@ -368,7 +368,7 @@ namespace Pegasus.UX.Popup
 			// Player details are requested for every key in MemberRanks. The list is cleared
 			// inside the callback, right before it is rebuilt, so repeated refreshes replace the
 			// items instead of stacking them.
-			SingletonMonoBehaviour<GameManager>.Instance.PlayerInfoController.GetPlayerInfos(guild.MemberRanks.Keys.Select(x => x).ToArray(), (infos) => 
+			SingletonMonoBehaviour<Pegasus.GameManager>.Instance.PlayerInfoController.GetPlayerInfos(guild.MemberRanks.Keys.Select(x => x).ToArray(), (infos) => 
 			{
 				int totalLevel = 0;
 				this.ClearMembersList();
@@ -436,7 +436,7 @@ namespace Pegasus.UX.Popup
 			{
 				this._inviteListHeader.SetActive(true);
 
-				SingletonMonoBehaviour<GameManager>.Instance.PlayerInfoController.GetPlayerInfos(this._guildController.Guild.PendingInvites.Keys.Select(x => x).ToArray(), (infos) =>
+				SingletonMonoBehaviour<Pegasus.GameManager>.Instance.PlayerInfoController.GetPlayerInfos(this._guildController.Guild.PendingInvites.Keys.Select(x => x).ToArray(), (infos) =>
 				{
 					for (int i = 0; i < infos.Count(); i++)
 					{
@@ -478,7 +478,7 @@ namespace Pegasus.UX.Popup
 				this._requestListHeader.SetActive(true);
 				this._requestAmount.text = requests.ToString();
 
-				SingletonMonoBehaviour<GameManager>.Instance.PlayerInfoController.GetPlayerInfos(this._guildController.Guild.PendingRequests.Keys.Select(x => x).ToArray(), (infos) =>
+				SingletonMonoBehaviour<Pegasus.GameManager>.Instance.PlayerInfoController.GetPlayerInfos(this._guildController.Guild.PendingRequests.Keys.Select(x => x).ToArray(), (infos) =>
 				{
 					for (int i = 0; i < infos.Count(); i++)
 					{
@@ -588,16 +588,16 @@ namespace Pegasus.UX.Popup
 		public void OnJoinClick()
 		{
 			// Cancellation if request is found
-			if (SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Player.GuildJoinRequests.ContainsKey(this._guildDiscovery.GuildId)) {
+			if (SingletonMonoBehaviour<Pegasus.GameManager>.Instance.PegasusModel.Player.GuildJoinRequests.ContainsKey(this._guildDiscovery.GuildId)) {
                 this._guildController.CancelJoinRequest(this._guildId, true);
                 this.UpdateVisuals();
                 return;
             }
 
             // An accepted invitation is handled through the inbox entry stored for this guild id.
-            if (SingletonMonoBehaviour<GameManager>.Instance.InboxController.Inbox.GuildInvitations.ContainsKey(this._guildDiscovery.GuildId))
+            if (SingletonMonoBehaviour<Pegasus.GameManager>.Instance.InboxController.Inbox.GuildInvitations.ContainsKey(this._guildDiscovery.GuildId))
             {
-                SingletonMonoBehaviour<GameManager>.Instance.GuildController.AcceptGuildInvite(this._guildDiscovery.GuildId, SingletonMonoBehaviour<GameManager>.Instance.InboxController.Inbox.GuildInvitations[this._guildDiscovery.GuildId]);
+                SingletonMonoBehaviour<Pegasus.GameManager>.Instance.GuildController.AcceptGuildInvite(this._guildDiscovery.GuildId, SingletonMonoBehaviour<Pegasus.GameManager>.Instance.InboxController.Inbox.GuildInvitations[this._guildDiscovery.GuildId]);
                 return;
             }
 

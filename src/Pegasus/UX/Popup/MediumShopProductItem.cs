@@ -1,14 +1,9 @@
 using Brivatec.Sdk.Analytics;
-using Brivatec.Sdk.Model.Requests;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
-using QuareTor.Sdk.UX.Table;
-using Pegasus.Battle;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.Model.Shop;
-using Pegasus.Shared;
-using Stores;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,5 @@
-using Ged.Sdk;
-using Brivatec.Sdk.Model.Requests;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
-using Pegasus.Battle;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using System;

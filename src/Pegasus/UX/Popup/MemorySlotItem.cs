@@ -1,4 +1,3 @@
-using Pegasus.Battle;
 using Pegasus.Model.Character;
 using System;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Pegasus.Model.Discovery;
-using Pegasus.Model.Save;
 using System;
 using TMPro;
 using UnityEngine;

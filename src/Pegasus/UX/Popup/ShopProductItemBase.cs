@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuareTor.Sdk.Analytics;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
-using QuareTor.Sdk.UX.Popup.Shared;
 using Pegasus.Model;
 using Pegasus.Model.Shop;
 using TMPro;

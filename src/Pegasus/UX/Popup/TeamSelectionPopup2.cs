@@ -939,7 +939,7 @@ namespace Pegasus.UX.Popup
                     _characterInventory,
                     _soloClueModel,
                     SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier,
-                    scene));
+                    scene, null, 0, 0));
             Close();
         }
         

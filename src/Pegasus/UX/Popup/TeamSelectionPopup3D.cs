@@ -11,7 +11,6 @@ using Pegasus.FirstTimeUserExperience;
 using Pegasus.Location;
 using Pegasus.Model;
 using Pegasus.Model.Analytics;
-using Pegasus.Model.Analytics.AnalyticsParameters;
 using Pegasus.Model.Character;
 using Pegasus.Model.Combat;
 using Pegasus.Model.Discovery;
@@ -1516,7 +1515,7 @@ namespace Pegasus.UX.Popup
 
             if(_soloClueMission != null)
             {
-                SingletonMonoBehaviour<PopupManager>.Instance.Open<StreetHUD>();
+                SingletonMonoBehaviour<PopupManager>.Instance.Open<StreetHUD>(PopupManager.OpenFlags.None);
             }
 
             Clear();

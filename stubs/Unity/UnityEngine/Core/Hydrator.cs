@@ -28,7 +28,6 @@ namespace UnityEngine
       { "Collider", "BoxCollider" },
       { "Renderer", "MeshRenderer" },
       { "Texture", "Texture2D" },
-      { "Behaviour", "MonoBehaviour" },
     };
 
     private static readonly ConcurrentDictionary<Type, Type> _concrete = new ConcurrentDictionary<Type, Type>();

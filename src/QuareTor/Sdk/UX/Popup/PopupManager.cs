@@ -74,7 +74,6 @@ namespace QuareTor.Sdk.UX.Popup
             RemoveDestroyed();
 
             var popup = Find<T>();
-            var wasPaused = IsGamePaused();
 
             if ((flags & OpenFlags.Additive) == 0)
             {
@@ -91,9 +90,10 @@ namespace QuareTor.Sdk.UX.Popup
                 go.transform.SetParent(transform, false);
                 popup = go.AddComponent<T>();
             }
-            else
+
+            var wasPaused = IsGamePaused();
+            if (_popups.Remove(popup))
             {
-                _popups.Remove(popup);
                 _flags.Remove(popup);
             }
 
