@@ -15,7 +15,8 @@ namespace Pegasus
 		/// </summary>
 		public static IEnumerator WaitForStartOfAnimation(Animator animator, string stateName, Action callback)
 		{
-			while (!animator.GetCurrentAnimatorStateInfo(0).IsName(stateName))
+			int stateHash = Animator.StringToHash(stateName);
+			while (animator.GetCurrentAnimatorStateInfo(0).shortNameHash != stateHash)
 			{
 				yield return null;
 			}
@@ -32,20 +33,13 @@ namespace Pegasus
 		}
 
 		/// <summary>
-		/// Waits until the animator is in the state at normalizedTime or later (1 is one full play).
+		/// Waits until the animator has entered the state and then for normalizedTime of its
+		/// length (1 is one full play).
 		/// </summary>
 		public static IEnumerator WaitForNormalizedTimeInAnimation(Animator animator, string stateName, Action callback, float normalizedTime)
 		{
-			while (true)
-			{
-				AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(0);
-				if (info.IsName(stateName) && info.normalizedTime >= normalizedTime)
-				{
-					break;
-				}
-
-				yield return null;
-			}
+			yield return WaitForStartOfAnimation(animator, stateName, null);
+			yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length * normalizedTime);
 
 			callback?.Invoke();
 		}

@@ -143,9 +143,15 @@ namespace Pegasus
                 return;
             }
 
-            _camera.transform.position = Vector3.MoveTowards(_camera.transform.position, _target.Value, _focusSpeed * Time.deltaTime);
-            if (_camera.transform.position == _target.Value)
+            Vector3 toTarget = _target.Value - _camera.transform.position;
+            float step = _focusSpeed * Time.deltaTime;
+            if (toTarget.magnitude > step)
             {
+                _camera.transform.position += toTarget.normalized * step;
+            }
+            else
+            {
+                _camera.transform.position = _target.Value;
                 _target = null;
                 Action onComplete = _onFocusComplete;
                 _onFocusComplete = null;

@@ -47,7 +47,7 @@ namespace Pegasus.Navigation
 
             Ray ray = MainCamera.Instance.Camera.ScreenPointToRay(eventData.position);
             RaycastHit raycastHit;
-            if (Physics.Raycast(ray, out raycastHit, float.MaxValue))
+            if (Physics.Raycast(ray, out raycastHit, float.MaxValue, ~0))
             {
                 _pressedNode = raycastHit.collider.GetComponent<CharacterNode>();
                 if (_pressedNode != null)

@@ -11,7 +11,7 @@ namespace Pegasus.UX
 
         private void Update()
         {
-            transform.Rotate(RotationSpeed * Time.deltaTime);
+            transform.localRotation *= Quaternion.Euler(RotationSpeed * Time.deltaTime);
         }
     }
 }

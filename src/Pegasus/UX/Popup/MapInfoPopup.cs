@@ -112,21 +112,21 @@ namespace Pegasus.UX.Popup
                 _timedMissionAvailable.SetActive(true);
                 _timedMissionAvailableTime.text = UXHelpers.FormatTime(_timedMissionProgress.Duration);
 
-                var rewardItems = new List<RewardItem>();
+                var rewardItems = new List<Model.RewardItem>();
                 var rewardEntry = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.GetRewardEntryById(_timedMissionProgress.RewardEntryId);
-                foreach (RewardItem r in rewardEntry.RewardItems)
+                foreach (Model.RewardItem r in rewardEntry.RewardItems)
                 {
                     rewardItems.Add(r);
                 }
 
                 rewardEntry = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.GetRewardEntryById(_timedMissionProgress.RewardEntryIdLowBonus);
-                foreach (RewardItem r in rewardEntry.RewardItems)
+                foreach (Model.RewardItem r in rewardEntry.RewardItems)
                 {
                     rewardItems.Add(r);
                 }
 
                 rewardEntry = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.GetRewardEntryById(_timedMissionProgress.RewardEntryIdHighBonus);
-                foreach (RewardItem r in rewardEntry.RewardItems)
+                foreach (Model.RewardItem r in rewardEntry.RewardItems)
                 {
                     rewardItems.Add(r);
                 }
@@ -140,9 +140,9 @@ namespace Pegasus.UX.Popup
                 _timedMissionInProgress.SetActive(true);
                 _timedMissionTime.text = FormatTimeToHHMM(_timedMissionProgress.TimeRemaining(SingletonMonoBehaviour<GameManager>.Instance.Pipeline.Time));
 
-                var rewardItems = new List<RewardItem>();
+                var rewardItems = new List<Model.RewardItem>();
                 var rewardEntry = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.GetRewardEntryById(_timedMissionProgress.RewardEntryId);
-                foreach (RewardItem r in rewardEntry.RewardItems)
+                foreach (Model.RewardItem r in rewardEntry.RewardItems)
                 {
                     rewardItems.Add(r);
                 }
@@ -152,7 +152,7 @@ namespace Pegasus.UX.Popup
                 if (_timedMissionProgress.TeamPower >= _timedMissionProgress.LowBonusTarget)
                 {
                     rewardEntry = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.GetRewardEntryById(_timedMissionProgress.RewardEntryIdLowBonus);
-                    foreach (RewardItem r in rewardEntry.RewardItems)
+                    foreach (Model.RewardItem r in rewardEntry.RewardItems)
                     {
                         rewardItems.Add(r);
                     }
@@ -161,7 +161,7 @@ namespace Pegasus.UX.Popup
                 if (_timedMissionProgress.TeamPower >= _timedMissionProgress.HighBonusTarget)
                 {
                     rewardEntry = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.GetRewardEntryById(_timedMissionProgress.RewardEntryIdHighBonus);
-                    foreach (RewardItem r in rewardEntry.RewardItems)
+                    foreach (Model.RewardItem r in rewardEntry.RewardItems)
                     {
                         rewardItems.Add(r);
                     }

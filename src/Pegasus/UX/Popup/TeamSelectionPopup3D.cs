@@ -1191,6 +1191,24 @@ namespace Pegasus.UX.Popup
             infoPopupTransform.anchoredPosition = localPoint;
         }
 
+        /// <summary>
+        /// The cameras that draw this popup's canvases, in hierarchy order.
+        /// </summary>
+        private Camera[] Cameras
+        {
+            get
+            {
+                Canvas[] canvases = GetComponentsInChildren<Canvas>(true);
+                Camera[] cameras = new Camera[canvases.Length];
+                for (int i = 0; i < canvases.Length; i++)
+                {
+                    cameras[i] = canvases[i].worldCamera;
+                }
+
+                return cameras;
+            }
+        }
+
         private void Update()
         {
             // Any tap closes the info popup, and it reopens only when a roster item asks for it.

@@ -66,6 +66,8 @@ namespace UnityEngine
       }
     }
 
+    private static readonly HashSet<(GameObject, Type)> _adding = new HashSet<(GameObject, Type)>();
+
     internal static Component AddComponent(GameObject go, Type type, bool hydrate)
     {
       if (type == typeof(Transform) || type == typeof(RectTransform))
@@ -77,16 +79,25 @@ namespace UnityEngine
         Debug.LogError("AddComponent: '" + type.Name + "' is not a concrete component type.");
         return null;
       }
-      foreach (Type required in Hydrator.RequiredComponents(type))
+      // Components that require each other: one being added is not added again for the other.
+      _adding.Add((go, type));
+      try
       {
-        if (go.FindComponent(required) == null)
+        foreach (Type required in Hydrator.RequiredComponents(type))
         {
-          Type concrete = Hydrator.Concrete(required);
-          if (concrete != null)
+          if (go.FindComponent(required) == null)
           {
-            AddComponent(go, concrete, hydrate);
+            Type concrete = Hydrator.Concrete(required);
+            if (concrete != null && !_adding.Contains((go, concrete)))
+            {
+              AddComponent(go, concrete, hydrate);
+            }
           }
         }
+      }
+      finally
+      {
+        _adding.Remove((go, type));
       }
       Component c = (Component)Activator.CreateInstance(type, true);
       c.Attach(go);
