@@ -26,6 +26,13 @@ namespace Pegasus.UX
 
 		private Dictionary<string, string> _cachedEntries = new Dictionary<string, string>();
 
+		private Localization()
+		{
+			// A language's texts arrive after ChangeLanguage returns, so labels are told again once
+			// they are in use.
+			QuareTor.Sdk.UX.Globalization.Localization.Instance.OnLanguageChanged += OnLocalizationLanguageChangedCallback;
+		}
+
 		/// <summary>
 		/// Member names are upper-cased into "LOC_DAMAGE_NAME_" keys, so renaming one needs a
 		/// matching text entry.

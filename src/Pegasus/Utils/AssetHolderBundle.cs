@@ -153,14 +153,16 @@ namespace Pegasus.Utils
 
 		private static IEnumerator AsyncCallbackCoroutine(Action<T> callback)
 		{
-			if (s_instanceState == InstanceState.NotLoaded)
+			// Loaded here means the instance was destroyed since (its bundle unloaded with its
+			// objects), so it is loaded again.
+			if (s_instanceState != InstanceState.Loading)
 			{
 				yield return LoadInstance();
 			}
 			else
 			{
-				// Another load is under way or finished; waits two frames and then until it leaves
-				// Loading, then returns its result if any.
+				// Another load is under way; waits two frames and then until it leaves Loading,
+				// then returns its result if any.
 				yield return null;
 				yield return null;
 				while (s_instanceState == InstanceState.Loading)

@@ -5,9 +5,10 @@ using Newtonsoft.Json;
 namespace Brivatec.Sdk.Math
 {
     /// <summary>
-    /// Deterministic 16.16 fixed-point number: Value is the raw int, 65536 means 1.0. Results
+    /// Deterministic 48.16 fixed-point number: Value is the raw long, 65536 means 1.0. Results
     /// depend only on integer arithmetic, so every device computes the same combat. The range is
-    /// -32768 to 32767.99998; results outside it wrap. In JSON it is a plain number, e.g. 1.5.
+    /// wide enough for millisecond times and power ratings; MaxValue stays 32767.99998, the stat
+    /// cap. In JSON it is a plain number, e.g. 1.5.
     /// </summary>
     [Serializable]
     [JsonConverter(typeof(FixedPointJsonConverter))]
@@ -21,16 +22,16 @@ namespace Brivatec.Sdk.Math
         public static readonly FixedPoint MaxValue = FromRaw(int.MaxValue);
 
         /// <summary>
-        /// The raw 16.16 value.
+        /// The raw 48.16 value.
         /// </summary>
-        public int Value;
+        public long Value;
 
         public FixedPoint(int value)
         {
-            Value = value << FractionalBits;
+            Value = (long)value << FractionalBits;
         }
 
-        public static FixedPoint FromRaw(int raw)
+        public static FixedPoint FromRaw(long raw)
         {
             var result = new FixedPoint();
             result.Value = raw;
@@ -43,12 +44,12 @@ namespace Brivatec.Sdk.Math
         /// </summary>
         public static FixedPoint FromDouble(double value)
         {
-            return FromRaw((int)(long)System.Math.Round(value * One, MidpointRounding.AwayFromZero));
+            return FromRaw((long)System.Math.Round(value * One, MidpointRounding.AwayFromZero));
         }
 
         public static FixedPoint FromDecimal(decimal value)
         {
-            return FromRaw((int)(long)System.Math.Round(value * One, MidpointRounding.AwayFromZero));
+            return FromRaw((long)System.Math.Round(value * One, MidpointRounding.AwayFromZero));
         }
 
         public decimal ToDecimal()
@@ -58,12 +59,12 @@ namespace Brivatec.Sdk.Math
 
         public static implicit operator FixedPoint(int value)
         {
-            return FromRaw(value << FractionalBits);
+            return FromRaw((long)value << FractionalBits);
         }
 
         public static implicit operator FixedPoint(long value)
         {
-            return FromRaw((int)(value << FractionalBits));
+            return FromRaw(value << FractionalBits);
         }
 
         public static implicit operator FixedPoint(float value)
@@ -81,7 +82,7 @@ namespace Brivatec.Sdk.Math
         /// </summary>
         public static explicit operator int(FixedPoint value)
         {
-            return value.Value / One;
+            return (int)(value.Value / One);
         }
 
         public static explicit operator long(FixedPoint value)
@@ -110,11 +111,11 @@ namespace Brivatec.Sdk.Math
         }
 
         /// <summary>
-        /// The 64-bit product is shifted back, which rounds toward negative infinity.
+        /// The 128-bit product is shifted back, which rounds toward negative infinity.
         /// </summary>
         public static FixedPoint operator *(FixedPoint a, FixedPoint b)
         {
-            return FromRaw(unchecked((int)(((long)a.Value * b.Value) >> FractionalBits)));
+            return FromRaw(unchecked((long)(((Int128)a.Value * b.Value) >> FractionalBits)));
         }
 
         /// <summary>
@@ -122,7 +123,7 @@ namespace Brivatec.Sdk.Math
         /// </summary>
         public static FixedPoint operator /(FixedPoint a, FixedPoint b)
         {
-            return FromRaw(unchecked((int)(((long)a.Value << FractionalBits) / b.Value)));
+            return FromRaw(unchecked((long)(((Int128)a.Value << FractionalBits) / b.Value)));
         }
 
         public static FixedPoint operator %(FixedPoint a, FixedPoint b)
@@ -195,7 +196,7 @@ namespace Brivatec.Sdk.Math
             long rounded = raw >= 0
                 ? (raw + half) / One * One
                 : -((-raw + half) / One * One);
-            return FromRaw(unchecked((int)rounded));
+            return FromRaw(rounded);
         }
 
         public bool Equals(FixedPoint other)
@@ -210,7 +211,7 @@ namespace Brivatec.Sdk.Math
 
         public override int GetHashCode()
         {
-            return Value;
+            return Value.GetHashCode();
         }
 
         public override string ToString()

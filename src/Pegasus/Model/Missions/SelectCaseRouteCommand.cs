@@ -21,9 +21,10 @@ namespace Pegasus.Model.Missions
 
     public override void Execute(ModelCommandContext context)
     {
+      // The tutorial's retirement scene offers its choice before any case is selected: no route.
       CaseProgressionModel progression = CaseContainerModel.Ref.GetCurrentCase(context.ContentManager);
       if(progression == null)
-        throw new Exception("No current case");
+        return;
 
       // The route must have its own story mission row, since switching reads its targets.
       if(progression.GetMissionDefinition(context.ContentManager, progression.CaseId, Route) == null)

@@ -235,9 +235,9 @@ namespace Pegasus.Model.Missions
 
             // Rewards are pulled now and kept as entries; they are only given or cancelled when
             // the mission is collected or removed.
-            newMission.RewardEntryId = cashier.PullGachabox(missionData.RewardBox, context, CurrencySource.TimedMission, RewardSource.TimedMission, missionData.NumberOfPulls).Id;
-            newMission.RewardEntryIdLowBonus = cashier.PullGachabox(missionData.LowBonusRewardBox, context, CurrencySource.TimedMission, RewardSource.TimedMission, missionData.LowBonusNumberOfPulls).Id;
-            newMission.RewardEntryIdHighBonus = cashier.PullGachabox(missionData.HighBonusRewardBox, context, CurrencySource.TimedMission, RewardSource.TimedMission, missionData.HighBonusNumberOfPulls).Id;
+            newMission.RewardEntryId = cashier.PullGachabox(missionData.RewardBox, context, CurrencySource.TimedMission, RewardSource.TimedMission, missionData.NumberOfPulls, 0, false).Id;
+            newMission.RewardEntryIdLowBonus = cashier.PullGachabox(missionData.LowBonusRewardBox, context, CurrencySource.TimedMission, RewardSource.TimedMission, missionData.LowBonusNumberOfPulls, 0, false).Id;
+            newMission.RewardEntryIdHighBonus = cashier.PullGachabox(missionData.HighBonusRewardBox, context, CurrencySource.TimedMission, RewardSource.TimedMission, missionData.HighBonusNumberOfPulls, 0, false).Id;
             newMission.EscalationChance = missionData.EscalationChance;
 
             newMission.EscalationResolved = false;

@@ -274,8 +274,8 @@ namespace Pegasus.UX.Popup
 
                 // Hidden in the same frame as Instantiate, so the marker never shows at the holder
                 // origin before it has a position.
-                locationGameObject.SetActive(false);
                 AreaOfInterest aoi = locationGameObject.GetComponentInChildren<AreaOfInterest>();
+                locationGameObject.SetActive(false);
                 aoi.RootObject = locationGameObject;
                 aoi.SafeMargin = _safeMarginForTimedMission;
                 _areasOfInterest.Add(aoi);
@@ -367,8 +367,8 @@ namespace Pegasus.UX.Popup
                                 canvas.worldCamera = _camera3d;
                             }
 
-                            locationGameObject.SetActive(false);
                             MapUnderfireMission mission = locationGameObject.GetComponentInChildren<MapUnderfireMission>();
+                            locationGameObject.SetActive(false);
                             mission.RootObject = locationGameObject;
                             mission.SafeMargin = _safeMarginForTimedMission;
                             _mapUnderfireMissions.Add(mission);
@@ -1112,8 +1112,8 @@ namespace Pegasus.UX.Popup
                 canvas.worldCamera = _camera3d;
             }
 
-            locationGameObject.SetActive(false);
             MapCaseTarget mapCaseTarget = locationGameObject.GetComponentInChildren<MapCaseTarget>();
+            locationGameObject.SetActive(false);
             mapCaseTarget.RootObject = locationGameObject;
             // Uses the timed-mission margin, so it needs 2.5 map units from timed missions and
             // 3.75 from locations.

@@ -108,9 +108,14 @@ namespace UnityEngine
     /// <summary>Destroys every object at once and clears scenes, queues, timers, the PlayerPrefs cache and Time.</summary>
     public static void Reset()
     {
-      foreach (GameObject go in GameObjects.Where(g => g.transform.parent == null).ToList())
+      // OnDestroy may create objects again (a singleton's Instance), so this repeats until none is left.
+      List<GameObject> roots;
+      while ((roots = GameObjects.Where(g => !g.IsDestroyed && g.transform.parent == null).ToList()).Count > 0)
       {
-        DestroyNow(go);
+        foreach (GameObject go in roots)
+        {
+          DestroyNow(go);
+        }
       }
       foreach (ScriptableObject so in ScriptableObjects.ToList())
       {

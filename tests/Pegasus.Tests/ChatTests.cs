@@ -1,0 +1,43 @@
+using System.Linq;
+using Pegasus.Guilds;
+using Pegasus.Model.Guilds;
+using Pegasus.UX.Popup;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Pegasus.Tests
+{
+    /// <summary>
+    /// Guild chat (J23): a message written in the chat popup comes back through the guild's chat
+    /// broker and is shown, offline.
+    /// </summary>
+    [Collection("Engine")]
+    public class ChatTests
+    {
+        [Fact]
+        public void AMessageSentFromTheChatPopupIsShownInIt()
+        {
+            using (GameHarness game = new GameHarness().Start())
+            {
+                GuildController guilds = game.GameManager.GuildController;
+                guilds.CreateNewGuild("Night Owls", "Detectives", 0, 0, 0, GuildPurpose.Casual, GuildJoinType.Open, 0);
+                Assert.True(game.RunUntil(() => guilds.GuildState == GuildState.Normal));
+
+                GameObject hudObject = new GameObject("StreetHUD");
+                hudObject.SetActive(false);
+                hudObject.AddComponent<StreetHUD>().ButtonChatClick();
+
+                ChatPopup chat = null;
+                game.Popups.Get<ChatPopup>(popup => chat = popup);
+                Assert.NotNull(chat);
+                chat.GetComponentsInChildren<TMP_InputField>(true).Single(field => field.name == "_messageInput").text = "hello guild";
+                chat.OnSendClick();
+
+                Assert.True(game.RunUntil(() => chat.GetComponentsInChildren<TextMeshProUGUI>(true).Any(row => row.text.EndsWith(": hello guild"))));
+                Assert.Equal("hello guild", guilds.Messages.Last().Message.Message);
+                Assert.Equal(0, guilds.NewMessageCount);
+            }
+        }
+    }
+}

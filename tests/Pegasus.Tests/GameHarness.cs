@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Pegasus.FirstTimeUserExperience.Debug;
+using Pegasus.Location;
+using Pegasus.Model;
+using Pegasus.Navigation;
+using Pegasus.UX;
+using Pegasus.UX.Popup;
+using QuareTor.Sdk.Core;
+using QuareTor.Sdk.UX.Popup;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Pegasus.Tests
+{
+    /// <summary>
+    /// Starts the game offline as example/ does (GameManager on a fresh engine stand-in) and
+    /// drives frames. Tests that use the engine share the "Engine" collection, because the engine
+    /// is static. All starts use one persistent folder per test run, because the game's content
+    /// service, like Unity's persistentDataPath, lasts for the process; a new harness wipes the
+    /// save in it (device token, PlayerPrefs, models) and keeps the content cache.
+    /// </summary>
+    public sealed class GameHarness : IDisposable
+    {
+        public const int MaxFrames = 10000;
+
+        public string Folder { get; }
+        public GameManager GameManager { get; private set; }
+
+        /// <summary>The model as the session first delivered it held a player (saved by an earlier start).</summary>
+        public bool LoadedSavedPlayer { get; private set; }
+
+        public PegasusModel Model
+        {
+            get { return GameManager.PegasusModel; }
+        }
+
+        public PopupManager Popups
+        {
+            get { return SingletonMonoBehaviour<PopupManager>.Instance; }
+        }
+
+        private static readonly string SharedFolder = Path.Combine(Path.GetTempPath(), "pegasus-tests-" + Environment.ProcessId);
+        private readonly bool _newPlayer;
+
+        /// <summary>A harness for a new player, or, given the folder of an earlier start, for its saved player.</summary>
+        public GameHarness(string folder = null)
+        {
+            Folder = folder ?? SharedFolder;
+            _newPlayer = folder == null;
+        }
+
+        /// <summary>Starts the game and runs frames until it has entered its first scene.</summary>
+        public GameHarness Start()
+        {
+            Engine.Reset();
+            if (_newPlayer)
+            {
+                WipeSave();
+            }
+            Application.persistentDataPath = Folder;
+            GameManager = new GameObject("GameManager").AddComponent<GameManager>();
+            bool modelSeen = false;
+            bool entered = RunUntil(() =>
+            {
+                if (!modelSeen && GameManager.PegasusModel != null)
+                {
+                    modelSeen = true;
+                    LoadedSavedPlayer = GameManager.PegasusModel.Player != null;
+                }
+                return HasEnteredFirstScene();
+            });
+            if (!entered)
+            {
+                throw new InvalidOperationException("The game did not enter its first scene; last scene: " + SceneManager.LastLoadedSceneName);
+            }
+            return this;
+        }
+
+        public bool HasEnteredFirstScene()
+        {
+            return SceneManager.LastLoadedSceneName == "RetirementScene" || Popups.IsOpen<StreetHUD>();
+        }
+
+        /// <summary>
+        /// Goes on from the first scene to the street as a debug build does when the tutorial is
+        /// skipped (FTUEDebugPopup's Skip: FTUE off, GoToFirstLocation), the character popup
+        /// confirmed with a name, the location scene hosted (HostLocationScene), then frames until
+        /// the StreetHUD is open.
+        /// </summary>
+        public GameHarness EnterStreet()
+        {
+            RunUntil(() => SceneManager.GetActiveScene().name == SceneManager.LastLoadedSceneName);
+            HostLocationScenes();
+            Popups.Open<FTUEDebugPopup>(PopupManager.OpenFlags.Additive, popup => popup.OnSkipClicked());
+            RunUntil(() => Popups.IsOpen<PlayerCharacterSelectionPopup>() || Popups.IsOpen<StreetHUD>());
+            Popups.Get<PlayerCharacterSelectionPopup>(popup =>
+            {
+                popup.SetName("Tester");
+                popup.OnConfirmClicked();
+            });
+            if (!RunUntil(() => Popups.IsOpen<StreetHUD>()))
+            {
+                throw new InvalidOperationException("The game did not enter the street; last scene: " + SceneManager.LastLoadedSceneName);
+            }
+            return this;
+        }
+
+        /// <summary>
+        /// From now on each location scene (Street_*) that loads is hosted by HostLocationScene, and
+        /// what it holds goes when it unloads; the spinner scene gets its TransitionController.
+        /// </summary>
+        public void HostLocationScenes()
+        {
+            Dictionary<int, GameObject[]> hosted = new Dictionary<int, GameObject[]>();
+            string spinnerScene = Path.GetFileNameWithoutExtension(Field<string>(GameManager.TransitionManager, "_spinnnerSceneName"));
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name.StartsWith("Street_"))
+                {
+                    hosted[scene.handle] = HostLocationScene();
+                }
+                else if (scene.name == spinnerScene && mode == LoadSceneMode.Additive)
+                {
+                    // The spinner scene, loaded once for the session, holds the travel transitions.
+                    new GameObject("TransitionController").AddComponent<TransitionController>();
+                }
+            };
+            SceneManager.sceneUnloaded += scene =>
+            {
+                if (hosted.Remove(scene.handle, out GameObject[] roots))
+                {
+                    Array.ForEach(roots, UnityEngine.Object.Destroy);
+                }
+            };
+        }
+
+        /// <summary>
+        /// Builds what a location scene holds, as its load would: the camera rig, the street's
+        /// navigation graph with one node a character spot, and the LocationController with its
+        /// CharacterNode spots.
+        /// </summary>
+        public GameObject[] HostLocationScene(int spots = 3)
+        {
+            GameObject camera = new GameObject("MainCamera");
+            camera.AddComponent<MainCamera>();
+
+            GameObject navigationObject = new GameObject("UnitNavigation");
+            navigationObject.SetActive(false);
+            UnitNavigation navigation = navigationObject.AddComponent<UnitNavigation>();
+            for (int i = 0; i < spots; i++)
+            {
+                navigation.Nodes.Add(new UnitNavigation.Node { Name = "Spot" + i, Position = new Vector3(i, 0, 0), Rotation = Quaternion.identity, Radius = 1 });
+            }
+            navigationObject.SetActive(true);
+
+            LocationController location = new GameObject("LocationController").AddComponent<LocationController>();
+            for (int i = 0; i < spots; i++)
+            {
+                GameObject spot = new GameObject("CharacterNode" + i);
+                spot.transform.SetParent(location.transform, false);
+                spot.AddComponent<UnitNavigator>();
+                spot.AddComponent<CharacterNode>().NavigationNodeName = "Spot" + i;
+            }
+            return new[] { camera, navigationObject, location.gameObject };
+        }
+
+        /// <summary>
+        /// Gives a component's Button fields the ButtonAnalytics its prefab holds there (the
+        /// stand-in fills a Button field with a plain Button), each on a child named after the field.
+        /// </summary>
+        public static T WithAnalyticsButtons<T>(T component) where T : Component
+        {
+            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.FieldType == typeof(Button) && !(field.GetValue(component) is ButtonAnalytics))
+                    {
+                        GameObject child = new GameObject(field.Name);
+                        child.transform.SetParent(component.transform, false);
+                        field.SetValue(component, child.AddComponent<ButtonAnalytics>());
+                    }
+                }
+            }
+            return component;
+        }
+
+        /// <summary>A serialized field of a component as its prefab or scene holds it.</summary>
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>Runs frames until done() or the frame limit; content and saves arrive from other threads on a later frame.</summary>
+        public bool RunUntil(Func<bool> done, int maxFrames = MaxFrames)
+        {
+            for (int frame = 0; frame < maxFrames; frame++)
+            {
+                if (done())
+                {
+                    return true;
+                }
+                Engine.Frame();
+                Thread.Sleep(1);
+            }
+            return done();
+        }
+
+        /// <summary>Quits as the app would (offline saves happen) and keeps the folder for another start.</summary>
+        public void Quit()
+        {
+            Engine.Quit();
+            Engine.Reset();
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            WipeSave();
+        }
+
+        private void WipeSave()
+        {
+            if (!Directory.Exists(Folder))
+            {
+                return;
+            }
+            foreach (string entry in Directory.GetFileSystemEntries(Folder))
+            {
+                if (Path.GetFileName(entry) == "ContentCache")
+                {
+                    continue;
+                }
+                if (Directory.Exists(entry))
+                {
+                    Directory.Delete(entry, true);
+                }
+                else
+                {
+                    File.Delete(entry);
+                }
+            }
+        }
+    }
+}

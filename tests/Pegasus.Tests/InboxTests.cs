@@ -1,0 +1,42 @@
+using System;
+using Pegasus.Guilds;
+using Pegasus.UX.Popup;
+using UnityEngine;
+using Xunit;
+
+namespace Pegasus.Tests
+{
+    /// <summary>
+    /// Inbox (J24): the start loads the player's inbox and records its id on the player; the chat
+    /// popup's inbox tab shows it, offline.
+    /// </summary>
+    [Collection("Engine")]
+    public class InboxTests
+    {
+        [Fact]
+        public void TheStartLoadsTheInboxAndTheChatPopupShowsIt()
+        {
+            using (GameHarness game = new GameHarness().Start())
+            {
+                InboxController inbox = game.GameManager.InboxController;
+                Assert.True(game.RunUntil(() => inbox.Inbox != null && game.Model.Player.InboxId != Guid.Empty));
+                Assert.Equal(0, inbox.GetInvitationsAmount());
+
+                GameObject hudObject = new GameObject("StreetHUD");
+                hudObject.SetActive(false);
+                hudObject.AddComponent<StreetHUD>().ButtonChatClick();
+
+                ChatPopup chat = null;
+                game.Popups.Get<ChatPopup>(popup => chat = popup);
+                Assert.NotNull(chat);
+                chat.OnInboxClick();
+                InboxPopup inboxTab = chat.GetComponentInChildren<InboxPopup>(true);
+                Assert.True(inboxTab.gameObject.activeInHierarchy);
+                Assert.Empty(inboxTab.GetComponentsInChildren<InboxListItem>(true));
+
+                inboxTab.OnClickClose();
+                Assert.False(game.Popups.IsOpen<ChatPopup>());
+            }
+        }
+    }
+}

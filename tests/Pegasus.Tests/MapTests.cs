@@ -1,0 +1,63 @@
+using System.Linq;
+using Pegasus.Map;
+using Pegasus.UX.Popup;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Pegasus.Tests
+{
+    /// <summary>
+    /// Map and travel (job 9): the HUD's map button opens MapPopup, which places the locations;
+    /// choosing one opens its MapInfoPopup, whose travel button moves the player there
+    /// (SetLocationCommand) and loads its scene with a new HUD.
+    /// </summary>
+    [Collection("Engine")]
+    public class MapTests
+    {
+        /// <summary>Opens the map as StreetHUD.ButtonGClick does, the popup as its prefab holds it.</summary>
+        internal static MapPopup OpenMap(GameHarness game)
+        {
+            MapPopup map = null;
+            game.Popups.Open<MapPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup =>
+            {
+                popup.gameObject.AddComponent<MapCamera>();
+                MapLocation marker = GameHarness.WithAnalyticsButtons(GameHarness.Field<GameObject>(popup, "_mapLocationPrefab").AddComponent<MapLocation>());
+                // The required-level text sits in its own label, which Init hides.
+                GameObject label = new GameObject("UnlockedAtLabel");
+                label.transform.SetParent(marker.transform, false);
+                GameHarness.Field<TextMeshProUGUI>(marker, "_unlockedAt").transform.SetParent(label.transform, false);
+                GameHarness.WithAnalyticsButtons(GameHarness.Field<GameObject>(popup, "_areaOfInterestPrefab").AddComponent<AreaOfInterest>());
+                game.GameManager.SetChatTicker(popup.ChatTickerPosition);
+                map = popup;
+            });
+            game.Popups.Close<StreetHUD>();
+            // The map reopens the HUD over itself once its models are in.
+            Assert.True(game.RunUntil(() => game.Popups.IsOpen<StreetHUD>(), 500));
+            return map;
+        }
+
+        [Fact]
+        public void MapTravelsToTheChosenLocation()
+        {
+            using (GameHarness game = new GameHarness().Start().EnterStreet())
+            {
+                game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
+                OpenMap(game);
+
+                MapLocation docks = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Docks");
+                GameHarness.Field<Button>(docks, "_button").onClick.Invoke();
+                MapInfoPopup info = null;
+                game.Popups.Get<MapInfoPopup>(popup => info = popup);
+                GameHarness.Field<Button>(info, "_travelButton").onClick.Invoke();
+
+                Assert.Equal("Location_Docks", game.Model.LocationModelDynamic.Ref.CurrentLocationId);
+                Assert.False(game.Popups.IsOpen<MapPopup>());
+                Assert.True(game.RunUntil(() => SceneManager.LastLoadedSceneName == "Street_Docks" && game.Popups.IsOpen<StreetHUD>(), 2000));
+            }
+        }
+    }
+}
