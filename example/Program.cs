@@ -3,12 +3,17 @@
 // until the game has entered its first scene (or a frame limit passes), then quits so that
 // offline saves happen.
 //
-//   dotnet run --project example [persistent-data-folder] [max-frames]
+//   dotnet run --project example [persistent-data-folder] [max-frames] [--online PORT]
+//
+// With --online the game runs against the server stand-in (stubs/GameServer) on 127.0.0.1:PORT
+// instead of offline; the Google Play sign-in prompt it shows on the way is declined, as a
+// player choosing "not now" would.
 //
 // The persistent data folder (device token, PlayerPrefs, saved models) defaults to example/run
 // under the working directory; a second run with the same folder loads the saved player.
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Pegasus;
 using Pegasus.UX.Popup;
@@ -24,6 +29,14 @@ namespace Example
     {
         public static int Main(string[] args)
         {
+            int online = Array.IndexOf(args, "--online");
+            if (online >= 0)
+            {
+                BuildConfiguration.Active.OfflineMode = false;
+                BuildConfiguration.Active.ServerEndpoint = "127.0.0.1";
+                BuildConfiguration.Active.ServerPort = uint.Parse(args[online + 1]);
+                args = args.Where((arg, i) => i != online && i != online + 1).ToArray();
+            }
             string persistentDataPath = args.Length > 0 ? args[0] : Path.Combine(Directory.GetCurrentDirectory(), "example", "run");
             int maxFrames = args.Length > 1 ? int.Parse(args[1]) : 10000;
 
@@ -34,13 +47,22 @@ namespace Example
             // The loading steps are logged by GameManager at Debug level.
             LogManager.GetLogger<GameManager>().SetLogLevel(LogLevel.Debug);
 
+            // The first scene's object: the GameManager, and beside it the LoggingManager that sends
+            // client analytics each frame.
             GameManager gameManager = new GameObject("GameManager").AddComponent<GameManager>();
+            gameManager.gameObject.AddComponent<LoggingManager>();
 
             bool? savedPlayer = null;
             bool entered = false;
             for (int frame = 0; frame < maxFrames && !entered; frame++)
             {
                 Engine.Frame();
+                GooglePlayPopup signIn = UnityEngine.Object.FindObjectOfType<GooglePlayPopup>();
+                if (signIn != null && SingletonMonoBehaviour<PopupManager>.Instance.IsOpen(signIn))
+                {
+                    Console.WriteLine("Declining the Google Play sign-in prompt.");
+                    signIn.OnDeclineSignIn();
+                }
                 if (savedPlayer == null && gameManager.PegasusModel != null)
                 {
                     // The session has just delivered the model: a player in it was saved by an

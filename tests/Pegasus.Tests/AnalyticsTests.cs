@@ -10,7 +10,7 @@ namespace Pegasus.Tests
     /// <summary>
     /// Analytics (job 30), offline: an event of ClientAnalyticsManager goes out as the pipeline's
     /// ClientAnalytics command to the offline transport (LoggingManager, which the first scene hosts
-    /// beside GameManager, sends them each frame), and an analytics command goes out as a model
+    /// beside GameManager and the harness adds as it does, sends them each frame), and an analytics command goes out as a model
     /// command; the model_event of its fields is the server's to send.
     /// </summary>
     [Collection("Engine")]
@@ -32,7 +32,6 @@ namespace Pegasus.Tests
                 Application.logMessageReceived += onLog;
                 try
                 {
-                    game.GameManager.gameObject.AddComponent<LoggingManager>();
                     game.RunUntil(() => false, 5);
                     clientAnalytics = 0;
                     ClientAnalyticsManager.Instance.CreateEvent("TestEvent").AddProperty("Answer", 42).Send();

@@ -32,9 +32,9 @@ namespace Pegasus.Tests
                 Assert.True(game.RunUntil(() => prefab != null, 100));
                 Assert.Equal("Character_0001_Prefab", prefab.name);
 
-                CharacterRosterIconHolder holder = null;
-                CharacterRosterIconHolder.Async(loaded => holder = loaded);
-                Assert.True(game.RunUntil(() => holder != null, 100));
+                CharacterRosterIconHolder holder = CharacterRosterIconHolder.Instance;
+                Assert.True(holder != null);
+                Assert.Equal("CharacterRosterIconHolder", holder.name);
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Pegasus.Combat;
 using Pegasus.FirstTimeUserExperience.Debug;
 using Pegasus.Location;
 using Pegasus.Model;
@@ -64,6 +65,7 @@ namespace Pegasus.Tests
             }
             Application.persistentDataPath = Folder;
             GameManager = new GameObject("GameManager").AddComponent<GameManager>();
+            GameManager.gameObject.AddComponent<LoggingManager>();
             bool modelSeen = false;
             bool entered = RunUntil(() =>
             {
@@ -167,6 +169,71 @@ namespace Pegasus.Tests
                 spot.AddComponent<CharacterNode>().NavigationNodeName = "Spot" + i;
             }
             return new[] { camera, navigationObject, location.gameObject };
+        }
+
+        /// <summary>
+        /// From now on, when the combat logic scene (Combat_Logic) loads on top of a battle scene,
+        /// HostCombatScene builds what the two hold; the next Single load takes it away.
+        /// </summary>
+        public void HostCombatScenes()
+        {
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name == "Combat_Logic")
+                {
+                    HostCombatScene();
+                }
+            };
+        }
+
+        /// <summary>
+        /// Builds what a battle scene and Combat_Logic hold: the camera rig, the arena's navigation
+        /// graph (for each team and wave a spawn node and five combat nodes, all joined) and the
+        /// CombatVisualization.
+        /// </summary>
+        public GameObject[] HostCombatScene()
+        {
+            GameObject camera = new GameObject("MainCamera");
+            camera.AddComponent<MainCamera>();
+
+            GameObject navigationObject = new GameObject("UnitNavigation");
+            navigationObject.SetActive(false);
+            UnitNavigation navigation = navigationObject.AddComponent<UnitNavigation>();
+            UnitNavigationTagNames tags = UnitNavigationTagNames.Instance;
+            for (int team = 0; team < 2; team++)
+            {
+                for (int wave = 0; wave < 6; wave++)
+                {
+                    int teamWave = tags.TagToMask("Team" + (team + 1)) | tags.TagToMask("Wave" + (wave + 1));
+                    for (int index = 0; index <= 5; index++)
+                    {
+                        navigation.Nodes.Add(new UnitNavigation.Node
+                        {
+                            Name = "Team" + team + "Wave" + wave + "Node" + index,
+                            Tags = teamWave | tags.TagToMask(index == 0 ? "Spawn" : "Combat"),
+                            CharacterIndex = index,
+                            Position = new Vector3(index * 2, 0, team == 0 ? -5 - wave : 5 + wave),
+                            Rotation = Quaternion.identity,
+                            Radius = 1
+                        });
+                    }
+                }
+            }
+            for (int i = 0; i < navigation.Nodes.Count; i++)
+            {
+                for (int j = 0; j < navigation.Nodes.Count; j++)
+                {
+                    if (i != j)
+                    {
+                        navigation.Nodes[i].Connections.Add(j);
+                    }
+                }
+            }
+            navigationObject.SetActive(true);
+
+            GameObject combat = new GameObject("CombatVisualization");
+            combat.AddComponent<CombatVisualization>();
+            return new[] { camera, navigationObject, combat };
         }
 
         /// <summary>

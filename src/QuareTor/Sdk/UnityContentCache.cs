@@ -121,6 +121,8 @@ namespace QuareTor.Sdk
             entry.Url = url;
             entry.LastUsed = DateTime.UtcNow.Ticks;
 
+            // The folder may have been removed with the persistent data since this cache was made.
+            Directory.CreateDirectory(_directory);
             File.WriteAllBytes(Path.Combine(_directory, entry.File), data);
 
             while (_entries.Count > _maxItems)
@@ -155,6 +157,7 @@ namespace QuareTor.Sdk
 
         private void SaveIndex()
         {
+            Directory.CreateDirectory(_directory);
             File.WriteAllText(Path.Combine(_directory, INDEX_FILE), JsonConvert.SerializeObject(_entries));
         }
 

@@ -1,7 +1,8 @@
 // Stand-in internals for what Unity's prefabs and scenes would supply (there are none): before Awake, every
 // serialized field left null gets what Unity would give it — "" for strings, empty data lists, new()
-// serializable classes and UnityEvents, and placeholder objects for references to Unity objects
-// (a child carrying the component, an inactive unparented prefab placeholder, a blank asset).
+// serializable classes and UnityEvents, the null members of serializable structs, and placeholder objects for
+// references to Unity objects (a child carrying the component, an inactive unparented prefab placeholder, a
+// blank asset); arrays and lists of Unity objects or serializable classes/structs get ArrayLength such elements.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -13,7 +14,7 @@ namespace UnityEngine
 {
   internal static class Hydrator
   {
-    /// <summary>Number of placeholders put in an array or list of Unity objects.</summary>
+    /// <summary>Number of elements put in an array or list of Unity objects or serializable data.</summary>
     internal const int ArrayLength = 8;
 
     private const int MaxDepth = 4;
@@ -66,6 +67,13 @@ namespace UnityEngine
     {
       foreach (FieldInfo field in SerializedFields.Fields(target.GetType()))
       {
+        if (SerializedFields.IsDataStruct(field.FieldType) && dataDepth < MaxDepth)
+        {
+          object boxed = field.GetValue(target);
+          Fill(boxed, owner, dataDepth + 1);
+          field.SetValue(target, boxed);
+          continue;
+        }
         if (field.FieldType.IsValueType || field.GetValue(target) != null)
         {
           continue;
@@ -105,10 +113,12 @@ namespace UnityEngine
       if (element != null)
       {
         bool objects = typeof(Object).IsAssignableFrom(element) && _chain.Count <= MaxDepth;
-        IList list = t.IsArray ? Array.CreateInstance(element, objects ? ArrayLength : 0) : (IList)Activator.CreateInstance(t);
-        for (int i = 0; objects && i < ArrayLength; i++)
+        bool data = (SerializedFields.IsDataClass(element) || SerializedFields.IsDataStruct(element)) && dataDepth < MaxDepth;
+        int length = objects || data ? ArrayLength : 0;
+        IList list = t.IsArray ? Array.CreateInstance(element, length) : (IList)Activator.CreateInstance(t);
+        for (int i = 0; i < length; i++)
         {
-          Object item = MakeObject(element, name + i, owner);
+          object item = objects ? MakeObject(element, name + i, owner) : MakeData(element, owner, dataDepth);
           if (t.IsArray)
           {
             list[i] = item;
@@ -126,11 +136,17 @@ namespace UnityEngine
       }
       if (SerializedFields.IsDataClass(t) && dataDepth < MaxDepth)
       {
-        object data = SerializedFields.New(t);
-        Fill(data, owner, dataDepth + 1);
-        return data;
+        return MakeData(t, owner, dataDepth);
       }
       return null;
+    }
+
+    /// <summary>A new serializable class or struct (boxed) with its own serialized fields filled.</summary>
+    private static object MakeData(Type t, GameObject owner, int dataDepth)
+    {
+      object data = SerializedFields.New(t);
+      Fill(data, owner, dataDepth + 1);
+      return data;
     }
 
     private static bool IsPrefabName(string name)

@@ -1,5 +1,7 @@
 // Stands in for Unity's UnityEngine.JsonUtility with Unity's field rules (public fields and [SerializeField]
-// private ones; properties and references to Unity objects are left out). Also fills assets from JSON.
+// private ones; properties are left out). Also fills assets from JSON. References to Unity objects are not
+// written; read, a JSON string in such a field (or in a list/array of them) names a Resources path, loaded
+// with Resources.Load(path, fieldType), as an asset file names the assets it refers to.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +18,6 @@ namespace UnityEngine
       protected override List<MemberInfo> GetSerializableMembers(Type objectType)
       {
         return SerializedFields.Fields(objectType)
-          .Where(f => !IsObjectReference(f.FieldType))
           .Cast<MemberInfo>()
           .ToList();
       }
@@ -26,6 +27,19 @@ namespace UnityEngine
         JsonProperty property = base.CreateProperty(member, memberSerialization);
         property.Readable = true;
         property.Writable = true;
+        Type type = ((FieldInfo)member).FieldType;
+        if (IsObjectReference(type))
+        {
+          property.ShouldSerialize = _ => false;
+          if (typeof(Object).IsAssignableFrom(type))
+          {
+            property.Converter = ResourcePathConverter.Instance;
+          }
+          else
+          {
+            property.ItemConverter = ResourcePathConverter.Instance;
+          }
+        }
         return property;
       }
 
@@ -33,6 +47,37 @@ namespace UnityEngine
       {
         Type element = t.IsArray ? t.GetElementType() : t.IsGenericType ? t.GetGenericArguments()[0] : t;
         return typeof(Object).IsAssignableFrom(t) || typeof(Object).IsAssignableFrom(element);
+      }
+    }
+
+    /// <summary>Reads a Resources path (a JSON string) as the asset it names; null stays null.</summary>
+    private sealed class ResourcePathConverter : JsonConverter
+    {
+      internal static readonly ResourcePathConverter Instance = new ResourcePathConverter();
+
+      public override bool CanWrite
+      {
+        get { return false; }
+      }
+
+      public override bool CanConvert(Type objectType)
+      {
+        return typeof(Object).IsAssignableFrom(objectType);
+      }
+
+      public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+      {
+        if (reader.TokenType == JsonToken.String)
+        {
+          return Resources.Load((string)reader.Value, objectType);
+        }
+        reader.Skip();
+        return null;
+      }
+
+      public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+      {
+        throw new NotSupportedException();
       }
     }
 

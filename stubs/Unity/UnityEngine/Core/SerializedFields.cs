@@ -104,6 +104,12 @@ namespace UnityEngine
       return (t.IsSerializable && !IsSystem(t)) || IsUnityEvent(t) || t.Name == "AnimationCurve";
     }
 
+    /// <summary>A struct of the game's Unity serializes by value: [Serializable], not an engine or System type.</summary>
+    internal static bool IsDataStruct(Type t)
+    {
+      return t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsSerializable && !IsEngineType(t) && !IsSystem(t);
+    }
+
     internal static bool IsUnityEvent(Type t)
     {
       for (Type current = t; current != null; current = current.BaseType)
