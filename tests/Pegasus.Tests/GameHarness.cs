@@ -144,7 +144,7 @@ namespace Pegasus.Tests
         /// <summary>
         /// Builds what a location scene holds, as its load would: the camera rig, the street's
         /// navigation graph with one node a character spot, and the LocationController with its
-        /// CharacterNode spots.
+        /// CharacterNode spots and its evidence spots.
         /// </summary>
         public GameObject[] HostLocationScene(int spots = 3)
         {
@@ -167,6 +167,7 @@ namespace Pegasus.Tests
                 spot.transform.SetParent(location.transform, false);
                 spot.AddComponent<UnitNavigator>();
                 spot.AddComponent<CharacterNode>().NavigationNodeName = "Spot" + i;
+                new GameObject("EvidenceSpot" + i).AddComponent<EvidenceSpot>().transform.SetParent(Field<Transform>(location, "EvidenceSpots"), false);
             }
             return new[] { camera, navigationObject, location.gameObject };
         }
@@ -188,13 +189,15 @@ namespace Pegasus.Tests
 
         /// <summary>
         /// Builds what a battle scene and Combat_Logic hold: the camera rig, the arena's navigation
-        /// graph (for each team and wave a spawn node and five combat nodes, all joined) and the
-        /// CombatVisualization.
+        /// graph (for each team and wave a spawn node and five combat nodes, all joined), the input
+        /// handler and the CombatVisualization.
         /// </summary>
         public GameObject[] HostCombatScene()
         {
             GameObject camera = new GameObject("MainCamera");
             camera.AddComponent<MainCamera>();
+            GameObject input = new GameObject("InputHandler");
+            input.AddComponent<InputHandler>();
 
             GameObject navigationObject = new GameObject("UnitNavigation");
             navigationObject.SetActive(false);
@@ -233,7 +236,7 @@ namespace Pegasus.Tests
 
             GameObject combat = new GameObject("CombatVisualization");
             combat.AddComponent<CombatVisualization>();
-            return new[] { camera, navigationObject, combat };
+            return new[] { camera, input, navigationObject, combat };
         }
 
         /// <summary>

@@ -6,14 +6,13 @@ using System.Linq;
 using System.Threading;
 using Brivatec.Sdk;
 using GameServer;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Pegasus.Guilds;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.Model.Discovery;
 using Pegasus.Model.Guilds;
 using Pegasus.Model.Missions;
+using Pegasus.UX;
 using Pegasus.UX.Popup;
 using QuareTor.Sdk.Core;
 using QuareTor.Sdk.UX.Popup;
@@ -37,75 +36,159 @@ namespace Pegasus.Tests
         [Fact]
         public void TwoPlayersShareAGuildTheLeaderboardAndAnUnderfireMission()
         {
-            string root = Path.Combine(Path.GetTempPath(), "pegasus-online-" + Guid.NewGuid().ToString("N"));
-            int port = Server.FindFreePort();
+            WithServer((server, root) =>
+            {
+                int port = server.Port;
+                // First player: logs in as a new player, creates a guild and an underfire mission.
+                GameManager first = StartOnline(Path.Combine(root, "first"), port);
+                Guid firstId = first.Pipeline.PublicId;
+                Assert.NotEqual(Guid.Empty, firstId);
+                Assert.NotNull(first.PegasusModel.Player);
 
-            using (var server = new Server(port, CreateContent(Path.Combine(root, "content"))))
+                first.GuildController.CreateNewGuild("Night Watch", "Online test", 1, 1, 1,
+                    GuildPurpose.Casual, GuildJoinType.RequestOnly, 0);
+                Assert.True(Run(() => first.GuildController.GuildState == GuildState.Normal),
+                    "the guild was not created, state " + first.GuildController.GuildState);
+                Guid guildId = first.GuildController.GuildId;
+                Assert.Equal(guildId, first.PegasusModel.Player.GuildId);
+                Assert.Contains(server.Discoverables<GuildDiscovery>(DiscoverySink.Shared), g => g.GuildId == guildId);
+
+                Assert.True(Run(() => first.LeaderboardController.Leaderboard != null), "no leaderboard for the first player");
+
+                Guid missionId = CreateUnderfireMission(first, server);
+
+                StopOnline();
+
+                // Second player: a new player that finds the guild and the mission.
+                GameManager second = StartOnline(Path.Combine(root, "second"), port);
+                Guid secondId = second.Pipeline.PublicId;
+                Assert.NotEqual(Guid.Empty, secondId);
+                Assert.NotEqual(firstId, secondId);
+
+                List<GuildDiscovery> found = null;
+                second.StartCoroutine(second.GuildController.CoDiscoverGuildsByName((results, done) =>
+                {
+                    if (done)
+                    {
+                        found = results;
+                    }
+                }, "Night Watch"));
+                Assert.True(Run(() => found != null), "the guild search did not finish");
+                GuildDiscovery guild = found.FirstOrDefault(g => g.GuildId == guildId);
+                Assert.NotNull(guild);
+
+                second.GuildController.JoinGuild(guild);
+                Assert.True(Run(() => second.PegasusModel.Player.GuildJoinRequests.ContainsKey(guildId)));
+                Assert.True(Run(() => server.SharedModels<GuildModel>().Any(g => g.PendingRequests.ContainsKey(secondId))),
+                    "the guild did not get the join request");
+
+                UnderfireMissionDiscovery[] missions = null;
+                second.Pipeline.Discover(DiscoverySink.Shared, "GetAll", new[] { "String_Ged_Bucket" },
+                    (UnderfireMissionDiscovery[] results) => missions = results);
+                Assert.True(Run(() => missions != null), "the underfire search did not finish");
+                Assert.Contains(missions, m => m.ModelId == missionId && m.CreatorPlayerId == firstId);
+
+                // The map's search loads the newest mission that calls for help.
+                second.SocialMissionsController.SearchUnderfireMissions();
+                Assert.True(Run(() => second.SocialMissionsController.HasUnderfireMission(missionId)),
+                    "the second player's search did not load the mission");
+
+                Assert.True(Run(() => second.LeaderboardController.Leaderboard != null), "no leaderboard for the second player");
+                second.UpdateTeamPowerToLeaderboard();
+                Assert.True(Run(() => second.LeaderboardController.Leaderboard.HasMember(secondId)));
+                Assert.True(second.LeaderboardController.Leaderboard.HasMember(firstId));
+                Assert.Contains(server.SharedModels<SharedLeaderboardModel>(), l => l.HasMember(firstId) && l.HasMember(secondId));
+
+                StopOnline();
+            });
+        }
+
+        /// <summary>
+        /// Job 5: a second device that signs in with the account of the first is offered the first
+        /// player's save, and restoring it reloads the game as the first player.
+        /// </summary>
+        [Fact]
+        public void ASecondDeviceSignedInWithTheSameAccountRestoresTheFirstPlayersSave()
+        {
+            WithServer((server, root) =>
+            {
+                GameManager first = StartOnline(Path.Combine(root, "first"), server.Port);
+                Guid firstId = first.Pipeline.PublicId;
+                Rename(first, "Sherlock");
+                Assert.True(Run(() => server.Discoverables<PlayerDataInfoDiscovery>(DiscoverySink.Player)
+                    .Any(i => i.PlayerId == firstId && i.PlayerName == "Sherlock")), "the first player's name was not saved");
+                StopOnline();
+
+                string offered = null;
+                GameManager second = StartOnline(Path.Combine(root, "second"), server.Port, saveFound =>
+                {
+                    offered = GameHarness.Field<SaveFoundPopup.Game>(saveFound, "_previousGame").PlayerName.text;
+                    saveFound.OnClickPrevious();
+                    saveFound.OnClickConfirm();
+                });
+
+                Assert.Contains("Sherlock", offered);
+                Assert.Equal(firstId, second.Pipeline.PublicId);
+                Assert.Equal("Sherlock", second.PegasusModel.Player.Name);
+                StopOnline();
+            });
+        }
+
+        /// <summary>
+        /// Job 26: the leaderboard popup opened from the street HUD lists a row per player, the
+        /// higher score first.
+        /// </summary>
+        [Fact]
+        public void TheLeaderboardOpenedFromTheHudListsBothPlayersInRankOrder()
+        {
+            WithServer((server, root) =>
+            {
+                GameManager first = StartOnline(Path.Combine(root, "first"), server.Port);
+                Guid firstId = first.Pipeline.PublicId;
+                string firstName = first.PegasusModel.Player.Name;
+                Assert.True(Run(() => first.LeaderboardController.Leaderboard != null && first.LeaderboardController.Leaderboard.HasMember(firstId)),
+                    "the first player did not join the leaderboard");
+                StopOnline();
+
+                // The second player posts its team's power, as the game does when its roster grows.
+                GameManager second = StartOnline(Path.Combine(root, "second"), server.Port);
+                Guid secondId = second.Pipeline.PublicId;
+                Rename(second, "Watson");
+                Assert.True(Run(() => second.LeaderboardController.Leaderboard != null), "no leaderboard for the second player");
+                second.UpdateTeamPowerToLeaderboard();
+                SharedLeaderboardModel leaderboard = second.LeaderboardController.Leaderboard;
+                Assert.True(Run(() => leaderboard.HasMember(secondId) && leaderboard.HasMember(firstId)));
+
+                // A new player starts in the retirement scene: the HUD is opened as the street opens it.
+                PopupManager popups = SingletonMonoBehaviour<PopupManager>.Instance;
+                popups.Open<StreetHUD>(PopupManager.OpenFlags.Additive, hud => second.SetChatTicker(hud.ChatTickerPosition));
+                popups.Get<StreetHUD>(hud => hud.LeaderboardClicked());
+                LeaderboardPopup popup = UnityEngine.Object.FindObjectOfType<LeaderboardPopup>();
+                Assert.True(popups.IsOpen(popup));
+                string[] rows = GameHarness.Field<Transform>(popup, "_container").GetComponentsInChildren<LeaderboardRowItem>()
+                    .Select(row => string.Join(" ", new[] { "_placement", "_name", "_score" }
+                        .Select(field => GameHarness.Field<TMPro.TextMeshProUGUI>(row, field).text)))
+                    .ToArray();
+                long power = leaderboard.Entries.Single(e => e.PlayerGUID == secondId).Score;
+                Assert.True(power > 0);
+                Assert.Equal(new[] { "1. Watson " + power, "2. " + firstName + " 0" }, rows);
+                StopOnline();
+            });
+        }
+
+        /// <summary>
+        /// Runs a test against a server stand-in on a free loopback port serving the shipped
+        /// content; each player's device folder goes under the given root.
+        /// </summary>
+        private static void WithServer(Action<Server, string> test)
+        {
+            string root = Path.Combine(Path.GetTempPath(), "pegasus-online-" + Guid.NewGuid().ToString("N"));
+            using (var server = new Server(Server.FindFreePort(), Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
             {
                 server.Start();
                 try
                 {
-                    // First player: logs in as a new player, creates a guild and an underfire mission.
-                    GameManager first = StartOnline(Path.Combine(root, "first"), port);
-                    Guid firstId = first.Pipeline.PublicId;
-                    Assert.NotEqual(Guid.Empty, firstId);
-                    Assert.NotNull(first.PegasusModel.Player);
-
-                    first.GuildController.CreateNewGuild("Night Watch", "Online test", 1, 1, 1,
-                        GuildPurpose.Casual, GuildJoinType.RequestOnly, 0);
-                    Assert.True(Run(() => first.GuildController.GuildState == GuildState.Normal),
-                        "the guild was not created, state " + first.GuildController.GuildState);
-                    Guid guildId = first.GuildController.GuildId;
-                    Assert.Equal(guildId, first.PegasusModel.Player.GuildId);
-                    Assert.Contains(server.Discoverables<GuildDiscovery>(DiscoverySink.Shared), g => g.GuildId == guildId);
-
-                    Assert.True(Run(() => first.LeaderboardController.Leaderboard != null), "no leaderboard for the first player");
-
-                    Guid missionId = CreateUnderfireMission(first, server);
-
-                    StopOnline();
-
-                    // Second player: a new player that finds the guild and the mission.
-                    GameManager second = StartOnline(Path.Combine(root, "second"), port);
-                    Guid secondId = second.Pipeline.PublicId;
-                    Assert.NotEqual(Guid.Empty, secondId);
-                    Assert.NotEqual(firstId, secondId);
-
-                    List<GuildDiscovery> found = null;
-                    second.StartCoroutine(second.GuildController.CoDiscoverGuildsByName((results, done) =>
-                    {
-                        if (done)
-                        {
-                            found = results;
-                        }
-                    }, "Night Watch"));
-                    Assert.True(Run(() => found != null), "the guild search did not finish");
-                    GuildDiscovery guild = found.FirstOrDefault(g => g.GuildId == guildId);
-                    Assert.NotNull(guild);
-
-                    second.GuildController.JoinGuild(guild);
-                    Assert.True(Run(() => second.PegasusModel.Player.GuildJoinRequests.ContainsKey(guildId)));
-                    Assert.True(Run(() => server.SharedModels<GuildModel>().Any(g => g.PendingRequests.ContainsKey(secondId))),
-                        "the guild did not get the join request");
-
-                    UnderfireMissionDiscovery[] missions = null;
-                    second.Pipeline.Discover(DiscoverySink.Shared, "GetAll", new[] { "String_Ged_Bucket" },
-                        (UnderfireMissionDiscovery[] results) => missions = results);
-                    Assert.True(Run(() => missions != null), "the underfire search did not finish");
-                    Assert.Contains(missions, m => m.ModelId == missionId && m.CreatorPlayerId == firstId);
-
-                    // The map's search loads the newest mission that calls for help.
-                    second.SocialMissionsController.SearchUnderfireMissions();
-                    Assert.True(Run(() => second.SocialMissionsController.HasUnderfireMission(missionId)),
-                        "the second player's search did not load the mission");
-
-                    Assert.True(Run(() => second.LeaderboardController.Leaderboard != null), "no leaderboard for the second player");
-                    second.UpdateTeamPowerToLeaderboard();
-                    Assert.True(Run(() => second.LeaderboardController.Leaderboard.HasMember(secondId)));
-                    Assert.True(second.LeaderboardController.Leaderboard.HasMember(firstId));
-                    Assert.Contains(server.SharedModels<SharedLeaderboardModel>(), l => l.HasMember(firstId) && l.HasMember(secondId));
-
-                    StopOnline();
+                    test(server, root);
                 }
                 finally
                 {
@@ -118,12 +201,20 @@ namespace Pegasus.Tests
             }
         }
 
+        /// <summary>Names the player as the name popups do: the model, then the saved player info.</summary>
+        private static void Rename(GameManager game, string name)
+        {
+            game.Pipeline.ExecuteCommand(new SetNameCommand(game.PegasusModel.Player, name));
+            game.PlayerInfoController.UpdatePlayerInfo(info => info.PlayerName = name, true);
+        }
+
         /// <summary>
         /// The start as example/ runs it, with the online settings pointed at the stand-in. The
         /// secondary authenticator's prompts are answered as a player would: sign in, and keep the
-        /// current game when the account already holds another.
+        /// current game when the account already holds another, unless chooseSave answers the save
+        /// found; after a restore the player reloads when the game says so.
         /// </summary>
-        private static GameManager StartOnline(string persistentDataPath, int port)
+        private static GameManager StartOnline(string persistentDataPath, int port, Action<SaveFoundPopup> chooseSave = null)
         {
             Engine.Reset();
             Application.persistentDataPath = persistentDataPath;
@@ -150,8 +241,21 @@ namespace Pegasus.Tests
                 if (!saveChosen && saveFound != null && SingletonMonoBehaviour<PopupManager>.Instance.IsOpen(saveFound))
                 {
                     saveChosen = true;
-                    saveFound.OnClickCurrent();
-                    saveFound.OnClickConfirm();
+                    if (chooseSave != null)
+                    {
+                        chooseSave(saveFound);
+                    }
+                    else
+                    {
+                        saveFound.OnClickCurrent();
+                        saveFound.OnClickConfirm();
+                    }
+                }
+
+                NotificationPopup restored = UnityEngine.Object.FindObjectOfType<NotificationPopup>();
+                if (gameManager.GameWillRestart && restored != null && SingletonMonoBehaviour<PopupManager>.Instance.IsOpen(restored))
+                {
+                    restored.OnButtonClicked();
                 }
 
                 return SceneManager.LastLoadedSceneName == "RetirementScene"
@@ -213,40 +317,6 @@ namespace Pegasus.Tests
             Assert.True(Run(() => server.Discoverables<UnderfireMissionDiscovery>(DiscoverySink.Shared)
                 .Any(d => d.ModelId == created.ModelId && d.StartTime > 0 && d.SupportCalled)), "the mission was not started with a call for help");
             return created.ModelId;
-        }
-
-        /// <summary>
-        /// The game's content with the underfire escalation switched on for a new player: every
-        /// collected timed mission escalates, escalations unlock at level 1 and rushing costs cash.
-        /// </summary>
-        private static string CreateContent(string folder)
-        {
-            string source = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(folder, Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-
-            PatchSheet(folder, "ConfigList", rows =>
-            {
-                rows[0]["EscalationChance"] = 100;
-                rows[0]["TimedMissionRushCostType"] = "Cash";
-            });
-            PatchSheet(folder, "PlayerXPList", rows =>
-            {
-                rows.First(r => (int)r["Level"] == 1)["FeatureUnlocked"] = "EscalationsUnderFire";
-            });
-            return folder;
-        }
-
-        private static void PatchSheet(string folder, string sheet, Action<JArray> patch)
-        {
-            string file = Path.Combine(folder, "BinaryGed", sheet);
-            JObject package = JObject.Parse(File.ReadAllText(file));
-            patch((JArray)package["$value"]);
-            File.WriteAllText(file, package.ToString(Formatting.None));
         }
 
         /// <summary>

@@ -33,9 +33,7 @@ namespace Pegasus.Model.Character
 
         public override ModelRef[] GetModelRefs()
         {
-            // Returns no model references even though Memory and MemoryInventory are used by
-            // Execute.
-            return new ModelRef[0];
+            return new ModelRef[] {Memory, MemoryInventory};
         }
     }
 }

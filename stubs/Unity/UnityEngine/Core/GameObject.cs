@@ -175,7 +175,8 @@ namespace UnityEngine
     public T[] GetComponentsInChildren<T>(bool includeInactive)
     {
       List<T> results = new List<T>();
-      Collect(this, includeInactive, results);
+      // A prefab asset is kept inactive here only so its behaviours do not run; as in Unity, it is searched as active.
+      Collect(this, includeInactive || IsAsset, results);
       return results.ToArray();
     }
 

@@ -1,0 +1,137 @@
+using System.Linq;
+using System.Reflection;
+using Brivatec.Sdk;
+using Pegasus.Location;
+using Pegasus.Map;
+using Pegasus.Model;
+using Pegasus.Model.Missions;
+using Pegasus.UX.Popup;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Pegasus.Tests
+{
+    /// <summary>
+    /// Evidence gathering (job 15): evidence recharges over time; the map places it on the open
+    /// locations (CheckEvidencePlacementsCommand), the location scene puts each of its evidences on
+    /// a spot, and a tap collects it (CollectEvidenceCommand), giving the reward pulled from
+    /// GB_Evidence when it was placed. Then the rules of placing and collecting, through the
+    /// commands on the session host with the shipped sheets.
+    /// </summary>
+    [Collection("Engine")]
+    public class EvidenceTests
+    {
+        private const long Minute = 60L * 1000L;
+
+        /// <summary>Moves the game's clock on, as time passing on the device does.</summary>
+        private static void Wait(GameHarness game, long millis)
+        {
+            FieldInfo delta = typeof(CommandPipeline).GetField("_utcDelta", BindingFlags.Instance | BindingFlags.NonPublic);
+            delta.SetValue(game.GameManager.Pipeline, (long)delta.GetValue(game.GameManager.Pipeline) - millis);
+        }
+
+        [Fact]
+        public void EvidencePlacedFromTheMapIsCollectedAtItsLocationWithItsReward()
+        {
+            using (GameHarness game = new GameHarness().Start().EnterStreet())
+            {
+                EvidenceModel evidences = game.Model.EvidenceModelDynamic.Ref;
+                CashierModel cashier = game.Model.Cashier;
+                Assert.Empty(evidences.Evidences);
+
+                // After an hour two evidences have recharged; the map places them, one on each open location.
+                Wait(game, 60 * Minute);
+                game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
+                MapTests.OpenMap(game);
+                Assert.Equal(new[] { "Location_Docks", "Location_Downtown" }, evidences.Evidences.Select(e => e.MapLocationId).OrderBy(id => id));
+                EvidenceItemModel docksEvidence = evidences.Evidences.Single(e => e.MapLocationId == "Location_Docks");
+                RewardEntry reward = cashier.GetRewardEntryById(docksEvidence.RewardEntryId);
+                Assert.False(reward.AvailableToPlayer);
+
+                MapLocation docks = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Docks");
+                GameHarness.Field<Button>(docks, "_button").onClick.Invoke();
+                game.Popups.Get<MapInfoPopup>(popup => GameHarness.Field<Button>(popup, "_travelButton").onClick.Invoke());
+                EvidenceItem item = null;
+                Assert.True(game.RunUntil(() => SceneManager.LastLoadedSceneName == "Street_Docks" && (item = Object.FindObjectOfType<EvidenceItem>()) != null, 2000));
+                Assert.NotNull(item.GetComponentInParent<EvidenceSpot>());
+
+                item.OnMouseUp();
+                Assert.True(game.RunUntil(() => item == null, 10));
+                Assert.Equal("Location_Downtown", evidences.Evidences.Single().MapLocationId);
+                Assert.True(reward.AvailableToPlayer);
+                Assert.Equal(new[] { (ItemType.Currency, "Cash", 20), (ItemType.Intel, "Intel", 25) },
+                    reward.RewardItems.Select(i => (i.RewardType, i.RewardId, i.RewardAmount)).OrderBy(i => i.RewardType));
+                Assert.Equal(1, cashier.GetCurrencyAmount(CurrencyType.Evidence, game.GameManager.Pipeline.Time));
+            }
+        }
+
+        // --- The rules ----------------------------------------------------------------------------
+
+        private static CheckEvidencePlacementsCommand CheckPlacements(ModelSession s)
+        {
+            return new CheckEvidencePlacementsCommand(s.Model.EvidenceModelDynamic.Ref, s.Model.Cashier, s.Model.CaseContainerDynamic.Ref);
+        }
+
+        private static string[] PlacedLocations(ModelSession s)
+        {
+            return s.Model.EvidenceModelDynamic.Ref.Evidences.Select(e => e.MapLocationId).OrderBy(id => id).ToArray();
+        }
+
+        [Fact]
+        public void PlacementWaitsForTwoEvidencesAndPutsAnEvenBatchAtMostOneOnEachOpenLocation()
+        {
+            ModelSession s = ModelSession.NewPlayer();
+
+            // One evidence owned: nothing is placed for a gap of one.
+            s.Time += 30 * Minute;
+            s.Run(CheckPlacements(s));
+            Assert.Empty(PlacedLocations(s));
+
+            // Three owned: two are placed, on the open locations only (the Harbor is locked, the
+            // daily dungeon takes none).
+            s.Time += 60 * Minute;
+            s.Run(CheckPlacements(s));
+            Assert.Equal(new[] { "Location_Docks", "Location_Downtown" }, PlacedLocations(s));
+
+            // Five owned: every open location already holds its one.
+            s.Time += 10 * 60 * Minute;
+            s.Run(CheckPlacements(s));
+            Assert.Equal(new[] { "Location_Docks", "Location_Downtown" }, PlacedLocations(s));
+        }
+
+        [Fact]
+        public void APlacedEvidenceKeepsAcrossASaveIsCollectedOnceAndItsLocationTakesANewOne()
+        {
+            ModelSession s = ModelSession.NewPlayer();
+            s.Time += 60 * Minute;
+            s.Run(CheckPlacements(s));
+            s = s.SaveAndReload();
+            EvidenceModel evidences = s.Model.EvidenceModelDynamic.Ref;
+            CashierModel cashier = s.Model.Cashier;
+            EvidenceItemModel docks = evidences.Evidences.Single(e => e.MapLocationId == "Location_Docks");
+            RewardEntry reward = cashier.GetRewardEntryById(docks.RewardEntryId);
+            Assert.False(reward.AvailableToPlayer);
+
+            s.Run(new CollectEvidenceCommand(evidences, docks, cashier, s.Model.LocationModelDynamic.Ref));
+            Assert.True(reward.AvailableToPlayer);
+            Assert.Equal(new[] { "Location_Downtown" }, PlacedLocations(s));
+            Assert.Equal(1, cashier.GetCurrencyAmount(CurrencyType.Evidence, s.Time));
+
+            // A second collect of the same evidence is refused: nothing paid, nothing given again.
+            long given = reward.RewardGivenTime;
+            s.Time += Minute;
+            s.Run(new CollectEvidenceCommand(evidences, docks, cashier, s.Model.LocationModelDynamic.Ref));
+            Assert.Equal(1, cashier.GetCurrencyAmount(CurrencyType.Evidence, s.Time));
+            Assert.Equal(given, reward.RewardGivenTime);
+
+            // Recharged to three with one placed: the freed Docks takes a new evidence.
+            s.Time += 60 * Minute;
+            s.Run(CheckPlacements(s));
+            Assert.Equal(new[] { "Location_Docks", "Location_Downtown" }, PlacedLocations(s));
+            Assert.NotEqual(docks.RewardEntryId, evidences.Evidences.Single(e => e.MapLocationId == "Location_Docks").RewardEntryId);
+        }
+    }
+}
