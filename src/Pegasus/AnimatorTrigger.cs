@@ -11,12 +11,13 @@ namespace Pegasus
 	public static class AnimatorTrigger
 	{
 		/// <summary>
-		/// Waits until the animator has entered the state.
+		/// Waits until the animator has entered the state. An animator without a controller never
+		/// changes state, so it does not wait.
 		/// </summary>
 		public static IEnumerator WaitForStartOfAnimation(Animator animator, string stateName, Action callback)
 		{
 			int stateHash = Animator.StringToHash(stateName);
-			while (animator.GetCurrentAnimatorStateInfo(0).shortNameHash != stateHash)
+			while (animator.runtimeAnimatorController != null && animator.GetCurrentAnimatorStateInfo(0).shortNameHash != stateHash)
 			{
 				yield return null;
 			}

@@ -1,4 +1,4 @@
-// Stands in for the BestHTTP library's ConnectionBase (empty: the stand-in keeps no connections of its own).
+// Stands in for the BestHTTP library's ConnectionBase (empty: only src/BestHTTP's declarations name it).
 namespace BestHTTP
 {
   public abstract class ConnectionBase

@@ -1,9 +1,7 @@
 // Stands in for the BestHTTP library's HTTPRequest: a GET over HttpClient, or a read of a local file
 // (file:// or a plain path); the callback runs once, on the engine stand-in's frame loop.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -12,7 +10,7 @@ namespace BestHTTP
   public class HTTPRequest
   {
     private readonly CancellationTokenSource _cts = new CancellationTokenSource();
-    private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
+    private readonly OnRequestFinishedDelegate _callback;
     private int _finished;
 
     public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback)
@@ -26,32 +24,10 @@ namespace BestHTTP
     public HTTPRequest(Uri uri, bool keepAlive, bool disableCache, OnRequestFinishedDelegate callback)
     {
       Uri = uri;
-      Callback = callback;
+      _callback = callback;
     }
 
     public Uri Uri { get; private set; }
-
-    public OnRequestFinishedDelegate Callback { get; set; }
-
-    /// <summary>
-    /// Null until finished, and when the request failed or was aborted.
-    /// </summary>
-    public HTTPResponse Response { get; private set; }
-
-    /// <summary>
-    /// What made the request fail, if anything did.
-    /// </summary>
-    public Exception Exception { get; private set; }
-
-    internal IDictionary<string, string> Headers
-    {
-      get { return _headers; }
-    }
-
-    public void SetHeader(string name, string value)
-    {
-      _headers[name] = value;
-    }
 
     public HTTPRequest Send()
     {
@@ -65,7 +41,7 @@ namespace BestHTTP
     public void Abort()
     {
       _cts.Cancel();
-      Finish(null, null);
+      Finish(null);
     }
 
     private async Task Run()
@@ -75,44 +51,34 @@ namespace BestHTTP
         if (Uri.IsFile)
         {
           string path = Uri.LocalPath;
-          Finish(File.Exists(path) ? new HTTPResponse(200, "OK", await File.ReadAllBytesAsync(path, _cts.Token)) : new HTTPResponse(404, "Not Found", new byte[0]), null);
+          Finish(File.Exists(path) ? new HTTPResponse(200, await File.ReadAllBytesAsync(path, _cts.Token)) : new HTTPResponse(404, new byte[0]));
           return;
         }
 
-        using (var message = new HttpRequestMessage(HttpMethod.Get, Uri))
+        using (var reply = await HTTPManager.Client.GetAsync(Uri, _cts.Token))
         {
-          foreach (var header in _headers)
-          {
-            message.Headers.TryAddWithoutValidation(header.Key, header.Value);
-          }
-
-          using (var reply = await HTTPManager.Client.SendAsync(message, _cts.Token))
-          {
-            byte[] data = await reply.Content.ReadAsByteArrayAsync(_cts.Token);
-            Finish(new HTTPResponse((int) reply.StatusCode, reply.ReasonPhrase, data), null);
-          }
+          byte[] data = await reply.Content.ReadAsByteArrayAsync(_cts.Token);
+          Finish(new HTTPResponse((int) reply.StatusCode, data));
         }
       }
-      catch (Exception ex)
+      catch (Exception)
       {
-        Finish(null, ex);
+        Finish(null);
       }
     }
 
-    private void Finish(HTTPResponse response, Exception ex)
+    private void Finish(HTTPResponse response)
     {
       if (Interlocked.Exchange(ref _finished, 1) != 0)
       {
         return;
       }
 
-      Response = response;
-      Exception = ex;
       UnityEngine.Engine.Post(() =>
       {
-        if (Callback != null)
+        if (_callback != null)
         {
-          Callback(this, response);
+          _callback(this, response);
         }
       });
     }

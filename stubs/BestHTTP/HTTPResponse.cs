@@ -5,24 +5,20 @@ namespace BestHTTP
 {
   public class HTTPResponse
   {
+    private readonly int _statusCode;
     private string _dataAsText;
 
-    internal HTTPResponse(int statusCode, string message, byte[] data)
+    internal HTTPResponse(int statusCode, byte[] data)
     {
-      StatusCode = statusCode;
-      Message = message;
+      _statusCode = statusCode;
       Data = data;
     }
-
-    public int StatusCode { get; private set; }
-
-    public string Message { get; private set; }
 
     public byte[] Data { get; private set; }
 
     public bool IsSuccess
     {
-      get { return StatusCode >= 200 && StatusCode < 300; }
+      get { return _statusCode >= 200 && _statusCode < 300; }
     }
 
     public string DataAsText

@@ -23,7 +23,7 @@ namespace Billing
         /// Asks the store to charge the player for one purchase of the product; true only when it
         /// was paid. Each paid answer is used up by the purchase that gets it.
         /// </summary>
-        public static bool Purchase(string productId, int price)
+        public static bool Purchase(string productId)
         {
             int count;
             if (!s_paidPurchases.TryGetValue(productId, out count) || count <= 0)

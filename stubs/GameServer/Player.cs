@@ -11,13 +11,11 @@ namespace GameServer
 {
   internal sealed class Player
   {
-    private readonly Hub _hub;
     private readonly ServerLog _log;
     private Dictionary<string, byte[]> _savedModels;
 
     public Player(Hub hub, Guid publicId)
     {
-      _hub = hub;
       PublicId = publicId;
       _log = new ServerLog("Player " + publicId);
       Context = new PlayerContext(hub, this, _log);

@@ -19,7 +19,6 @@ namespace GameServer
     private readonly HttpListener _listener = new HttpListener();
     private readonly Hub _hub;
     private readonly string _streamingAssetsPath;
-    private Task _accepting;
 
     /// <summary>
     /// Content is read from streamingAssetsPath (the game's StreamingAssets folder).
@@ -59,7 +58,7 @@ namespace GameServer
     public void Start()
     {
       _listener.Start();
-      _accepting = AcceptLoopAsync();
+      _ = AcceptLoopAsync();
       ServerLog.Info(string.Format("Listening on http://127.0.0.1:{0}/, content from {1}", Port, _streamingAssetsPath));
     }
 

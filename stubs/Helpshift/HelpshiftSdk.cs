@@ -1,6 +1,6 @@
-// Stands in for the Helpshift customer-support SDK (its Unity plug-in): the FAQ screens and the
-// support user id. There is no support service here, so a screen request is only logged and kept
-// in LastScreen.
+// Stands in for the Helpshift customer-support SDK (its Unity plug-in): install, login and the FAQ
+// screens. There is no support service here, so install and login do nothing and a screen request
+// is only logged.
 using UnityEngine;
 
 namespace Helpshift
@@ -8,15 +8,6 @@ namespace Helpshift
     public class HelpshiftSdk
     {
         private static HelpshiftSdk s_instance;
-
-        /// <summary>
-        /// Stand-in only: the last screen asked for ("FAQs" or "FAQ:&lt;id&gt;"), null before any.
-        /// </summary>
-        public string LastScreen { get; private set; }
-
-        public string UserId { get; private set; }
-
-        public bool Installed { get; private set; }
 
         public static HelpshiftSdk GetInstance()
         {
@@ -30,23 +21,19 @@ namespace Helpshift
 
         public void Install(string apiKey, string domainName, string appId)
         {
-            Installed = true;
         }
 
         public void Login(string userId)
         {
-            UserId = userId;
         }
 
         public void ShowFAQs()
         {
-            LastScreen = "FAQs";
             Debug.Log("Helpshift: FAQs");
         }
 
         public void ShowSingleFAQ(string faqId)
         {
-            LastScreen = "FAQ:" + faqId;
             Debug.Log("Helpshift: FAQ " + faqId);
         }
     }

@@ -32,8 +32,9 @@ namespace Pegasus.Tests
                 Application.logMessageReceived += onLog;
                 try
                 {
-                    game.RunUntil(() => false, 5);
-                    clientAnalytics = 0;
+                    // What the start sent goes out first.
+                    Assert.True(game.RunUntil(() => clientAnalytics > 0, 500));
+                    clientAnalytics = modelCommands = 0;
                     ClientAnalyticsManager.Instance.CreateEvent("TestEvent").AddProperty("Answer", 42).Send();
                     Assert.True(game.RunUntil(() => clientAnalytics > 0, 500));
 

@@ -32,9 +32,7 @@ namespace Pegasus.Tests
                 Assert.True(game.RunUntil(() => prefab != null, 100));
                 Assert.Equal("Character_0001_Prefab", prefab.name);
 
-                CharacterRosterIconHolder holder = CharacterRosterIconHolder.Instance;
-                Assert.True(holder != null);
-                Assert.Equal("CharacterRosterIconHolder", holder.name);
+                Assert.True(CharacterRosterIconHolder.Instance != null);
             }
         }
     }

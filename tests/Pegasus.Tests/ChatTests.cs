@@ -3,13 +3,12 @@ using Pegasus.Guilds;
 using Pegasus.Model.Guilds;
 using Pegasus.UX.Popup;
 using TMPro;
-using UnityEngine;
 using Xunit;
 
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Guild chat (J23): a message written in the chat popup comes back through the guild's chat
+    /// Guild chat (job 24): a message written in the chat popup comes back through the guild's chat
     /// broker and is shown, offline.
     /// </summary>
     [Collection("Engine")]
@@ -24,13 +23,9 @@ namespace Pegasus.Tests
                 guilds.CreateNewGuild("Night Owls", "Detectives", 0, 0, 0, GuildPurpose.Casual, GuildJoinType.Open, 0);
                 Assert.True(game.RunUntil(() => guilds.GuildState == GuildState.Normal));
 
-                GameObject hudObject = new GameObject("StreetHUD");
-                hudObject.SetActive(false);
-                hudObject.AddComponent<StreetHUD>().ButtonChatClick();
+                GameHarness.InactiveHud().ButtonChatClick();
 
-                ChatPopup chat = null;
-                game.Popups.Get<ChatPopup>(popup => chat = popup);
-                Assert.NotNull(chat);
+                ChatPopup chat = game.WaitFor<ChatPopup>();
                 chat.GetComponentsInChildren<TMP_InputField>(true).Single(field => field.name == "_messageInput").text = "hello guild";
                 chat.OnSendClick();
 

@@ -1,14 +1,13 @@
 using System.Linq;
 using Pegasus.Combat;
-using Pegasus.Location;
 using Pegasus.Core;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.Model.Combat;
 using Pegasus.UX.CharacterRoster;
 using Pegasus.UX.Popup;
-using QuareTor.Sdk.UX.Popup;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -38,14 +37,17 @@ namespace Pegasus.Tests
         }
 
         [Fact]
-        public void CombatPlaysTheTappedSkillThenAutoplaysToTheEnd()
+        public void CombatPlaysTheTappedSkillAndTheForfeitEndsItInDefeat()
         {
             using (GameHarness game = new GameHarness().Start().EnterStreet())
             {
+                long gas = game.Model.Cashier.GetCurrencyAmount(CurrencyType.Gas, game.GameManager.Pipeline.Time);
                 StartSoloCombat(game);
                 CombatVisualization combat = null;
                 Assert.True(game.RunUntil(() => (combat = CombatVisualization.Instance) != null && combat.CurrentAttacker != null, 2000));
                 CombatModel model = game.Model.Combat;
+                // Once the units stand ready, CombatReadyCommand has paid the mission's energy.
+                Assert.True(game.Model.Cashier.GetCurrencyAmount(CurrencyType.Gas, game.GameManager.Pipeline.Time) < gas);
                 int played = model.TurnActions.Count;
 
                 // Two taps on a selectable enemy's overlay pick it and confirm it: the skill is used on it.
@@ -60,86 +62,71 @@ namespace Pegasus.Tests
                 Assert.Equal(1, model.Units[used.TargetIndex].Team);
                 Assert.True(model.Units[used.TargetIndex].Stats[StatName.Health].FinalValue < model.Units[used.TargetIndex].Stats[StatName.MaxHealth].FinalValue);
 
-                // Autoplay plays the rest to the end, and the mission end popup opens.
-                game.Popups.Get<CombatHUD>(hud => hud.OnAutoplayClicked());
-                Assert.True(game.RunUntil(() => game.Popups.IsOpen<MissionEndPopup>(), 5000));
-                Assert.Contains(model.TurnActions, a => a.Type == CombatModel.ActionType.Victory || a.Type == CombatModel.ActionType.Defeat);
+                // Pause, forfeit, confirm: the combat ends in defeat and the mission end popup opens.
+                game.Popups.Get<CombatHUD>(hud => hud.OnPauseClicked());
+                game.Popups.Get<CombatSettingsPopup>(settings => settings.ButtonForfeitClicked());
+                game.Popups.Get<ConfirmationPopup>(confirmation => confirmation.OnButtonPositiveClick());
+                Assert.Equal(CombatModel.ActionType.Defeat, model.TurnActions.Last().Type);
+                Assert.True(game.RunUntil(() => game.Popups.IsOpen<MissionEndPopup>(), 2000));
                 Assert.False(game.Popups.IsOpen<CombatHUD>());
             }
         }
 
+        [Fact]
+        public void AutoplayWinsAndTheMissionEndPopupGrantsTheReward()
+        {
+            using (GameHarness game = new GameHarness().Start().EnterStreet())
+            {
+                StartSoloCombat(game);
+                CombatModel model = game.Model.Combat;
+                long cash = game.Model.Cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time);
+                int playerXp = game.Model.Player.CurrentLevelXP;
+                int playerLevel = game.Model.Player.Level;
+
+                // At the first turn of the player, autoplay takes over and plays to the end.
+                Assert.True(game.RunUntil(() => CombatVisualization.Instance.CurrentAttacker != null, 2000));
+                game.Popups.Get<CombatHUD>(hud => hud.OnAutoplayClicked());
+                MissionEndPopup end = game.WaitFor<MissionEndPopup>(5000);
+                Assert.Equal(CombatModel.ActionType.Victory, model.TurnActions.Last().Type);
+                RewardEntry reward = GameHarness.Field<RewardEntry>(end, "_reward");
+                Assert.False(reward.IsConsumed);
+
+                // Once the victory screen shows, Continue: the combat ends, the reward is consumed,
+                // and the game goes back to the street.
+                Assert.True(game.RunUntil(() => GameHarness.Field<GameObject>(end, "_victoryRoot").activeSelf, 100));
+                GameHarness.Field<Button>(end, "_victoryButton").onClick.Invoke();
+                Assert.True(game.RunUntil(() => game.Popups.IsOpen<StreetHUD>(), 2000));
+                Assert.Null(game.Model.Combat);
+                Assert.True(reward.IsConsumed);
+                Assert.Equal(cash + reward.RewardItems.Where(i => i.RewardType == ItemType.Currency && i.RewardId == "Cash").Sum(i => i.RewardAmount),
+                    game.Model.Cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time));
+                Assert.Contains(reward.RewardItems, i => i.RewardType == ItemType.PlayerXp);
+                Assert.True(game.Model.Player.Level > playerLevel || game.Model.Player.CurrentLevelXP > playerXp);
+            }
+        }
+
         /// <summary>
-        /// From the street to a begun solo clue combat: team selection opened for a giver, one
-        /// more character tapped into the saved team, Start, then frames until the combat model
-        /// exists and the popup has closed. Returns the team's character refs, sorted.
+        /// From the street to a begun solo clue combat: team selection opened for the first giver,
+        /// the rest of the roster tapped into the saved team, Start, then frames until the combat
+        /// model exists and the popup has closed. Returns the team's character refs, sorted.
         /// </summary>
         private static long[] StartSoloCombat(GameHarness game)
         {
             game.HostCombatScenes();
-            TeamSelectionPopup3D popup = OpenTeamSelection(game);
+            game.TapSoloClueGiver();
+            game.WaitFor<LocationCharacterPopup>().OnButtonContinueClick();
+            TeamSelectionPopup3D popup = game.WaitFor<TeamSelectionPopup3D>();
             CharacterRosterItem[] roster = null;
             Assert.True(game.RunUntil(() => (roster = popup.GetComponentsInChildren<CharacterRosterItem>(true).Where(i => i.Character != null).ToArray()).Length > 1, 200));
-            CharacterRosterItem item = roster.First(i => !i.IsSelected);
-            item.OnClicked();
-            Assert.True(item.IsSelected);
+            foreach (CharacterRosterItem item in roster.Where(i => !i.IsSelected))
+            {
+                item.OnClicked();
+                Assert.True(item.IsSelected);
+            }
             long[] team = roster.Where(i => i.IsSelected).Select(i => i.Character.RefId).OrderBy(id => id).ToArray();
             popup.StartMission();
             Assert.True(game.RunUntil(() => game.Model.Combat != null && !game.Popups.IsOpen<TeamSelectionPopup3D>(), 500));
-
-            // The skill button prefab of the combat HUD holds the button on a child.
-            Assert.True(game.RunUntil(() => game.Popups.IsOpen<CombatHUD>(), 100));
-            game.Popups.Get<CombatHUD>(hud =>
-            {
-                GameObject skillButton = new GameObject("SkillButton");
-                skillButton.transform.SetParent(GameHarness.Field<GameObject>(GameHarness.Field<CombatUISkillButtons>(hud, "_buttons"), "_skillButtonPrefab").transform, false);
-                skillButton.AddComponent<CombatUISkillButton>();
-            });
             return team;
-        }
-
-        /// <summary>
-        /// Taps the street's first solo clue giver and goes on to team selection as its
-        /// LocationCharacterPopup's Continue does, the popup given the children its prefab holds
-        /// (PrefabChildren).
-        /// </summary>
-        private static TeamSelectionPopup3D OpenTeamSelection(GameHarness game)
-        {
-            CharacterNode giver = null;
-            Assert.True(game.RunUntil(() => (giver = Object.FindObjectsOfType<CharacterNode>().FirstOrDefault(node => node.SoloClue != null)) != null, 200));
-            giver.OnPointerDown();
-            giver.OnMouseUp();
-            Assert.True(game.RunUntil(() => game.Popups.IsOpen<LocationCharacterPopup>(), 200));
-            game.Popups.Close<LocationCharacterPopup>();
-            TeamSelectionPopup3D teamSelection = null;
-            game.Popups.Open<TeamSelectionPopup3D>(PopupManager.OpenFlags.Additive, popup =>
-            {
-                teamSelection = PrefabChildren(popup);
-                popup.Init(giver.SoloClue);
-            });
-            return teamSelection;
-        }
-
-        /// <summary>
-        /// The children the team selection prefab holds below what it names (the stand-in's
-        /// placeholders have none): five stars in each podium's star row, and the roster icon in
-        /// the icon holder.
-        /// </summary>
-        private static TeamSelectionPopup3D PrefabChildren(TeamSelectionPopup3D popup)
-        {
-            foreach (TeamSelectionPopup3D.Podium podium in GameHarness.Field<TeamSelectionPopup3D.Podium[]>(popup, "_podiums"))
-            {
-                foreach (GameObject row in podium.Stars)
-                {
-                    for (int i = 0; i < 5; i++)
-                    {
-                        new GameObject("Star" + i).transform.SetParent(row.transform, false);
-                    }
-                }
-            }
-            GameObject icon = new GameObject("CharacterRosterItem");
-            icon.transform.SetParent(GameHarness.Field<GameObject>(popup, "_characterIconPrefabHolder").transform, false);
-            icon.AddComponent<CharacterRosterItem>();
-            return popup;
         }
     }
 }

@@ -7,7 +7,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Debug tools (J33): the game-data validation popup (opened by nothing in the game, so the
+    /// Debug tools (job 33): the game-data validation popup (opened by nothing in the game, so the
     /// test opens it) lists the rows of a sheet when its button is pressed.
     /// </summary>
     [Collection("Engine")]

@@ -1,6 +1,5 @@
+using System;
 using System.Linq;
-using System.Reflection;
-using Brivatec.Sdk;
 using Pegasus.Location;
 using Pegasus.Map;
 using Pegasus.Model;
@@ -24,14 +23,7 @@ namespace Pegasus.Tests
     [Collection("Engine")]
     public class EvidenceTests
     {
-        private const long Minute = 60L * 1000L;
-
-        /// <summary>Moves the game's clock on, as time passing on the device does.</summary>
-        private static void Wait(GameHarness game, long millis)
-        {
-            FieldInfo delta = typeof(CommandPipeline).GetField("_utcDelta", BindingFlags.Instance | BindingFlags.NonPublic);
-            delta.SetValue(game.GameManager.Pipeline, (long)delta.GetValue(game.GameManager.Pipeline) - millis);
-        }
+        private const long Minute = ModelSession.Minute;
 
         [Fact]
         public void EvidencePlacedFromTheMapIsCollectedAtItsLocationWithItsReward()
@@ -43,7 +35,7 @@ namespace Pegasus.Tests
                 Assert.Empty(evidences.Evidences);
 
                 // After an hour two evidences have recharged; the map places them, one on each open location.
-                Wait(game, 60 * Minute);
+                game.AdvanceClock(TimeSpan.FromHours(1));
                 game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
                 MapTests.OpenMap(game);
                 Assert.Equal(new[] { "Location_Docks", "Location_Downtown" }, evidences.Evidences.Select(e => e.MapLocationId).OrderBy(id => id));

@@ -33,12 +33,7 @@ namespace Pegasus.Tests
                 game.GameManager.Pipeline.ExecuteCommand(new SetNameCommand(game.Model.Player, "Sam"));
                 game.HostLocationScenes();
                 game.GameManager.GoToFirstLocation();
-                FTUEPopup popup = null;
-                Assert.True(game.RunUntil(() =>
-                {
-                    game.Popups.Get<FTUEPopup>(open => popup = open);
-                    return popup != null;
-                }));
+                FTUEPopup popup = game.WaitFor<FTUEPopup>(GameHarness.MaxFrames);
                 Assert.True(game.Popups.IsOpen<StreetHUD>());
                 Assert.Equal("Welcome to the city. Tap the map to travel.", GameHarness.Field<TextMeshProUGUI>(popup, "_text").text);
 

@@ -32,8 +32,7 @@ namespace Pegasus.Tests
                 Assert.True(game.Popups.IsOpen<GachaSelectionPopup>());
 
                 GameHarness.Field<ButtonAnalytics>(tile, "_button").onClick.Invoke();
-                GachaRevealPopup reveal = null;
-                game.Popups.Get<GachaRevealPopup>(popup => reveal = popup);
+                GachaRevealPopup reveal = game.WaitFor<GachaRevealPopup>();
                 Assert.True(game.RunUntil(() => reveal.IsRevealActive, 100));
                 ShopItemModel item = model.ShopModelDynamic.Ref.GetItemById("Gacha_Recruit");
                 RewardEntry pull = model.Cashier.GetRewardEntryById(item.RewardEntryIds.Single());

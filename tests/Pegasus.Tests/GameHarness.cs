@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Pegasus.Combat;
@@ -23,7 +24,8 @@ namespace Pegasus.Tests
     /// drives frames. Tests that use the engine share the "Engine" collection, because the engine
     /// is static. All starts use one persistent folder per test run, because the game's content
     /// service, like Unity's persistentDataPath, lasts for the process; a new harness wipes the
-    /// save in it (device token, PlayerPrefs, models) and keeps the content cache.
+    /// save in it (device token, PlayerPrefs, models) and keeps the content cache. Online, each
+    /// player starts on its own device folder against the server stand-in.
     /// </summary>
     public sealed class GameHarness : IDisposable
     {
@@ -47,12 +49,29 @@ namespace Pegasus.Tests
 
         private static readonly string SharedFolder = Path.Combine(Path.GetTempPath(), "pegasus-tests-" + Environment.ProcessId);
         private readonly bool _newPlayer;
+        private readonly int _serverPort;
+        private readonly Action<SaveFoundPopup> _chooseSave;
+        private bool _signedIn;
+        private bool _saveChosen;
 
         /// <summary>A harness for a new player, or, given the folder of an earlier start, for its saved player.</summary>
         public GameHarness(string folder = null)
         {
             Folder = folder ?? SharedFolder;
             _newPlayer = folder == null;
+        }
+
+        /// <summary>
+        /// A harness that starts online (BuildConfiguration.OfflineMode off) against the server
+        /// stand-in on the given loopback port, on the device folder given. Its prompts are answered
+        /// as a player would: sign in, and keep the current game when the account already holds
+        /// another, unless chooseSave answers the save found; after a restore the player reloads
+        /// when the game says so.
+        /// </summary>
+        public GameHarness(string folder, int serverPort, Action<SaveFoundPopup> chooseSave = null) : this(folder)
+        {
+            _serverPort = serverPort;
+            _chooseSave = chooseSave;
         }
 
         /// <summary>Starts the game and runs frames until it has entered its first scene.</summary>
@@ -64,6 +83,12 @@ namespace Pegasus.Tests
                 WipeSave();
             }
             Application.persistentDataPath = Folder;
+            if (_serverPort != 0)
+            {
+                BuildConfiguration.Active.OfflineMode = false;
+                BuildConfiguration.Active.ServerEndpoint = "127.0.0.1";
+                BuildConfiguration.Active.ServerPort = (uint)_serverPort;
+            }
             GameManager = new GameObject("GameManager").AddComponent<GameManager>();
             GameManager.gameObject.AddComponent<LoggingManager>();
             bool modelSeen = false;
@@ -74,13 +99,53 @@ namespace Pegasus.Tests
                     modelSeen = true;
                     LoadedSavedPlayer = GameManager.PegasusModel.Player != null;
                 }
+                if (_serverPort != 0)
+                {
+                    AnswerOnlinePrompts();
+                }
                 return HasEnteredFirstScene();
             });
             if (!entered)
             {
-                throw new InvalidOperationException("The game did not enter its first scene; last scene: " + SceneManager.LastLoadedSceneName);
+                throw new InvalidOperationException("The game did not enter its first scene; last scene: " + SceneManager.LastLoadedSceneName
+                    + ", loading state: " + GameManager.GetLoadingState());
             }
             return this;
+        }
+
+        /// <summary>
+        /// The secondary authenticator's prompts of an online start. The account stand-in signs
+        /// every device in as the same account, so from the second player on the server offers its save.
+        /// </summary>
+        private void AnswerOnlinePrompts()
+        {
+            GooglePlayPopup prompt = UnityEngine.Object.FindObjectOfType<GooglePlayPopup>();
+            if (!_signedIn && prompt != null && Popups.IsOpen(prompt))
+            {
+                _signedIn = true;
+                prompt.OnConfirmSignIn();
+            }
+
+            SaveFoundPopup saveFound = UnityEngine.Object.FindObjectOfType<SaveFoundPopup>();
+            if (!_saveChosen && saveFound != null && Popups.IsOpen(saveFound))
+            {
+                _saveChosen = true;
+                if (_chooseSave != null)
+                {
+                    _chooseSave(saveFound);
+                }
+                else
+                {
+                    saveFound.OnClickCurrent();
+                    saveFound.OnClickConfirm();
+                }
+            }
+
+            NotificationPopup restored = UnityEngine.Object.FindObjectOfType<NotificationPopup>();
+            if (GameManager.GameWillRestart && restored != null && Popups.IsOpen(restored))
+            {
+                restored.OnButtonClicked();
+            }
         }
 
         public bool HasEnteredFirstScene()
@@ -102,7 +167,7 @@ namespace Pegasus.Tests
             RunUntil(() => Popups.IsOpen<PlayerCharacterSelectionPopup>() || Popups.IsOpen<StreetHUD>());
             Popups.Get<PlayerCharacterSelectionPopup>(popup =>
             {
-                popup.SetName("Tester");
+                Field<TMPro.TMP_InputField>(popup, "_nameInput").text = "Tester";
                 popup.OnConfirmClicked();
             });
             if (!RunUntil(() => Popups.IsOpen<StreetHUD>()))
@@ -110,6 +175,52 @@ namespace Pegasus.Tests
                 throw new InvalidOperationException("The game did not enter the street; last scene: " + SceneManager.LastLoadedSceneName);
             }
             return this;
+        }
+
+        /// <summary>Runs frames until a popup of the type is open and returns it.</summary>
+        public T WaitFor<T>(int maxFrames = 200) where T : PopupBase
+        {
+            T found = null;
+            if (!RunUntil(() => { Popups.Get<T>(popup => found = popup); return found != null; }, maxFrames))
+            {
+                throw new InvalidOperationException(typeof(T).Name + " did not open");
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// Taps the street's first solo clue giver as a player does (pointer down, then up) and runs
+        /// frames until its LocationCharacterPopup is open; returns the giver.
+        /// </summary>
+        public CharacterNode TapSoloClueGiver()
+        {
+            CharacterNode giver = null;
+            if (!RunUntil(() => (giver = UnityEngine.Object.FindObjectsOfType<CharacterNode>().FirstOrDefault(node => node.SoloClue != null)) != null, 200))
+            {
+                throw new InvalidOperationException("The street has no solo clue giver");
+            }
+            giver.OnPointerDown();
+            giver.OnMouseUp();
+            WaitFor<LocationCharacterPopup>();
+            return giver;
+        }
+
+        /// <summary>
+        /// A StreetHUD on an inactive object, as the hub's prefab holds it before the street opens
+        /// it: its buttons' handlers run without the street.
+        /// </summary>
+        public static StreetHUD InactiveHud()
+        {
+            GameObject hudObject = new GameObject("StreetHUD");
+            hudObject.SetActive(false);
+            return hudObject.AddComponent<StreetHUD>();
+        }
+
+        /// <summary>Moves the game's clock on, as time passing on the device does.</summary>
+        public void AdvanceClock(TimeSpan time)
+        {
+            FieldInfo delta = typeof(Brivatec.Sdk.CommandPipeline).GetField("_utcDelta", BindingFlags.Instance | BindingFlags.NonPublic);
+            delta.SetValue(GameManager.Pipeline, (long)delta.GetValue(GameManager.Pipeline) - (long)time.TotalMilliseconds);
         }
 
         /// <summary>

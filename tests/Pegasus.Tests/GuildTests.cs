@@ -1,13 +1,12 @@
 using Pegasus.Guilds;
 using Pegasus.UX.Popup;
 using TMPro;
-using UnityEngine;
 using Xunit;
 
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Guilds (J22): from the HUD's guild button to a guild the player founded, offline.
+    /// Guilds (job 23): from the HUD's guild button to a guild the player founded, offline.
     /// </summary>
     [Collection("Engine")]
     public class GuildTests
@@ -20,18 +19,12 @@ namespace Pegasus.Tests
                 // The guild popups read the inbox, which loads a few frames after the start.
                 Assert.True(game.RunUntil(() => game.GameManager.InboxController.Inbox != null));
 
-                GameObject hudObject = new GameObject("StreetHUD");
-                hudObject.SetActive(false);
-                hudObject.AddComponent<StreetHUD>().ButtonGuildsClick();
+                GameHarness.InactiveHud().ButtonGuildsClick();
 
-                GuildBrowsingPopup browsing = null;
-                game.Popups.Get<GuildBrowsingPopup>(popup => browsing = popup);
-                Assert.NotNull(browsing);
+                GuildBrowsingPopup browsing = game.WaitFor<GuildBrowsingPopup>();
                 browsing.OnCreateClick();
 
-                GuildCreationPopup creation = null;
-                game.Popups.Get<GuildCreationPopup>(popup => creation = popup);
-                Assert.NotNull(creation);
+                GuildCreationPopup creation = game.WaitFor<GuildCreationPopup>();
                 foreach (TMP_InputField field in creation.GetComponentsInChildren<TMP_InputField>(true))
                 {
                     field.text = field.name == "_name" ? "Night Owls" : "Detectives";

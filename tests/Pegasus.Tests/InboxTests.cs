@@ -1,13 +1,12 @@
 using System;
 using Pegasus.Guilds;
 using Pegasus.UX.Popup;
-using UnityEngine;
 using Xunit;
 
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Inbox (J24): the start loads the player's inbox and records its id on the player; the chat
+    /// Inbox (job 25): the start loads the player's inbox and records its id on the player; the chat
     /// popup's inbox tab shows it, offline.
     /// </summary>
     [Collection("Engine")]
@@ -22,13 +21,9 @@ namespace Pegasus.Tests
                 Assert.True(game.RunUntil(() => inbox.Inbox != null && game.Model.Player.InboxId != Guid.Empty));
                 Assert.Equal(0, inbox.GetInvitationsAmount());
 
-                GameObject hudObject = new GameObject("StreetHUD");
-                hudObject.SetActive(false);
-                hudObject.AddComponent<StreetHUD>().ButtonChatClick();
+                GameHarness.InactiveHud().ButtonChatClick();
 
-                ChatPopup chat = null;
-                game.Popups.Get<ChatPopup>(popup => chat = popup);
-                Assert.NotNull(chat);
+                ChatPopup chat = game.WaitFor<ChatPopup>();
                 chat.OnInboxClick();
                 InboxPopup inboxTab = chat.GetComponentInChildren<InboxPopup>(true);
                 Assert.True(inboxTab.gameObject.activeInHierarchy);

@@ -50,8 +50,7 @@ namespace Pegasus.Tests
 
                 MapLocation docks = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Docks");
                 GameHarness.Field<Button>(docks, "_button").onClick.Invoke();
-                MapInfoPopup info = null;
-                game.Popups.Get<MapInfoPopup>(popup => info = popup);
+                MapInfoPopup info = game.WaitFor<MapInfoPopup>();
                 GameHarness.Field<Button>(info, "_travelButton").onClick.Invoke();
 
                 Assert.Equal("Location_Docks", game.Model.LocationModelDynamic.Ref.CurrentLocationId);

@@ -1,6 +1,8 @@
 using System.Linq;
-using Pegasus.Location;
 using Pegasus.Map;
+using Pegasus.Model;
+using Pegasus.Model.Character;
+using Pegasus.Model.Combat;
 using Pegasus.Model.Missions;
 using Pegasus.UX.Popup;
 using QuareTor.Sdk.UX.Popup;
@@ -14,44 +16,63 @@ namespace Pegasus.Tests
     /// <summary>
     /// The mission jobs from the street up to the team selection that begins their combat, opened
     /// and given the chosen mission (TeamSelectionPopup3D, combat's part, takes it from there):
-    /// solo clues (13), daily dungeons (16), timed missions (17); and case files (14) up to their
-    /// action.
+    /// daily dungeons (16), timed missions (17); the solo clues' challenge streak (13) after a
+    /// defeat; and case files (14) up to their action.
     /// </summary>
     [Collection("Engine")]
     public class MissionTests
     {
-        private static T WaitFor<T>(GameHarness game, int frames = 200) where T : PopupBase
-        {
-            T found = null;
-            Assert.True(game.RunUntil(() => { game.Popups.Get<T>(popup => found = popup); return found != null; }, frames), typeof(T).Name + " did not open");
-            return found;
-        }
-
-        private static StreetHUD Hud(GameHarness game)
-        {
-            return WaitFor<StreetHUD>(game);
-        }
-
         private static TeamSelectionPopup3D TeamFor<T>(GameHarness game, string field, T mission)
         {
-            TeamSelectionPopup3D team = WaitFor<TeamSelectionPopup3D>(game);
+            TeamSelectionPopup3D team = game.WaitFor<TeamSelectionPopup3D>();
             Assert.Same(mission, GameHarness.Field<T>(team, field));
             return team;
         }
 
         [Fact]
-        public void SoloClueGiverLeadsToItsTeamSelection()
+        public void AStreakBrokenByADefeatIsContinuedForDiamondsOrCancelledForANewMission()
         {
             using (GameHarness game = new GameHarness().Start().EnterStreet())
             {
-                CharacterNode giver = null;
-                Assert.True(game.RunUntil(() => (giver = Object.FindObjectsOfType<CharacterNode>().FirstOrDefault(node => node.SoloClue != null)) != null, 200));
-                giver.OnPointerDown();
-                giver.OnMouseUp();
-                WaitFor<LocationCharacterPopup>(game).OnButtonContinueClick();
-                Assert.False(game.Popups.IsOpen<LocationCharacterPopup>());
-                TeamFor(game, "_soloClueMission", giver.SoloClue);
+                PegasusModel model = game.Model;
+                SoloClueMissionSet set = model.SoloClueModelDynamic.Ref.GetMissionSetByLocationId(model.LocationModelDynamic.Ref.CurrentLocationId, game.GameManager.Pipeline.Time, model.Cashier);
+                int diamonds = model.Cashier.GetCurrencyAmount(CurrencyType.Diamonds);
+
+                // After a defeat the HUD's streak button opens the chain popup; continuing pays
+                // ConfigList's price and counts the lost mission as solved.
+                LoseSoloClue(game, set);
+                game.WaitFor<StreetHUD>().ButtonBClick();
+                game.WaitFor<MissionChainPopup>().OnContinueStreakClicked();
+                Assert.True(set.LastMissionResultSolved);
+                Assert.Equal(diamonds - 10, model.Cashier.GetCurrencyAmount(CurrencyType.Diamonds));
+                Assert.False(game.Popups.IsOpen<MissionChainPopup>());
+
+                // After another defeat, closing the popup gives the streak up: a new mission
+                // replaces the lost one, for nothing.
+                SoloClueMission lost = set.NextMission;
+                LoseSoloClue(game, set);
+                game.WaitFor<StreetHUD>().ButtonBClick();
+                game.WaitFor<MissionChainPopup>().OnCloseClicked();
+                Assert.True(set.LastMissionResultSolved);
+                Assert.Equal(0, set.WinStreak);
+                Assert.NotSame(lost, set.NextMission);
+                Assert.Equal(diamonds - 10, model.Cashier.GetCurrencyAmount(CurrencyType.Diamonds));
             }
+        }
+
+        /// <summary>
+        /// A solo clue combat on the set's next mission, begun and forfeited by the commands team
+        /// selection and the combat's settings send, then ended as the mission end popup does.
+        /// </summary>
+        private static void LoseSoloClue(GameHarness game, SoloClueMissionSet set)
+        {
+            PegasusModel model = game.Model;
+            CharacterInventoryModel inventory = model.CharacterInventoryDynamic.Ref;
+            game.GameManager.Pipeline.ExecuteCommand(new BeginCombatCommand(model, inventory.Inventory.Select(c => c.RefId).ToList(), set.NextMission,
+                inventory, model.SoloClueModelDynamic.Ref, model.Cashier, "Battle", null, 0, 0));
+            game.GameManager.Pipeline.ExecuteCommand(new ForfeitCombatCommand(model));
+            game.GameManager.Pipeline.ExecuteCommand(new EndCombatCommand(model));
+            Assert.False(set.LastMissionResultSolved);
         }
 
         [Fact]
@@ -72,7 +93,7 @@ namespace Pegasus.Tests
                     popup.gameObject.AddComponent<Animator>();
                     popup.gameObject.AddComponent<CaseFileSelectionPanel>();
                 });
-                CaseProgressionPopup cases = WaitFor<CaseProgressionPopup>(game);
+                CaseProgressionPopup cases = game.WaitFor<CaseProgressionPopup>();
                 cases.OnActionButtonClicked();
                 Assert.False(game.Popups.IsOpen<CaseProgressionPopup>());
                 Assert.True(game.Popups.IsOpen<MapPopup>());
@@ -89,7 +110,7 @@ namespace Pegasus.Tests
                 MapTests.OpenMap(game);
                 MapLocation training = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_DailyTraining");
                 GameHarness.Field<Button>(training, "_button").onClick.Invoke();
-                DailyDungeonListPopup list = WaitFor<DailyDungeonListPopup>(game);
+                DailyDungeonListPopup list = game.WaitFor<DailyDungeonListPopup>();
                 DailyDungeonItem item = null;
                 Assert.True(game.RunUntil(() => (item = list.GetComponentsInChildren<DailyDungeonItem>(true).FirstOrDefault()) != null, 200));
                 GameHarness.Field<Button>(item, "_selectButton").onClick.Invoke();
@@ -110,15 +131,15 @@ namespace Pegasus.Tests
                 AreaOfInterest area = null;
                 Assert.True(game.RunUntil(() => (area = Object.FindObjectsOfType<AreaOfInterest>().FirstOrDefault()) != null, 500));
                 GameHarness.Field<Button>(area, "_button").onClick.Invoke();
-                MapInfoPopup info = WaitFor<MapInfoPopup>(game);
+                MapInfoPopup info = game.WaitFor<MapInfoPopup>();
                 TimedMissionProgress progress = GameHarness.Field<TimedMissionProgress>(info, "_timedMissionProgress");
                 Assert.Contains(progress, game.Model.TimedMissionsDynamic.Ref.CurrentMissions);
                 info.OnTimedMissionButtonClick();
                 TeamFor(game, "_timedMissionProgress", progress);
 
                 // The HUD's timed mission list shows the same missions.
-                Hud(game).ButtonDClick();
-                TimedMissionListPopup list = WaitFor<TimedMissionListPopup>(game);
+                game.WaitFor<StreetHUD>().ButtonDClick();
+                TimedMissionListPopup list = game.WaitFor<TimedMissionListPopup>();
                 Assert.True(game.RunUntil(() => list.GetComponentsInChildren<TimedMissionItem>(true).Length == game.Model.TimedMissionsDynamic.Ref.CurrentMissions.Count, 200));
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Billing;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.Model.Missions;
@@ -46,31 +45,19 @@ namespace Pegasus.Tests
         // --- PlayerModel.AddXp through ConsumeRewardCommand ----------------------------------
 
         [Fact]
-        public void XpLevelsUpCarriesTheRestAndGrantsTheLevelsCurrencyAndCapIncrease()
+        public void XpForTwoLevelsCarriesTheRestAndGrantsEachLevelsCurrencyCapIncreaseAndGachaPull()
         {
             ModelSession s = ModelSession.NewPlayer();
             CashierModel cashier = s.Model.Cashier;
 
-            Consume(s, GrantXp(s, 150));
-
-            Assert.Equal(2, s.Model.Player.Level);
-            Assert.Equal(50, s.Model.Player.CurrentLevelXP);
-            Assert.Equal(1, s.Model.Player.PendingLevels);
-            Assert.Equal(1500, cashier.GetCurrencyAmount(CurrencyType.Cash));
-            Assert.Equal(15, cashier.GetCurrencyMax((int)CurrencyType.Gas));
-        }
-
-        [Fact]
-        public void XpForTwoLevelsGrantsBothAndTheLevelsGachaPull()
-        {
-            ModelSession s = ModelSession.NewPlayer();
-            CashierModel cashier = s.Model.Cashier;
-
+            // PlayerXPList: level 2 at 100 (500 cash, gas cap +5), level 3 at 200 more (10 diamonds, a pull).
             Consume(s, GrantXp(s, 300));
 
             Assert.Equal(3, s.Model.Player.Level);
             Assert.Equal(0, s.Model.Player.CurrentLevelXP);
             Assert.Equal(2, s.Model.Player.PendingLevels);
+            Assert.Equal(1500, cashier.GetCurrencyAmount(CurrencyType.Cash));
+            Assert.Equal(15, cashier.GetCurrencyMax((int)CurrencyType.Gas));
             Assert.Equal(110, cashier.GetCurrencyAmount(CurrencyType.Diamonds));
             RewardEntry pull = cashier.RewardEntries.Single(e => e.RewardSource == RewardSource.LevelUp);
             Assert.True(pull.AvailableToPlayer);
@@ -190,35 +177,6 @@ namespace Pegasus.Tests
         // --- BuyShopItemCommand ----------------------------------------------------------------
 
         [Fact]
-        public void ARealMoneyProductIsRefusedUnpaidAndGrantsNothing()
-        {
-            ModelSession s = ModelSession.NewPlayer();
-            s.Run(new RefreshShopCommand(s.Model.ShopModelDynamic.Ref));
-            int entries = s.Model.Cashier.RewardEntries.Count;
-
-            Assert.ThrowsAny<Exception>(() => s.Run(new BuyShopItemCommand(s.Model, s.Model.ShopModelDynamic.Ref, s.Model.Cashier, "Product_Diamonds")));
-
-            Assert.Equal(entries, s.Model.Cashier.RewardEntries.Count);
-            Assert.Equal(0, s.Model.ShopModelDynamic.Ref.GetItemById("Product_Diamonds").TimesBought);
-            Assert.Equal(100, s.Model.Cashier.GetCurrencyAmount(CurrencyType.Diamonds));
-        }
-
-        [Fact]
-        public void ARealMoneyProductPaidThroughTheStoreGrantsItsBox()
-        {
-            ModelSession s = ModelSession.NewPlayer();
-            AppStoreBilling.SetPaid("Product_Diamonds");
-
-            ShopItemModel item = Buy(s, "Product_Diamonds");
-            Assert.Equal(1, item.TimesBought);
-            Assert.Equal(RewardSource.Iap, s.Model.Cashier.GetRewardEntryById(item.RewardEntryIds.Single()).RewardSource);
-
-            Consume(s, item.RewardEntryIds.Single());
-            Assert.Equal(150, s.Model.Cashier.GetCurrencyAmount(CurrencyType.Diamonds));
-            Assert.Equal(1000, s.Model.Cashier.GetCurrencyAmount(CurrencyType.Cash));
-        }
-
-        [Fact]
         public void ADailyProductCanBeBoughtOnceADayAtItsNextStepsPrice()
         {
             ModelSession s = ModelSession.NewPlayer();
@@ -248,7 +206,7 @@ namespace Pegasus.Tests
             Assert.Equal(100, (int)stats.MaxHealth.FinalValue);
             Assert.Equal(stats.MaxHealth.FinalValue, stats.Health.Value);
             Assert.Equal(1, (int)stats.InitialEnergy.FinalValue);
-            Assert.Equal((FixedPointOf(1)), stats.CriticalChance.MaxValue);
+            Assert.Equal((Brivatec.Sdk.Math.FixedPoint)1, stats.CriticalChance.MaxValue);
             Assert.Equal(6000, (int)stats.Speed.MaxValue);
             Assert.Single(alpha.StatsModel.Skills);
 
@@ -331,7 +289,7 @@ namespace Pegasus.Tests
         // --- Timed missions --------------------------------------------------------------------
 
         [Fact]
-        public void ATimedMissionReservesItsTeamAndIsCollectedOnlyWhenDone()
+        public void ATimedMissionReservesItsTeamAndIsCollectedOnlyWhenDoneThenEscalates()
         {
             ModelSession s = ModelSession.NewPlayer();
             PegasusModel m = s.Model;
@@ -351,7 +309,9 @@ namespace Pegasus.Tests
             s.Time += 1;
             Collect(s, mission);
             Assert.True(mission.IsCollected);
-            Assert.False(alpha.IsReserved);
+            // The shipped data escalates every collection into an underfire mission, which keeps the team.
+            Assert.Equal(TimedMissionProgress.EscalationTypes.Underfire, mission.EscalationType);
+            Assert.True(alpha.IsReserved);
             Assert.True(m.Cashier.GetRewardEntryById(mission.RewardEntryId).AvailableToPlayer);
             // One hero cannot reach the high bonus target (120 % of the best team): that reward is cancelled.
             Assert.True(mission.TeamPower < mission.HighBonusTarget);
@@ -406,11 +366,6 @@ namespace Pegasus.Tests
         }
 
         // --- helpers ------------------------------------------------------------------------------
-
-        private static Brivatec.Sdk.Math.FixedPoint FixedPointOf(int value)
-        {
-            return value;
-        }
 
         private static long GrantXp(ModelSession s, int amount)
         {

@@ -22,12 +22,10 @@ namespace Pegasus.Tests
 
                 game.HostLocationScenes();
                 game.GameManager.GoToFirstLocation();
-                PlayerCharacterSelectionPopup selection = null;
-                game.Popups.Get<PlayerCharacterSelectionPopup>(popup => selection = popup);
-                Assert.NotNull(selection);
+                PlayerCharacterSelectionPopup selection = game.WaitFor<PlayerCharacterSelectionPopup>();
                 Assert.False(game.Popups.IsOpen<StreetHUD>());
 
-                selection.SetName("  Sam Spade ");
+                GameHarness.Field<TMPro.TMP_InputField>(selection, "_nameInput").text = "  Sam Spade ";
                 selection.OnConfirmClicked();
 
                 Assert.Equal("Sam Spade", player.Name);
@@ -37,8 +35,7 @@ namespace Pegasus.Tests
                 Assert.True(game.RunUntil(() => game.Popups.IsOpen<StreetHUD>()));
 
                 game.Popups.Open<EnterNamePopup>(PopupManager.OpenFlags.Additive);
-                EnterNamePopup enterName = null;
-                game.Popups.Get<EnterNamePopup>(popup => enterName = popup);
+                EnterNamePopup enterName = game.WaitFor<EnterNamePopup>();
                 GameHarness.Field<Text>(enterName, "_inputText").text = "Marlowe";
                 enterName.OkClicked();
 

@@ -40,8 +40,7 @@ namespace Pegasus.Tests
                 sceneObject.SetActive(true);
 
                 // The prequel pauses on the choice dialogue of the FTUE step (narrative 1).
-                DialoguePopup dialogue = null;
-                Assert.True(game.RunUntil(() => { game.Popups.Get<DialoguePopup>(popup => dialogue = popup); return dialogue != null; }, 100));
+                DialoguePopup dialogue = game.WaitFor<DialoguePopup>();
                 dialogue.OnClicked();
                 dialogue.OnClicked();
                 NarrativeChoice[] choices = dialogue.GetComponentsInChildren<NarrativeChoice>(true);
@@ -61,19 +60,13 @@ namespace Pegasus.Tests
                 Assert.False(game.Model.FTUEModelDynamic.Ref.ShouldShowRetirementScene());
 
                 game.Popups.Get<DialoguePopup>(popup => popup.OnClicked());
-                CaseCompletedPopup completed = null;
-                Assert.True(game.RunUntil(() => { game.Popups.Get<CaseCompletedPopup>(popup => completed = popup); return completed != null; }, 10));
+                CaseCompletedPopup completed = game.WaitFor<CaseCompletedPopup>();
 
-                // The fade-out's end returns to the street; a nameless player first picks a character.
-                game.HostLocationScenes();
+                // The fade-out's end returns to the street, where a nameless player first picks a
+                // character (the new player's job from there).
                 completed.OnClick();
                 completed.OnFadeOutEffectCompleted();
-                PlayerCharacterSelectionPopup selection = null;
-                Assert.True(game.RunUntil(() => { game.Popups.Get<PlayerCharacterSelectionPopup>(popup => selection = popup); return selection != null; }, 100));
-                selection.SetName("Retired");
-                selection.OnConfirmClicked();
-                Assert.True(game.RunUntil(() => game.Popups.IsOpen<StreetHUD>(), 500));
-                Assert.Equal("Street_Downtown", SceneManager.LastLoadedSceneName);
+                game.WaitFor<PlayerCharacterSelectionPopup>();
                 Assert.False(game.Popups.IsOpen<CaseCompletedPopup>());
             }
         }

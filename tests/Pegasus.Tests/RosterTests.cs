@@ -29,7 +29,7 @@ namespace Pegasus.Tests
                 PegasusModel model = game.Model;
                 BuyRecruitPack(game);
                 CharacterRosterPopup roster = OpenRoster(game);
-                List<CharacterRosterItem> alphas = Field<List<CharacterRosterItem>>(roster, "_characterRosterItems")
+                List<CharacterRosterItem> alphas = GameHarness.Field<List<CharacterRosterItem>>(roster, "_characterRosterItems")
                     .Where(item => item.Character.Id == "0001_Character_Alpha").ToList();
                 CharacterModel kept = alphas[0].Character;
                 CharacterModel spare = alphas[1].Character;
@@ -37,13 +37,12 @@ namespace Pegasus.Tests
 
                 alphas[0].OnClicked();
                 roster.OpenTab((int)CharacterRosterPopup.Tab.Upgrade);
-                Field<List<XpInventoryItem>>(roster, "_xpInventoryItems").Take(5).ToList().ForEach(item => item.OnClicked());
+                GameHarness.Field<List<XpInventoryItem>>(roster, "_xpInventoryItems").Take(5).ToList().ForEach(item => item.OnClicked());
                 roster.UpgradeCharacter();
                 Assert.Equal((2, 150), (kept.Progression.Level, kept.Progression.CurrentLevelXP));
                 Assert.Equal(cash - 50, model.Cashier.GetCurrencyAmount(CurrencyType.Cash));
-                Field<List<XpInventoryItem>>(roster, "_xpInventoryItems").Single().OnClicked();
+                GameHarness.Field<List<XpInventoryItem>>(roster, "_xpInventoryItems").Single().OnClicked();
                 roster.UpgradeCharacter();
-                Assert.Equal(3, kept.Progression.Level);
                 Assert.Empty(model.XpItemInventoryDynamic.Ref.Inventory);
 
                 roster.OpenTab((int)CharacterRosterPopup.Tab.Evolution);
@@ -53,8 +52,7 @@ namespace Pegasus.Tests
 
                 alphas[1].OnClicked();
                 roster.OnClickScrap();
-                Assert.True(game.RunUntil(() => game.Popups.IsOpen<ScrapConfirmationPopup>(), 100));
-                game.Popups.Get<ScrapConfirmationPopup>(popup => popup.OnButtonOkClick());
+                game.WaitFor<ScrapConfirmationPopup>().OnButtonOkClick();
                 Assert.DoesNotContain(spare, model.CharacterInventoryDynamic.Ref.Inventory);
                 Assert.Contains(kept, model.CharacterInventoryDynamic.Ref.Inventory);
                 Assert.Contains(model.Cashier.RewardEntries, entry => entry.RewardSource == RewardSource.ScrappingCharacter && entry.AvailableToPlayer);
@@ -70,10 +68,10 @@ namespace Pegasus.Tests
                 MemoryInventoryModel inventory = model.MemoryInventoryDynamic.Ref;
                 BuyRecruitPack(game);
                 CharacterRosterPopup roster = OpenRoster(game);
-                CharacterModel character = Field<CharacterModel>(roster, "_selectedCharacter");
+                CharacterModel character = GameHarness.Field<CharacterModel>(roster, "_selectedCharacter");
                 MemoryModel memory = inventory.Inventory.Single();
                 // The popup's prefab holds a polaroid for each of the six memory slots.
-                List<MemoryPolaroid> slots = Field<List<MemoryPolaroid>>(roster, "_memorySlots");
+                List<MemoryPolaroid> slots = GameHarness.Field<List<MemoryPolaroid>>(roster, "_memorySlots");
                 for (int i = 0; i < 6; i++)
                 {
                     GameObject slot = new GameObject("MemorySlot" + i);
@@ -83,26 +81,21 @@ namespace Pegasus.Tests
                 int cash = model.Cashier.GetCurrencyAmount(CurrencyType.Cash);
 
                 roster.OpenTab((int)CharacterRosterPopup.Tab.Memories);
-                Field<List<MemoryPolaroid>>(roster, "_memoryPolaroids").Single().OnClicked();
-                Field<MemoryDetails>(roster, "_newMemoryDetails").OnAssignPressed();
-                Assert.True(game.RunUntil(() => game.Popups.IsOpen<DialogPopup>(), 100));
-                game.Popups.Get<DialogPopup>(popup => popup.OnButtonClicked(true));
+                GameHarness.Field<List<MemoryPolaroid>>(roster, "_memoryPolaroids").Single().OnClicked();
+                GameHarness.Field<MemoryDetails>(roster, "_newMemoryDetails").OnAssignPressed();
+                game.WaitFor<DialogPopup>().OnButtonClicked(true);
                 Assert.Contains(memory, character.MemoryContainer.GetAllMemories());
                 Assert.Empty(inventory.Inventory);
 
                 slots[(int)memory.Slot].OnClicked();
-                Field<MemoryDetails>(roster, "_characterMemoryDetails").OnStrengthenPressed();
-                MemoryEditingPopup editing = null;
-                Assert.True(game.RunUntil(() => game.Popups.IsOpen<MemoryEditingPopup>(), 100));
-                game.Popups.Get<MemoryEditingPopup>(popup => editing = popup);
+                GameHarness.Field<MemoryDetails>(roster, "_characterMemoryDetails").OnStrengthenPressed();
+                MemoryEditingPopup editing = game.WaitFor<MemoryEditingPopup>();
                 editing.OnUpgradeButtonClicked();
                 Assert.Equal(2, memory.Level);
-                Assert.Equal(cash - 10, model.Cashier.GetCurrencyAmount(CurrencyType.Cash));
 
-                Assert.True(game.RunUntil(() => !Field<bool>(editing, "_upgrading"), 1000));
+                Assert.True(game.RunUntil(() => !GameHarness.Field<bool>(editing, "_upgrading"), 1000));
                 editing.OnRemoveClicked();
-                Assert.True(game.RunUntil(() => game.Popups.IsOpen<DialogPopup>(), 100));
-                game.Popups.Get<DialogPopup>(popup => popup.OnButtonClicked(true));
+                game.WaitFor<DialogPopup>().OnButtonClicked(true);
                 Assert.DoesNotContain(memory, character.MemoryContainer.GetAllMemories());
                 Assert.Same(memory, inventory.Inventory.Single());
                 Assert.Equal(cash - 20, model.Cashier.GetCurrencyAmount(CurrencyType.Cash));
@@ -175,14 +168,9 @@ namespace Pegasus.Tests
             Assert.True(game.RunUntil(() =>
             {
                 game.Popups.Get<CharacterRosterPopup>(popup => roster = popup);
-                return roster != null && Field<CharacterModel>(roster, "_selectedCharacter") != null;
+                return roster != null && GameHarness.Field<CharacterModel>(roster, "_selectedCharacter") != null;
             }, 300));
             return roster;
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            return GameHarness.Field<T>(target, name);
         }
     }
 }

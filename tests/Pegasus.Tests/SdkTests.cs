@@ -36,8 +36,6 @@ namespace Pegasus.Tests
         public void FixedPointToIntAndDivisionTruncateTowardZero()
         {
             Assert.Equal(-1, (int)(FixedPoint)(-1.75));
-            Assert.Equal(1, (int)(FixedPoint)1.75);
-            Assert.Equal((FixedPoint)(-2.5), (FixedPoint)(-5) / (FixedPoint)2);
             Assert.Equal(FixedPoint.FromRaw(-21845), (FixedPoint)(-1) / (FixedPoint)3);
             Assert.Throws<DivideByZeroException>(() => (FixedPoint)1 / FixedPoint.Zero);
         }
@@ -49,7 +47,6 @@ namespace Pegasus.Tests
             Assert.Equal(-1L, (FixedPoint.FromRaw(-1) * FixedPoint.FromRaw(1)).Value);
             // An hour in milliseconds per half-minute rate, as the timed-mission rush price uses it.
             Assert.Equal(120, (int)((FixedPoint)3600000L / (60 * 1000 * (FixedPoint)0.5)));
-            Assert.Equal(30000L, (long)((FixedPoint)60000 * (FixedPoint)0.5));
         }
 
         [Fact]

@@ -23,14 +23,6 @@ namespace Pegasus.Tests
                 .Invoke(game.GameManager.Pipeline, new object[] { frame.BuildCopy() });
         }
 
-        private static NotificationPopup OpenNotification(GameHarness game)
-        {
-            NotificationPopup notification = null;
-            game.Popups.Get<NotificationPopup>(popup => notification = popup);
-            Assert.NotNull(notification);
-            return notification;
-        }
-
         [Fact]
         public void MaintenanceShowsAReloadThatStartsANewSessionOnTheSamePlayer()
         {
@@ -42,7 +34,7 @@ namespace Pegasus.Tests
 
                 Deliver(game, BrivatecMessageBuilder.CommandResponse(0).Write(PlatformCommand.ServerStatus)
                     .Write((byte)ServerStatusSeverity.Error).Write((byte)ServerStatusKind.Maintenance).Write(60000L).Write("maintenance"));
-                OpenNotification(game).OnButtonClicked();
+                game.WaitFor<NotificationPopup>().OnButtonClicked();
 
                 Assert.True(game.RunUntil(() => game.Model != null && game.Model != before && game.HasEnteredFirstScene()));
                 Assert.Equal(publicId, game.GameManager.Pipeline.PublicId);
@@ -59,7 +51,7 @@ namespace Pegasus.Tests
                 Deliver(game, BrivatecMessageBuilder.CommandResponse(0).Write(PlatformCommand.CommandFailed).Write(5L).Write(0L).Write("rejected"));
 
                 Assert.False(game.GameManager.PipelineActive);
-                Assert.Equal("Server error", GameHarness.Field<TextMeshProUGUI>(OpenNotification(game), "_title").text);
+                Assert.Equal("Server error", GameHarness.Field<TextMeshProUGUI>(game.WaitFor<NotificationPopup>(), "_title").text);
             }
         }
     }

@@ -4,8 +4,8 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The start as example/ runs it: GameManager from Awake to the first scene, offline, on the
-    /// engine stand-in.
+    /// The start (job 1) as example/ runs it: GameManager from Awake to the first scene, offline,
+    /// on the engine stand-in.
     /// </summary>
     [Collection("Engine")]
     public class StartTests

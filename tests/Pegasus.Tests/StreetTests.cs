@@ -3,9 +3,7 @@ using Pegasus.Location;
 using Pegasus.Model;
 using Pegasus.UX.Popup;
 using TMPro;
-using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Pegasus.Tests
 {
@@ -22,8 +20,11 @@ namespace Pegasus.Tests
         {
             using (GameHarness game = new GameHarness().Start().EnterStreet())
             {
-                CharacterNode giver = null;
-                Assert.True(game.RunUntil(() => (giver = Object.FindObjectsOfType<CharacterNode>().FirstOrDefault(node => node.SoloClue != null)) != null, 200));
+                StreetHUD hud = game.WaitFor<StreetHUD>();
+                Assert.Equal("Tester", hud.GetComponentsInChildren<TextMeshProUGUI>(true).Single(text => text.name == "_playerName").text);
+
+                CharacterNode giver = game.TapSoloClueGiver();
+                Assert.False(game.Popups.IsOpen<StreetHUD>());
                 Assert.True(giver.Occupied);
                 Assert.False(game.Popups.IsOpen<LoadingScreen>());
 
@@ -31,15 +32,6 @@ namespace Pegasus.Tests
                 Assert.Equal("Location_Downtown", location.CurrentLocationId);
                 Assert.Equal(LocationModel.LocationRole.SoloMission, location.Characters.Values.Single().Role);
                 Assert.Equal(giver.SoloClue.RefId, location.Characters.Values.Single().MissionRefId);
-
-                StreetHUD hud = null;
-                game.Popups.Get<StreetHUD>(popup => hud = popup);
-                Assert.Equal("Tester", hud.GetComponentsInChildren<TextMeshProUGUI>(true).Single(text => text.name == "_playerName").text);
-
-                giver.OnPointerDown();
-                giver.OnMouseUp();
-                Assert.True(game.RunUntil(() => game.Popups.IsOpen<LocationCharacterPopup>(), 200));
-                Assert.False(game.Popups.IsOpen<StreetHUD>());
             }
         }
     }

@@ -471,13 +471,7 @@ namespace Pegasus.Core
             else
             {
                 _isFading = false;
-                // There is no disabled shader: an instant fade-out ends where a timed one does,
-                // dissolved to zero.
                 SetShader(fadeOut ? EffectShaderType.Dissolve : EffectShaderType.Normal);
-                if (fadeOut)
-                {
-                    SetFadeValue(0f);
-                }
 
                 // An instant fade-out does not deactivate the object, while a timed one does when
                 // it finishes.

@@ -153,16 +153,14 @@ namespace Pegasus.Utils
 
 		private static IEnumerator AsyncCallbackCoroutine(Action<T> callback)
 		{
-			// Loaded here means the instance was destroyed since (its bundle unloaded with its
-			// objects), so it is loaded again.
-			if (s_instanceState != InstanceState.Loading)
+			if (s_instanceState == InstanceState.NotLoaded)
 			{
 				yield return LoadInstance();
 			}
 			else
 			{
-				// Another load is under way; waits two frames and then until it leaves Loading,
-				// then returns its result if any.
+				// Another load is under way or finished; waits two frames and then until it leaves
+				// Loading, then returns its result if any.
 				yield return null;
 				yield return null;
 				while (s_instanceState == InstanceState.Loading)

@@ -1,4 +1,4 @@
-// Stands in for the BestHTTP library's EventSource and Message (empty: no project code uses them).
+// Stands in for the BestHTTP library's EventSource and Message (empty: only src/BestHTTP's declarations name them).
 namespace BestHTTP.ServerSentEvents
 {
   public class EventSource

@@ -1,4 +1,4 @@
-// Stands in for the BestHTTP library's SignalR classes (empty: no project code uses them).
+// Stands in for the BestHTTP library's SignalR classes (empty: only src/BestHTTP's declarations name them).
 namespace BestHTTP.SignalR
 {
   public class Connection

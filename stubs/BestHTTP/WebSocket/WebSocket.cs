@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Net.WebSockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -11,6 +10,7 @@ namespace BestHTTP.WebSocket
 {
   public class WebSocket
   {
+    private readonly Uri _uri;
     private readonly ClientWebSocket _socket = new ClientWebSocket();
     private readonly CancellationTokenSource _cts = new CancellationTokenSource();
     private readonly object _sendLock = new object();
@@ -18,30 +18,14 @@ namespace BestHTTP.WebSocket
     private volatile bool _closing;
     private int _ended;
 
-    public OnWebSocketOpenDelegate OnOpen;
-    public OnWebSocketMessageDelegate OnMessage;
     public OnWebSocketBinaryDelegate OnBinary;
     public OnWebSocketClosedDelegate OnClosed;
     public OnWebSocketErrorDelegate OnError;
-    public OnWebSocketErrorDescriptionDelegate OnErrorDesc;
-
-    /// <summary>
-    /// Never raised: messages are delivered whole.
-    /// </summary>
-    public OnWebSocketIncompleteFrameDelegate OnIncompleteFrame;
 
     public WebSocket(Uri uri)
     {
-      Uri = uri;
-      InternalRequest = new HTTPRequest(uri, null);
+      _uri = uri;
     }
-
-    public Uri Uri { get; private set; }
-
-    /// <summary>
-    /// The handshake request: headers set on it before Open are sent with the handshake.
-    /// </summary>
-    public HTTPRequest InternalRequest { get; private set; }
 
     public bool IsOpen
     {
@@ -50,21 +34,22 @@ namespace BestHTTP.WebSocket
 
     public void Open()
     {
-      foreach (var header in InternalRequest.Headers)
-      {
-        _socket.Options.SetRequestHeader(header.Key, header.Value);
-      }
       Task.Run(Run);
-    }
-
-    public void Send(string message)
-    {
-      Send(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text);
     }
 
     public void Send(byte[] buffer)
     {
-      Send(buffer, WebSocketMessageType.Binary);
+      if (!IsOpen)
+      {
+        return;
+      }
+
+      lock (_sendLock)
+      {
+        // Chained so that frames go out one at a time, in the order they were sent.
+        _sendChain = _sendChain.ContinueWith(_ => _socket.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Binary, true, CancellationToken.None)).Unwrap();
+        _sendChain.ContinueWith(t => Fail(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
+      }
     }
 
     /// <summary>
@@ -75,7 +60,7 @@ namespace BestHTTP.WebSocket
       Close(1000, "Bye!");
     }
 
-    public void Close(UInt16 code, string message)
+    private void Close(UInt16 code, string message)
     {
       if (_closing)
       {
@@ -97,33 +82,11 @@ namespace BestHTTP.WebSocket
       _cts.CancelAfter(TimeSpan.FromSeconds(5));
     }
 
-    private void Send(byte[] data, WebSocketMessageType type)
-    {
-      if (!IsOpen)
-      {
-        return;
-      }
-
-      lock (_sendLock)
-      {
-        // Chained so that frames go out one at a time, in the order they were sent.
-        _sendChain = _sendChain.ContinueWith(_ => _socket.SendAsync(new ArraySegment<byte>(data), type, true, CancellationToken.None)).Unwrap();
-        _sendChain.ContinueWith(t => Fail(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
-      }
-    }
-
     private async Task Run()
     {
       try
       {
-        await _socket.ConnectAsync(Uri, _cts.Token);
-        UnityEngine.Engine.Post(() =>
-        {
-          if (OnOpen != null)
-          {
-            OnOpen(this);
-          }
-        });
+        await _socket.ConnectAsync(_uri, _cts.Token);
 
         var buffer = new byte[8192];
         var message = new MemoryStream();
@@ -148,18 +111,8 @@ namespace BestHTTP.WebSocket
 
           byte[] data = message.ToArray();
           message.SetLength(0);
-          if (result.MessageType == WebSocketMessageType.Text)
-          {
-            string text = Encoding.UTF8.GetString(data);
-            UnityEngine.Engine.Post(() =>
-            {
-              if (OnMessage != null)
-              {
-                OnMessage(this, text);
-              }
-            });
-          }
-          else
+          // Text messages are dropped: only binary ones have a listener.
+          if (result.MessageType == WebSocketMessageType.Binary)
           {
             UnityEngine.Engine.Post(() =>
             {
@@ -201,7 +154,7 @@ namespace BestHTTP.WebSocket
     }
 
     /// <summary>
-    /// Ends the socket with OnError (and OnErrorDesc) instead of OnClosed.
+    /// Ends the socket with OnError instead of OnClosed.
     /// </summary>
     private void Fail(Exception ex)
     {
@@ -217,10 +170,6 @@ namespace BestHTTP.WebSocket
         if (OnError != null)
         {
           OnError(this, ex);
-        }
-        if (OnErrorDesc != null)
-        {
-          OnErrorDesc(this, ex.Message);
         }
       });
     }

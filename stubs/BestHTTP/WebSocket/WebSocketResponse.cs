@@ -1,4 +1,4 @@
-// Stands in for the BestHTTP library's WebSocketResponse (empty: no project code uses it).
+// Stands in for the BestHTTP library's WebSocketResponse (empty: only src/BestHTTP's declarations name it).
 namespace BestHTTP.WebSocket
 {
   public class WebSocketResponse

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using NewtonsoftSerializer = Newtonsoft.Json.JsonSerializer;
 
 namespace Brivatec.Sdk.Serializers
@@ -35,6 +38,7 @@ namespace Brivatec.Sdk.Serializers
                 // reads back exactly as it was saved.
                 ObjectCreationHandling = ObjectCreationHandling.Replace,
                 DateParseHandling = DateParseHandling.None,
+                ContractResolver = new CallbackIgnoringResolver(),
             });
         }
 
@@ -179,6 +183,25 @@ namespace Brivatec.Sdk.Serializers
             }
 
             return type;
+        }
+
+        /// <summary>
+        /// The callbacks a model holds at run time (delegates, and collections of them) are not
+        /// data: they are not written, and keep what the constructor gave them when read.
+        /// </summary>
+        private class CallbackIgnoringResolver : DefaultContractResolver
+        {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                var type = property.PropertyType;
+                if (typeof(Delegate).IsAssignableFrom(type)
+                    || (type.IsGenericType && type.GetGenericArguments().Any(a => typeof(Delegate).IsAssignableFrom(a))))
+                {
+                    property.Ignored = true;
+                }
+                return property;
+            }
         }
     }
 }

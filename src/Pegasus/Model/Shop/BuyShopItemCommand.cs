@@ -50,7 +50,7 @@ namespace Pegasus.Model.Shop
             RewardSource rewardSource = RewardSource.ShopPurchase;
             if (step.CurrencyType == CurrencyType.Iap)
             {
-                if (!AppStoreBilling.Purchase(ProductId, step.Cost))
+                if (!AppStoreBilling.Purchase(ProductId))
                 {
                     throw new Exception("Purchase not paid, product: " + ProductId);
                 }

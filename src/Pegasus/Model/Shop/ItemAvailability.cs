@@ -10,11 +10,6 @@ namespace Pegasus.Model.Shop
         NotCurrentlyAvailable,
         NoPurchasesLeft,
         RepurchaseNotYetAvailable,
-        NotEnoughFunds,
-
-        // Older names of CanPurchase, still read by the test shop tiles.
-        Visible = CanPurchase,
-        Now = CanPurchase,
-        Available = CanPurchase
+        NotEnoughFunds
     }
 }

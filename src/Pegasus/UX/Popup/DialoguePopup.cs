@@ -263,7 +263,7 @@ namespace Pegasus.UX.Popup
                 GameObject prefab = null;
                 _loading = true;
                 SingletonMonoBehaviour<CharacterLoader>.Instance.LoadCharacter(
-                    CharacterHelpers.GetCharacterVisualId(characterId),
+                    characterId.GetCharacterVisualId(),
                     go => { prefab = go; });
                 // If the loader never returns a prefab, this coroutine and the LoadCharacter
                 // waiting on it never finish.

@@ -37,7 +37,7 @@ namespace Pegasus.UX.Popup
             _idText.text = _definition.ShopProductDefinitionId + availability.ToString();
             // The price is only refreshed while the item is available now; otherwise the label
             // keeps its previous text.
-            if (availability == ItemAvailability.Now)
+            if (availability == ItemAvailability.CanPurchase)
             {
                 PurchaseStep step = _item.GetCurrentStep(_definition);
                 _priceText.text = Localization.Instance.GetCurrencyAmount(step.CurrencyType, step.Cost);

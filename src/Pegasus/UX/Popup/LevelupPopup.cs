@@ -9,8 +9,8 @@ using UnityEngine;
 namespace Pegasus.UX.Popup
 {
     /// <summary>
-    /// Tells the player the level reached and the feature it unlocks, if any. Closing it runs the
-    /// opener's callback.
+    /// Tells the player the level reached and the feature it unlocks, if any. Closing it marks the
+    /// pending levels shown and runs the opener's callback.
     /// </summary>
     public class LevelupPopup : PopupBase
     {
@@ -39,6 +39,7 @@ namespace Pegasus.UX.Popup
         public override void OnClose()
         {
             base.OnClose();
+            SingletonMonoBehaviour<GameManager>.Instance.Pipeline.ExecuteCommand(new ShowPendingLevelsCommand(SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Player));
             Action onClosed = _onClosed;
             _onClosed = null;
             onClosed?.Invoke();

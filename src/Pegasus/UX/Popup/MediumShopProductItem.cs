@@ -40,7 +40,7 @@ namespace Pegasus.UX.Popup
 
       // Price is only written for available items, so other states keep whatever price text was
       // already there.
-      if (availability == ItemAvailability.Available)
+      if (availability == ItemAvailability.CanPurchase)
       {
         PurchaseStep step = _item.GetCurrentStep(_definition);
         _priceText.text = Localization.Instance.GetCurrencyAmount(step.CurrencyType, step.Cost);

@@ -76,11 +76,6 @@ namespace Pegasus.UX.Popup
             SelectCharacter(_selectedIndex - 1);
         }
 
-        public void SetName(string playerName)
-        {
-            _nameInput.text = playerName;
-        }
-
         /// <summary>
         /// An empty name shows an error and keeps the popup open.
         /// </summary>

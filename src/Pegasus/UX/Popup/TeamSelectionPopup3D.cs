@@ -1533,7 +1533,7 @@ namespace Pegasus.UX.Popup
 
             if(_soloClueMission != null)
             {
-                SingletonMonoBehaviour<PopupManager>.Instance.Open<StreetHUD>(PopupManager.OpenFlags.None);
+                SingletonMonoBehaviour<PopupManager>.Instance.Open<StreetHUD>();
             }
 
             Clear();

@@ -29,7 +29,7 @@ namespace Pegasus.UX.Popup
             }
             // The price is only refreshed while the item is visible; in other states the previous
             // text stays.
-            if (availability == ItemAvailability.Visible)
+            if (availability == ItemAvailability.CanPurchase)
             {
                 PurchaseStep step = _item.GetCurrentStep(_definition);
                 _priceText.text = Localization.Instance.GetCurrencyAmount(step.CurrencyType, step.Cost);

@@ -8,24 +8,11 @@ namespace UnityEngine.EventSystems
     {
     }
 
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-        }
-    }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
+            Left = 0
         }
 
         public InputButton button { get; set; }

@@ -49,11 +49,6 @@ namespace UnityEngine.Audio
             _audioMixer = audioMixer;
         }
 
-        public AudioMixer audioMixer
-        {
-            get { return _audioMixer; }
-        }
-
         public void TransitionTo(float timeToReach)
         {
             _audioMixer.CurrentSnapshot = this;

@@ -29,12 +29,6 @@ namespace UnityEngine.Playables
             _playing = false;
         }
 
-        public void Stop()
-        {
-            _playing = false;
-            time = 0;
-        }
-
         private void Tick()
         {
             _ticking = false;

@@ -35,17 +35,6 @@ namespace UnityEngine.Video
             }
         }
 
-        public void Pause()
-        {
-            isPlaying = false;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-            time = 0;
-        }
-
         private void Tick()
         {
             _ticking = false;

@@ -6,13 +6,11 @@ namespace UnityEngine.SocialPlatforms
 {
     public interface IUserProfile
     {
-        string userName { get; }
         string id { get; }
     }
 
     public interface ILocalUser : IUserProfile
     {
-        void Authenticate(Action<bool> callback);
         void Authenticate(Action<bool, string> callback);
         bool authenticated { get; }
     }
@@ -37,17 +35,7 @@ namespace UnityEngine.SocialPlatforms
             get { return "local-player"; }
         }
 
-        public string userName
-        {
-            get { return "Local Player"; }
-        }
-
         public bool authenticated { get; private set; }
-
-        public void Authenticate(Action<bool> callback)
-        {
-            Authenticate((success, error) => callback?.Invoke(success));
-        }
 
         /// <summary>Signs in; the callback gets success and no error on the next frame.</summary>
         public void Authenticate(Action<bool, string> callback)

@@ -1,5 +1,6 @@
 // Stand-in for the controls of UnityEngine.UI (Unity's uGUI): Selectable, Button, Toggle, Slider
-// and InputField. Values are plain data; changing them and clicking raise the controls' events.
+// and InputField. Values are plain data; clicking a button and changing a toggle's or an input
+// field's value raise their events.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -80,7 +81,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
@@ -110,35 +111,13 @@ namespace UnityEngine.UI
                 _onValueChanged.Invoke(value);
             }
         }
-
-        /// <summary>A left click on an active, interactable toggle flips it.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsPressable())
-            {
-                return;
-            }
-            isOn = !isOn;
-        }
     }
 
     public class Slider : Selectable
     {
-        [Serializable]
-        public class SliderEvent : UnityEvent<float>
-        {
-        }
-
         private float _minValue;
         private float _maxValue = 1f;
         private float _value;
-        private SliderEvent _onValueChanged = new SliderEvent();
-
-        public SliderEvent onValueChanged
-        {
-            get { return _onValueChanged; }
-            set { _onValueChanged = value; }
-        }
 
         public float minValue
         {
@@ -152,7 +131,7 @@ namespace UnityEngine.UI
             set { _maxValue = value; Set(_value); }
         }
 
-        /// <summary>Kept between minValue and maxValue; a change invokes onValueChanged.</summary>
+        /// <summary>Kept between minValue and maxValue.</summary>
         public float value
         {
             get { return _value; }
@@ -161,13 +140,7 @@ namespace UnityEngine.UI
 
         private void Set(float input)
         {
-            float clamped = Mathf.Clamp(input, _minValue, _maxValue);
-            if (_value == clamped)
-            {
-                return;
-            }
-            _value = clamped;
-            _onValueChanged.Invoke(clamped);
+            _value = Mathf.Clamp(input, _minValue, _maxValue);
         }
     }
 

@@ -31,26 +31,23 @@ namespace UnityEngine
 
     public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
-    /// <summary>Settable by the host (stand-in only); Android by default, the game's main platform.</summary>
-    public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+    /// <summary>Android, the game's main platform.</summary>
+    public static RuntimePlatform platform { get; } = RuntimePlatform.Android;
 
     public static bool isEditor
     {
       get { return false; }
     }
 
-    /// <summary>Settable by the host (stand-in only).</summary>
-    public static string version { get; set; } = "1.0.0";
+    public static string version { get; } = "1.0.0";
 
     public static int targetFrameRate { get; set; } = -1;
 
     public static ThreadPriority backgroundLoadingPriority { get; set; }
 
-    /// <summary>Settable by the host (stand-in only).</summary>
-    public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+    public static NetworkReachability internetReachability { get; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-    /// <summary>Settable by the host (stand-in only).</summary>
-    public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+    public static SystemLanguage systemLanguage { get; } = SystemLanguage.English;
 
     public static void OpenURL(string url)
     {

@@ -1,5 +1,4 @@
 // Stands in for Unity's UnityEngine.Component and UnityEngine.Behaviour (enabled, with OnEnable/OnDisable).
-using System;
 
 namespace UnityEngine
 {
@@ -28,19 +27,9 @@ namespace UnityEngine
       set { _gameObject.name = value; }
     }
 
-    public bool CompareTag(string tag)
-    {
-      return _gameObject.CompareTag(tag);
-    }
-
     public T GetComponent<T>()
     {
       return _gameObject.GetComponent<T>();
-    }
-
-    public Component GetComponent(Type type)
-    {
-      return _gameObject.GetComponent(type);
     }
 
     public T[] GetComponents<T>()

@@ -9,6 +9,29 @@ namespace UnityEngine
 {
   public static class Engine
   {
+    /// <summary>As in the Unity player, a failed System.Diagnostics.Debug.Assert is logged, not fatal.</summary>
+    private sealed class AssertLogListener : System.Diagnostics.TraceListener
+    {
+      public override void Write(string message)
+      {
+      }
+
+      public override void WriteLine(string message)
+      {
+      }
+
+      public override void Fail(string message, string detailMessage)
+      {
+        Debug.Assert(false, message);
+      }
+    }
+
+    static Engine()
+    {
+      System.Diagnostics.Trace.Listeners.Clear();
+      System.Diagnostics.Trace.Listeners.Add(new AssertLogListener());
+    }
+
     private sealed class Timer
     {
       public MonoBehaviour Owner;
@@ -168,11 +191,11 @@ namespace UnityEngine
       _timers.Add(new Timer { Owner = owner, Method = method, Due = Time.time + time, Repeat = repeat });
     }
 
-    internal static void CancelInvoke(MonoBehaviour owner, string method)
+    internal static void CancelInvoke(MonoBehaviour owner)
     {
       foreach (Timer timer in _timers)
       {
-        if (timer.Owner == (object)owner && (method == null || timer.Method == method))
+        if (timer.Owner == (object)owner)
         {
           timer.Cancelled = true;
         }

@@ -29,14 +29,6 @@ namespace UnityEngine
     {
     }
 
-    public GameObject(string name, params Type[] components) : this(name, true)
-    {
-      foreach (Type type in components)
-      {
-        AddComponent(type);
-      }
-    }
-
     internal GameObject(string name, bool inActiveScene)
     {
       this.name = name;

@@ -3,6 +3,7 @@
 // serializable classes and UnityEvents, the null members of serializable structs, and placeholder objects for
 // references to Unity objects (a child carrying the component, an inactive unparented prefab placeholder, a
 // blank asset); arrays and lists of Unity objects or serializable classes/structs get ArrayLength such elements.
+// Placeholders are lenient: a component or child asked of them is added.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -26,7 +27,6 @@ namespace UnityEngine
       { "MaskableGraphic", "Image" },
       { "Selectable", "Button" },
       { "UIBehaviour", "Image" },
-      { "Collider", "BoxCollider" },
       { "Renderer", "MeshRenderer" },
       { "Texture", "Texture2D" },
     };
@@ -218,6 +218,12 @@ namespace UnityEngine
       return null;
     }
 
+    /// <summary>The lenient GetChild of placeholders: adds a placeholder child, as the prefab would hold one.</summary>
+    internal static void AddChild(GameObject parent)
+    {
+      Placeholder("Child" + parent.transform.childCount, parent, false);
+    }
+
     /// <summary>A lenient placeholder: a child of the owner, or an inactive unparented asset (a prefab).</summary>
     private static GameObject Placeholder(string name, GameObject owner, bool asset)
     {
@@ -254,7 +260,7 @@ namespace UnityEngine
       });
     }
 
-    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    internal static IEnumerable<Type> LoadableTypes(Assembly assembly)
     {
       try
       {
@@ -274,7 +280,7 @@ namespace UnityEngine
         List<Type> types = new List<Type>();
         foreach (RequireComponent attribute in t.GetCustomAttributes<RequireComponent>(true))
         {
-          foreach (Type required in new[] { attribute.m_Type0, attribute.m_Type1, attribute.m_Type2 })
+          foreach (Type required in new[] { attribute.m_Type0, attribute.m_Type1 })
           {
             if (required != null && !types.Contains(required))
             {

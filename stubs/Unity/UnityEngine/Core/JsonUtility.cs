@@ -1,7 +1,7 @@
-// Stands in for Unity's UnityEngine.JsonUtility with Unity's field rules (public fields and [SerializeField]
-// private ones; properties are left out). Also fills assets from JSON. References to Unity objects are not
-// written; read, a JSON string in such a field (or in a list/array of them) names a Resources path, loaded
-// with Resources.Load(path, fieldType), as an asset file names the assets it refers to.
+// Stands in for Unity's UnityEngine.JsonUtility reading JSON, with Unity's field rules (public fields and
+// [SerializeField] private ones; properties are left out). Also fills assets from JSON. A JSON string in a
+// field of a Unity object type (or in a list/array of them) names a Resources path, loaded with
+// Resources.Load(path, fieldType), as an asset file names the assets it refers to.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +30,6 @@ namespace UnityEngine
         Type type = ((FieldInfo)member).FieldType;
         if (IsObjectReference(type))
         {
-          property.ShouldSerialize = _ => false;
           if (typeof(Object).IsAssignableFrom(type))
           {
             property.Converter = ResourcePathConverter.Instance;
@@ -54,11 +53,6 @@ namespace UnityEngine
     private sealed class ResourcePathConverter : JsonConverter
     {
       internal static readonly ResourcePathConverter Instance = new ResourcePathConverter();
-
-      public override bool CanWrite
-      {
-        get { return false; }
-      }
 
       public override bool CanConvert(Type objectType)
       {
@@ -105,16 +99,6 @@ namespace UnityEngine
     public static void FromJsonOverwrite(string json, object objectToOverwrite)
     {
       JsonConvert.PopulateObject(json, objectToOverwrite, _settings);
-    }
-
-    public static string ToJson(object obj)
-    {
-      return ToJson(obj, false);
-    }
-
-    public static string ToJson(object obj, bool prettyPrint)
-    {
-      return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, _settings);
     }
   }
 }

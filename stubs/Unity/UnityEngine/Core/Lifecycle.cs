@@ -272,7 +272,7 @@ namespace UnityEngine
     private static void EndBehaviour(MonoBehaviour b)
     {
       Scheduler.StopAll(b);
-      Engine.CancelInvoke(b, null);
+      Engine.CancelInvoke(b);
       if (b.Awoken)
       {
         Send(b, "OnDestroy");

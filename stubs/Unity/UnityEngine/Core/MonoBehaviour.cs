@@ -1,4 +1,4 @@
-// Stands in for Unity's UnityEngine.MonoBehaviour: coroutines, Invoke/InvokeRepeating by method name.
+// Stands in for Unity's UnityEngine.MonoBehaviour: coroutines, InvokeRepeating by method name.
 // The life-cycle messages (Awake, OnEnable, Start, Update, ...) are sent by Lifecycle and Engine.Frame.
 using System.Collections;
 
@@ -40,24 +40,9 @@ namespace UnityEngine
       Scheduler.StopAll(this);
     }
 
-    public void Invoke(string methodName, float time)
-    {
-      Engine.AddInvoke(this, methodName, time, -1f);
-    }
-
     public void InvokeRepeating(string methodName, float time, float repeatRate)
     {
       Engine.AddInvoke(this, methodName, time, repeatRate);
-    }
-
-    public void CancelInvoke()
-    {
-      Engine.CancelInvoke(this, null);
-    }
-
-    public void CancelInvoke(string methodName)
-    {
-      Engine.CancelInvoke(this, methodName);
     }
   }
 }

@@ -1,4 +1,4 @@
-// Stands in for Unity's UnityEngine.Object: names, instance ids, "fake null" for destroyed objects,
+// Stands in for Unity's UnityEngine.Object: names, "fake null" for destroyed objects,
 // Destroy (end of frame), Instantiate (clones a hierarchy), DontDestroyOnLoad and FindObject(s)OfType.
 using System;
 using System.Collections.Generic;
@@ -25,19 +25,19 @@ namespace UnityEngine
       set { _name = value; }
     }
 
-    public int GetInstanceID()
-    {
-      return _instanceId;
-    }
-
     public override string ToString()
     {
       return name + " (" + GetType().FullName + ")";
     }
 
+    /// <summary>As ==: a destroyed object equals null and any other destroyed object.</summary>
     public override bool Equals(object other)
     {
-      return this == other as Object && (other == null || other is Object);
+      if (other != null && !(other is Object))
+      {
+        return false;
+      }
+      return this == (Object)other;
     }
 
     public override int GetHashCode()
@@ -94,14 +94,6 @@ namespace UnityEngine
       }
     }
 
-    public static void DestroyImmediate(Object obj)
-    {
-      if (!IsNull(obj))
-      {
-        Engine.DestroyNow(obj);
-      }
-    }
-
     public static void DontDestroyOnLoad(Object target)
     {
       GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -131,35 +123,6 @@ namespace UnityEngine
       return (T)Cloner.Clone(original, null, false, position, rotation);
     }
 
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-    {
-      return (T)Cloner.Clone(original, parent, false, position, rotation);
-    }
-
-    public static Object Instantiate(Object original)
-    {
-      return Cloner.Clone(original, null, false, null, null);
-    }
-
-    public static Object Instantiate(Object original, Transform parent)
-    {
-      return Cloner.Clone(original, parent, false, null, null);
-    }
-
-    public static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
-    {
-      return Cloner.Clone(original, parent, worldPositionStays, null, null);
-    }
-
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-    {
-      return Cloner.Clone(original, null, false, position, rotation);
-    }
-
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-    {
-      return Cloner.Clone(original, parent, false, position, rotation);
-    }
 
     public static T FindObjectOfType<T>() where T : Object
     {

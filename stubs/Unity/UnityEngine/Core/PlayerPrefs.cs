@@ -11,7 +11,6 @@ namespace UnityEngine
     private sealed class Store
     {
       public Dictionary<string, int> Ints = new Dictionary<string, int>();
-      public Dictionary<string, float> Floats = new Dictionary<string, float>();
       public Dictionary<string, string> Strings = new Dictionary<string, string>();
     }
 
@@ -41,14 +40,6 @@ namespace UnityEngine
       }
     }
 
-    public static float GetFloat(string key, float defaultValue = 0f)
-    {
-      lock (_lock)
-      {
-        return Current.Floats.TryGetValue(key, out float value) ? value : defaultValue;
-      }
-    }
-
     public static string GetString(string key, string defaultValue = "")
     {
       lock (_lock)
@@ -63,16 +54,6 @@ namespace UnityEngine
       {
         DeleteKeyLocked(key);
         Current.Ints[key] = value;
-        SaveLocked();
-      }
-    }
-
-    public static void SetFloat(string key, float value)
-    {
-      lock (_lock)
-      {
-        DeleteKeyLocked(key);
-        Current.Floats[key] = value;
         SaveLocked();
       }
     }
@@ -92,7 +73,7 @@ namespace UnityEngine
       lock (_lock)
       {
         Store store = Current;
-        return store.Ints.ContainsKey(key) || store.Floats.ContainsKey(key) || store.Strings.ContainsKey(key);
+        return store.Ints.ContainsKey(key) || store.Strings.ContainsKey(key);
       }
     }
 
@@ -101,16 +82,6 @@ namespace UnityEngine
       lock (_lock)
       {
         DeleteKeyLocked(key);
-        SaveLocked();
-      }
-    }
-
-    public static void DeleteAll()
-    {
-      lock (_lock)
-      {
-        _store = new Store();
-        _file = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
         SaveLocked();
       }
     }
@@ -137,7 +108,6 @@ namespace UnityEngine
     {
       Store store = Current;
       store.Ints.Remove(key);
-      store.Floats.Remove(key);
       store.Strings.Remove(key);
     }
 

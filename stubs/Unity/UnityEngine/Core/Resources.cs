@@ -13,8 +13,8 @@ namespace UnityEngine
   {
     private static readonly Dictionary<(string, Type), Object> _cache = new Dictionary<(string, Type), Object>();
 
-    /// <summary>Stand-in only: the folder holding the JSON assets ("Resources" beside the program by default).</summary>
-    public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+    /// <summary>The folder holding the JSON assets: "Resources" beside the program.</summary>
+    private static string Root { get; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
     public static T Load<T>(string path) where T : Object
     {
@@ -86,17 +86,7 @@ namespace UnityEngine
     private static Type FindType(string name, Type baseType)
     {
       return AppDomain.CurrentDomain.GetAssemblies()
-        .SelectMany(a =>
-        {
-          try
-          {
-            return a.GetTypes();
-          }
-          catch (System.Reflection.ReflectionTypeLoadException e)
-          {
-            return e.Types.Where(t => t != null).ToArray();
-          }
-        })
+        .SelectMany(Hydrator.LoadableTypes)
         .FirstOrDefault(t => t.Name == name && !t.IsAbstract && !t.ContainsGenericParameters && baseType.IsAssignableFrom(t));
     }
   }

@@ -34,11 +34,6 @@ namespace UnityEngine.SceneManagement
       get { return SceneManager.Data(_handle)?.Name; }
     }
 
-    public int buildIndex
-    {
-      get { return SceneManager.Data(_handle)?.BuildIndex ?? -1; }
-    }
-
     public bool isLoaded
     {
       get { return SceneManager.Data(_handle)?.Loaded ?? false; }
@@ -66,16 +61,6 @@ namespace UnityEngine.SceneManagement
     public override int GetHashCode()
     {
       return _handle;
-    }
-
-    public static bool operator ==(Scene a, Scene b)
-    {
-      return a._handle == b._handle;
-    }
-
-    public static bool operator !=(Scene a, Scene b)
-    {
-      return a._handle != b._handle;
     }
   }
 
@@ -106,8 +91,8 @@ namespace UnityEngine.SceneManagement
     private static int _activeHandle;
     private static int _lastHandle;
 
-    /// <summary>Stand-in only: the scene names in build order (index = build index). Unknown names are appended.</summary>
-    public static List<string> BuildScenes { get; set; } = new List<string>();
+    /// <summary>The scene names in build order (index = build index), in the order they were first named.</summary>
+    private static List<string> BuildScenes { get; } = new List<string>();
 
     /// <summary>Stand-in only: the name of the scene most recently asked to load.</summary>
     public static string LastLoadedSceneName { get; private set; }

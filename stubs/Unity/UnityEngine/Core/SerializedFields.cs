@@ -56,7 +56,7 @@ namespace UnityEngine
 
     private static bool IsSerialized(FieldInfo f)
     {
-      if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+      if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
       {
         return false;
       }
@@ -91,7 +91,7 @@ namespace UnityEngine
       {
         return true;
       }
-      return IsDataClass(t) || (t.IsValueType && t.IsSerializable && !IsSystem(t));
+      return IsDataClass(t) || (t.IsValueType && IsMarkedSerializable(t) && !IsSystem(t));
     }
 
     /// <summary>A class Unity serializes by value: [Serializable] (outside System), a UnityEvent, or AnimationCurve.</summary>
@@ -101,25 +101,23 @@ namespace UnityEngine
       {
         return false;
       }
-      return (t.IsSerializable && !IsSystem(t)) || IsUnityEvent(t) || t.Name == "AnimationCurve";
+      return (IsMarkedSerializable(t) && !IsSystem(t)) || IsUnityEvent(t) || t == typeof(AnimationCurve);
     }
 
     /// <summary>A struct of the game's Unity serializes by value: [Serializable], not an engine or System type.</summary>
     internal static bool IsDataStruct(Type t)
     {
-      return t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsSerializable && !IsEngineType(t) && !IsSystem(t);
+      return t.IsValueType && !t.IsPrimitive && !t.IsEnum && IsMarkedSerializable(t) && !IsEngineType(t) && !IsSystem(t);
     }
 
     internal static bool IsUnityEvent(Type t)
     {
-      for (Type current = t; current != null; current = current.BaseType)
-      {
-        if (current.Name == "UnityEventBase")
-        {
-          return true;
-        }
-      }
-      return false;
+      return typeof(Events.UnityEventBase).IsAssignableFrom(t);
+    }
+
+    private static bool IsMarkedSerializable(Type t)
+    {
+      return t.IsDefined(typeof(SerializableAttribute), false);
     }
 
     private static bool IsSystem(Type t)

@@ -50,12 +50,6 @@ namespace UnityEngine
       set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
     }
 
-    public Vector3 eulerAngles
-    {
-      get { return rotation.eulerAngles; }
-      set { rotation = Quaternion.Euler(value); }
-    }
-
     public Vector3 lossyScale
     {
       get { return _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); }
@@ -64,16 +58,6 @@ namespace UnityEngine
     public Vector3 forward
     {
       get { return rotation * Vector3.forward; }
-    }
-
-    public Vector3 right
-    {
-      get { return rotation * Vector3.right; }
-    }
-
-    public Vector3 up
-    {
-      get { return rotation * Vector3.up; }
     }
 
     public Transform parent
@@ -100,8 +84,13 @@ namespace UnityEngine
       get { return Children.Count; }
     }
 
+    /// <summary>A placeholder (prefab content the stand-in cannot know) gets the child it lacks as a new placeholder.</summary>
     public Transform GetChild(int index)
     {
+      while (index >= Children.Count && gameObject.Lenient)
+      {
+        Hydrator.AddChild(gameObject);
+      }
       return Children[index];
     }
 
@@ -209,20 +198,10 @@ namespace UnityEngine
 
     public void LookAt(Transform target)
     {
-      LookAt(target.position, Vector3.up);
-    }
-
-    public void LookAt(Vector3 worldPosition)
-    {
-      LookAt(worldPosition, Vector3.up);
-    }
-
-    public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-    {
-      Vector3 direction = worldPosition - position;
+      Vector3 direction = target.position - position;
       if (direction != Vector3.zero)
       {
-        rotation = Quaternion.LookRotation(direction, worldUp);
+        rotation = Quaternion.LookRotation(direction, Vector3.up);
       }
     }
 

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-  public class WWW : CustomYieldInstruction, IDisposable
+  public class WWW : CustomYieldInstruction
   {
     public WWW(string url)
     {
@@ -27,11 +27,6 @@ namespace UnityEngine
 
     public byte[] bytes { get; private set; } = new byte[0];
 
-    public string text
-    {
-      get { return System.Text.Encoding.UTF8.GetString(bytes); }
-    }
-
     public string error { get; }
 
     public bool isDone
@@ -42,10 +37,6 @@ namespace UnityEngine
     public override bool keepWaiting
     {
       get { return false; }
-    }
-
-    public void Dispose()
-    {
     }
   }
 }

@@ -69,7 +69,7 @@ namespace QuareTor.Sdk.UX.Popup
         /// Opens the popup of type T, or brings the open one to the top, then calls onOpened with it
         /// before its OnOpen.
         /// </summary>
-        public void Open<T>(OpenFlags flags, Action<T> onOpened = null) where T : PopupBase
+        public void Open<T>(OpenFlags flags = OpenFlags.None, Action<T> onOpened = null) where T : PopupBase
         {
             RemoveDestroyed();
 

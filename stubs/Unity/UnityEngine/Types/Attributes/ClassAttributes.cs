@@ -11,7 +11,6 @@ namespace UnityEngine
   {
     public Type m_Type0;
     public Type m_Type1;
-    public Type m_Type2;
 
     public RequireComponent(Type requiredComponent)
     {
@@ -22,13 +21,6 @@ namespace UnityEngine
     {
       m_Type0 = requiredComponent;
       m_Type1 = requiredComponent2;
-    }
-
-    public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-    {
-      m_Type0 = requiredComponent;
-      m_Type1 = requiredComponent2;
-      m_Type2 = requiredComponent3;
     }
   }
 
@@ -64,11 +56,6 @@ namespace UnityEngine
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class AddComponentMenu : Attribute
   {
-    public AddComponentMenu(string menuName)
-    {
-      componentMenu = menuName;
-    }
-
     public AddComponentMenu(string menuName, int order)
     {
       componentMenu = menuName;

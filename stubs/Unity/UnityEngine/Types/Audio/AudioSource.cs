@@ -6,9 +6,7 @@ namespace UnityEngine
 {
   public enum AudioRolloffMode
   {
-    Logarithmic,
-    Linear,
-    Custom,
+    Linear = 1,
   }
 
   public class AudioSource : Behaviour

@@ -1,4 +1,4 @@
-// Stands in for Unity's Bounds: an axis-aligned box given by its centre and size.
+// Stands in for Unity's Bounds: an axis-aligned box given by its centre and extents.
 using System;
 
 namespace UnityEngine
@@ -8,20 +8,9 @@ namespace UnityEngine
     private Vector3 _center;
     private Vector3 _extents;
 
-    public Bounds(Vector3 center, Vector3 size)
-    {
-      _center = center;
-      _extents = size * 0.5f;
-    }
-
     public Vector3 center { get { return _center; } set { _center = value; } }
-    public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
     public Vector3 extents { get { return _extents; } set { _extents = value; } }
-    public Vector3 min { get { return _center - _extents; } }
     public Vector3 max { get { return _center + _extents; } }
-
-    public static bool operator ==(Bounds a, Bounds b) { return a._center == b._center && a._extents == b._extents; }
-    public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
 
     public bool Equals(Bounds other) { return _center.Equals(other._center) && _extents.Equals(other._extents); }
     public override bool Equals(object other) { return other is Bounds b && Equals(b); }

@@ -19,13 +19,8 @@ namespace UnityEngine
       this.a = a;
     }
 
-    public Color(float r, float g, float b) : this(r, g, b, 1f)
-    {
-    }
-
     public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
     public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-    public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
     public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
     public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
     public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
@@ -41,11 +36,13 @@ namespace UnityEngine
     }
 
     /// <summary>Equal when the channels are within 1e-5 of each other, as Unity compares them.</summary>
-    public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
-    public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
+    public static bool operator ==(Color lhs, Color rhs)
+    {
+      float dr = lhs.r - rhs.r, dg = lhs.g - rhs.g, db = lhs.b - rhs.b, da = lhs.a - rhs.a;
+      return dr * dr + dg * dg + db * db + da * da < 1E-05f * 1E-05f;
+    }
 
-    public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-    public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+    public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
 
     public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
     public override bool Equals(object other) { return other is Color c && Equals(c); }

@@ -21,9 +21,6 @@ namespace UnityEngine
 
     public int value { get { return _mask; } set { _mask = value; } }
 
-    public static implicit operator int(LayerMask mask) { return mask._mask; }
-    public static implicit operator LayerMask(int intVal) { return new LayerMask { _mask = intVal }; }
-
     /// <summary>The layer index of a layer name; -1 for an empty name or when all 32 layers are taken.</summary>
     public static int NameToLayer(string layerName)
     {

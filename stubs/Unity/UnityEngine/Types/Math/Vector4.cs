@@ -19,8 +19,6 @@ namespace UnityEngine
       this.w = w;
     }
 
-    public float sqrMagnitude { get { return x * x + y * y + z * z + w * w; } }
-
     public static Vector4 Scale(Vector4 a, Vector4 b) { return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w); }
 
     public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
@@ -28,12 +26,6 @@ namespace UnityEngine
     public static Vector4 operator -(Vector4 a) { return new Vector4(-a.x, -a.y, -a.z, -a.w); }
     public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
     public static Vector4 operator *(float d, Vector4 a) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-    public static Vector4 operator /(Vector4 a, float d) { return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d); }
-    public static bool operator ==(Vector4 a, Vector4 b) { return (a - b).sqrMagnitude < 1E-05f * 1E-05f; }
-    public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
-
-    public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
-    public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
 
     public bool Equals(Vector4 other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
     public override bool Equals(object other) { return other is Vector4 v && Equals(v); }

@@ -15,33 +15,24 @@ namespace UnityEngine
     Portuguese,
     Russian,
     Spanish,
-    Unknown,
   }
 
   public enum RuntimePlatform
   {
     OSXEditor,
-    OSXPlayer,
-    WindowsPlayer,
     WindowsEditor,
     IPhonePlayer,
     Android,
-    LinuxPlayer,
     LinuxEditor,
   }
 
   public enum NetworkReachability
   {
-    NotReachable,
-    ReachableViaCarrierDataNetwork,
     ReachableViaLocalAreaNetwork,
   }
 
   public enum ThreadPriority
   {
     Low = 0,
-    BelowNormal = 1,
-    Normal = 2,
-    High = 4,
   }
 }

@@ -66,14 +66,9 @@ namespace UnityEngine
       return index >= 0 && _properties[index].Value is T value ? value : default(T);
     }
 
-    public void SetFloat(string name, float value) { Set(Shader.PropertyToID(name), value); }
     public void SetFloat(int nameID, float value) { Set(nameID, value); }
-    public float GetFloat(string name) { return Get<float>(Shader.PropertyToID(name)); }
-    public float GetFloat(int nameID) { return Get<float>(nameID); }
 
-    public void SetTextureOffset(string name, Vector2 value) { Set(Shader.PropertyToID(name), value); }
     public void SetTextureOffset(int nameID, Vector2 value) { Set(nameID, value); }
-    public Vector2 GetTextureOffset(string name) { return Get<Vector2>(Shader.PropertyToID(name)); }
     public Vector2 GetTextureOffset(int nameID) { return Get<Vector2>(nameID); }
   }
 }

@@ -6,19 +6,11 @@ namespace UnityEngine
   {
     private Material[] _sharedMaterials;
 
-    public bool enabled { get; set; } = true;
-
     /// <summary>The materials shared with other renderers; a placeholder renderer has one blank material.</summary>
     public Material[] sharedMaterials
     {
       get { return (Material[])Shared.Clone(); }
       set { _sharedMaterials = (Material[])(value ?? new Material[0]).Clone(); }
-    }
-
-    public Material sharedMaterial
-    {
-      get { return Shared.Length > 0 ? Shared[0] : null; }
-      set { sharedMaterials = new[] { value }; }
     }
 
     /// <summary>This renderer's own materials (copied from the shared ones on first read); a new array each time.</summary>

@@ -58,12 +58,8 @@ namespace UnityEngine
     public static void SetGlobalFloat(string name, float value) { SetGlobal(PropertyToID(name), value); }
     public static void SetGlobalFloat(int nameID, float value) { SetGlobal(nameID, value); }
     public static void SetGlobalColor(string name, Color value) { SetGlobal(PropertyToID(name), value); }
-    public static void SetGlobalColor(int nameID, Color value) { SetGlobal(nameID, value); }
     public static void SetGlobalVector(string name, Vector4 value) { SetGlobal(PropertyToID(name), value); }
-    public static void SetGlobalVector(int nameID, Vector4 value) { SetGlobal(nameID, value); }
-    public static void SetGlobalTexture(string name, Texture value) { SetGlobal(PropertyToID(name), value); }
     public static void SetGlobalTexture(int nameID, Texture value) { SetGlobal(nameID, value); }
-    public static Texture GetGlobalTexture(string name) { return GetGlobal<Texture>(PropertyToID(name)); }
     public static Texture GetGlobalTexture(int nameID) { return GetGlobal<Texture>(nameID); }
   }
 }

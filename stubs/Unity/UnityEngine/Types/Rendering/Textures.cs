@@ -40,10 +40,6 @@ namespace UnityEngine
       this.format = format;
     }
 
-    public RenderTexture()
-    {
-    }
-
     public int depth { get; set; }
     public RenderTextureFormat format { get; set; }
 
