@@ -7,6 +7,7 @@ using Pegasus.Model.Combat;
 using Pegasus.UX.CharacterRoster;
 using Pegasus.UX.Popup;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -102,6 +103,37 @@ namespace Pegasus.Tests
                     game.Model.Cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time));
                 Assert.Contains(reward.RewardItems, i => i.RewardType == ItemType.PlayerXp);
                 Assert.True(game.Model.Player.Level > playerLevel || game.Model.Player.CurrentLevelXP > playerXp);
+            }
+        }
+
+        [Fact]
+        public void AStartedCombatIsResumedOnTheNextStart()
+        {
+            using (GameHarness game = new GameHarness().Start().EnterStreet())
+            {
+                StartSoloCombat(game);
+                Assert.True(game.RunUntil(() => CombatVisualization.Instance != null && CombatVisualization.Instance.CurrentAttacker != null, 2000));
+                CombatModel model = game.Model.Combat;
+                int turns = model.TurnActions.Count;
+                var health = model.Units.Select(u => u.Stats[StatName.Health].FinalValue).ToArray();
+                game.Quit();
+
+                // The save holds the combat past CombatReady. The next start of the debug build,
+                // the tutorial skipped, loads the battle and replays its turns to where the player
+                // left it.
+                GameHarness resumed = new GameHarness(game.Folder);
+                resumed.Start(() =>
+                {
+                    BuildConfiguration.Active.ShowDebugMenu = true;
+                    resumed.HostCombatScenes();
+                }, () => GameHarness.Field<string>(resumed.GameManager, "_lastStep") == "CombatReady");
+                Assert.True(CombatVisualization.resume);
+                CombatVisualization.resume = false;
+                Assert.Equal("Combat_Logic", SceneManager.LastLoadedSceneName);
+                Assert.Equal(PegasusModel.CombatMissionType.SoloClueMission, resumed.Model.CurrentBattleType);
+                Assert.Equal(turns, resumed.Model.Combat.TurnActions.Count);
+                Assert.Equal(health, resumed.Model.Combat.Units.Select(u => u.Stats[StatName.Health].FinalValue));
+                Assert.True(resumed.RunUntil(() => CombatVisualization.Instance.CurrentAttacker != null, 200));
             }
         }
 

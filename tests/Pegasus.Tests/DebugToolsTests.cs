@@ -1,32 +1,33 @@
-using System.Linq;
+using System;
+using Pegasus.FirstTimeUserExperience.Debug;
 using Pegasus.UX;
 using Pegasus.UX.Popup;
-using TMPro;
 using Xunit;
 
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Debug tools (job 33): the game-data validation popup (opened by nothing in the game, so the
-    /// test opens it) lists the rows of a sheet when its button is pressed.
+    /// Debug tools (job 33): a debug build (BuildConfiguration.ShowDebugMenu) creates the DebugMenu
+    /// and asks once whether to play the tutorial; the menu's reset starts the game over as a new player.
     /// </summary>
     [Collection("Engine")]
     public class DebugToolsTests
     {
         [Fact]
-        public void GedValidationShowsTheRowsOfThePressedSheet()
+        public void TheDebugMenuResetsThePlayer()
         {
-            using (GameHarness game = new GameHarness().Start())
+            using (GameHarness game = new GameHarness())
             {
-                DebugGedValidationPopup validation = null;
-                game.Popups.Open<DebugGedValidationPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => validation = popup);
+                game.Start(() => BuildConfiguration.Active.ShowDebugMenu = true, () => game.Popups.IsOpen<FTUEDebugPopup>());
+                Guid first = game.GameManager.Pipeline.PublicId;
+                game.Popups.Get<FTUEDebugPopup>(popup => popup.OnSkipClicked());
+                Assert.True(game.RunUntil(() => game.Popups.IsOpen<PlayerCharacterSelectionPopup>(), 2000));
 
-                ButtonAnalytics charactersButton = validation.GetComponentsInChildren<ButtonAnalytics>(true)
-                    .Single(button => button.GetComponentInChildren<TextMeshProUGUI>(true).text == "CharactersList");
-                charactersButton.onClick.Invoke();
-
-                TextMeshProUGUI body = validation.GetComponentsInChildren<TextMeshProUGUI>(true).Single(text => text.name == "_body");
-                Assert.Contains("[0001_Character_Alpha]", body.text);
+                // The reset drops the device token and the save and reloads: the server on the
+                // device makes a new player, and the tutorial question is asked again.
+                DebugMenu.Instance.OnResetPlayerClicked();
+                Assert.True(game.RunUntil(() => game.Model != null && game.Popups.IsOpen<FTUEDebugPopup>()));
+                Assert.NotEqual(first, game.GameManager.Pipeline.PublicId);
             }
         }
     }

@@ -77,6 +77,15 @@ namespace Pegasus.Tests
         /// <summary>Starts the game and runs frames until it has entered its first scene.</summary>
         public GameHarness Start()
         {
+            return Start(null, HasEnteredFirstScene);
+        }
+
+        /// <summary>
+        /// Starts the game with setUp run on the fresh engine before the GameManager is created (a
+        /// debug build's BuildConfiguration, scenes to host), and runs frames until entered().
+        /// </summary>
+        public GameHarness Start(Action setUp, Func<bool> entered)
+        {
             Engine.Reset();
             if (_newPlayer)
             {
@@ -89,10 +98,11 @@ namespace Pegasus.Tests
                 BuildConfiguration.Active.ServerEndpoint = "127.0.0.1";
                 BuildConfiguration.Active.ServerPort = (uint)_serverPort;
             }
+            setUp?.Invoke();
             GameManager = new GameObject("GameManager").AddComponent<GameManager>();
             GameManager.gameObject.AddComponent<LoggingManager>();
             bool modelSeen = false;
-            bool entered = RunUntil(() =>
+            bool started = RunUntil(() =>
             {
                 if (!modelSeen && GameManager.PegasusModel != null)
                 {
@@ -103,11 +113,11 @@ namespace Pegasus.Tests
                 {
                     AnswerOnlinePrompts();
                 }
-                return HasEnteredFirstScene();
+                return entered();
             });
-            if (!entered)
+            if (!started)
             {
-                throw new InvalidOperationException("The game did not enter its first scene; last scene: " + SceneManager.LastLoadedSceneName
+                throw new InvalidOperationException("The game did not start as expected; last scene: " + SceneManager.LastLoadedSceneName
                     + ", loading state: " + GameManager.GetLoadingState());
             }
             return this;

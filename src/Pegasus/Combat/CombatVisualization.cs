@@ -816,7 +816,7 @@ namespace Pegasus.Combat
 
             // The reference enemy node is found for unit index 1 of the next team in turn order,
             // from any wave, so that all units face one common point.
-            int enemyReadyNode = FindReadyNode(_tagTeam[(actor.Team.Index + 1) % _teams.Count] | _tagAnyWave | _tagCombat,
+            int enemyReadyNode = FindReadyNode(_tagTeam[(actor.Team.Index + 1) % _teams.Count] | _tagCombat,
                 1);
 
             UnitNavigation nav = UnitNavigation.Instance;
