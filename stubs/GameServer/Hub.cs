@@ -664,8 +664,9 @@ namespace GameServer
 
     /// <summary>
     /// The command gets the model's next sequence and runs on the server's copy of the model,
-    /// then in the session of every player that loaded it (where the sender's session performs
-    /// the command's guarded actions), and goes to those players' clients.
+    /// then in the session of every player that loaded it and in the sender's session, loaded or
+    /// not (where the sender's session performs the command's guarded actions), and goes to the
+    /// clients of the players that loaded it.
     /// </summary>
     public void ExecuteSharedCommand(Guid id, Guid senderId, byte[] payload, long time)
     {
@@ -677,6 +678,14 @@ namespace GameServer
       }
 
       host.Sequence++;
+
+      Player sender;
+      if (_players.TryGetValue(senderId, out sender) && !sender.SharedModels.IsLoaded(id))
+      {
+        sender.SharedModels.LoadModel(id, _serializer.SerializeWithType(host.Model));
+        sender.ExecuteSharedCommand(id, senderId, payload, host.Sequence, time);
+        sender.SharedModels.UnloadModel(id);
+      }
 
       ISharedCommand command = null;
       try

@@ -24,7 +24,7 @@ namespace Pegasus.Tests
     /// started in-process on a free loopback port with the shipped content. Players start one after
     /// the other on their own device folders, each signing in to the stand-in's one Google Play
     /// account: the jobs that run only online (guilds found by others (23), underfire missions (18),
-    /// the account's save restore (5), the leaderboard (26)).
+    /// the account's save restore (5), the leaderboard (26), guild invitations in the inbox (25)).
     /// </summary>
     [Collection("Engine")]
     public class OnlineTests
@@ -105,6 +105,7 @@ namespace Pegasus.Tests
                 GameHarness second = new GameHarness(Path.Combine(root, "second"), server.Port, saveFound =>
                 {
                     offered = GameHarness.Field<SaveFoundPopup.Game>(saveFound, "_previousGame").PlayerName.text;
+                    Assert.Matches(@"^Last played: (\d+m )?\d+s$", GameHarness.Field<SaveFoundPopup.Game>(saveFound, "_previousGame").LastPlayed.text);
                     saveFound.OnClickPrevious();
                     saveFound.OnClickConfirm();
                 }).Start();
@@ -194,6 +195,54 @@ namespace Pegasus.Tests
                 Assert.True(power > 0);
                 Assert.Equal(new[] { "1. Watson " + power, "2. " + firstName + " 0" }, rows);
                 second.Quit();
+            });
+        }
+
+        /// <summary>
+        /// Job 25: two guild leaders invite a third player, whose inbox lists both; he accepts the
+        /// invite-only guild's (its trusted success command runs) and joins it, and the other
+        /// invitation alone stays in his inbox until he joins that open guild outright.
+        /// </summary>
+        [Fact]
+        public void AnAcceptedGuildInvitationLeavesTheInbox()
+        {
+            WithServer((server, root) =>
+            {
+                GameHarness invited = new GameHarness(Path.Combine(root, "invited"), server.Port).Start();
+                Guid invitedId = invited.GameManager.Pipeline.PublicId;
+                Assert.True(invited.RunUntil(() => invited.Model.Player.InboxId != Guid.Empty));
+                Guid inboxId = invited.Model.Player.InboxId;
+                invited.Quit();
+
+                List<Guid> guildIds = new List<Guid>();
+                foreach (string name in new[] { "first", "second" })
+                {
+                    GameHarness leader = new GameHarness(Path.Combine(root, name), server.Port).Start();
+                    GuildController guilds = leader.GameManager.GuildController;
+                    guilds.CreateNewGuild(name, "Online test", 1, 1, 1, GuildPurpose.Casual, name == "first" ? GuildJoinType.InviteOnly : GuildJoinType.Open, 0);
+                    Assert.True(leader.RunUntil(() => guilds.GuildState == GuildState.Normal));
+                    guilds.InviteToGuild(invitedId, inboxId);
+                    Assert.True(leader.RunUntil(() => server.SharedModels<InboxModel>().Any(i => i.GuildInvitations.ContainsKey(guilds.GuildId))));
+                    guildIds.Add(guilds.GuildId);
+                    leader.Quit();
+                }
+
+                invited = new GameHarness(invited.Folder, server.Port).Start();
+                GameManager game = invited.GameManager;
+                Assert.True(invited.RunUntil(() => game.InboxController.GetInvitationsAmount() == 2), "the inbox does not list both invitations");
+                bool trusted = false;
+                game.Pipeline.OnCommandExecuted += command => trusted |= command is AddPlayerToInviteOnlyGuildSuccessfullCommand;
+                game.GuildController.AcceptGuildInvite(guildIds[0], game.InboxController.Inbox.GuildInvitations[guildIds[0]]);
+                Assert.True(invited.RunUntil(() => game.GuildController.GuildState == GuildState.Normal && invited.Model.Player.GuildId == guildIds[0]));
+                Assert.True(invited.RunUntil(() => trusted && game.InboxController.Inbox.GuildInvitations.Keys.SequenceEqual(new[] { guildIds[1] })),
+                    "the trusted success command did not run, or the accepted invitation stayed in the inbox");
+
+                game.GuildController.LeaveGuild();
+                Assert.True(invited.RunUntil(() => game.GuildController.GuildState == GuildState.None));
+                game.GuildController.JoinOpenGuild(guildIds[1]);
+                Assert.True(invited.RunUntil(() => invited.Model.Player.GuildId == guildIds[1] && game.InboxController.GetInvitationsAmount() == 0),
+                    "joining the open guild left its invitation in the inbox");
+                invited.Quit();
             });
         }
 

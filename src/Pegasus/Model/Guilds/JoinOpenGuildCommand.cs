@@ -41,7 +41,7 @@ namespace Pegasus.Model.Guilds
             });
 
             //If any invitation notification, remove the notification
-            context.PublishCommand(Player.Ref.InboxId, new RemoveGuildInvitationNotificationSharedCommand());
+            context.PublishCommand(Player.Ref.InboxId, new RemoveGuildInvitationNotificationSharedCommand { GuildId = GuildId });
         }
 
         public override ModelRef[] GetModelRefs() {

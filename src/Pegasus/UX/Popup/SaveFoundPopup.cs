@@ -45,8 +45,8 @@ namespace Pegasus.UX.Popup
             _previousGame.PlayerLevel.text = previousInfo != null ? Localization.Instance.GetText("LOC_UI_SAVE_PLAYERLEVEL", previousInfo.PlayerLevel.ToString()) : string.Empty;
             _currentGame.PlayerLevel.text = currentInfo != null ? Localization.Instance.GetText("LOC_UI_SAVE_PLAYERLEVEL", currentInfo.PlayerLevel.ToString()) : string.Empty;
             // A LastOnlineTime of zero or less counts as never played and shows no text.
-            _previousGame.LastPlayed.text = previousInfo != null ? previousInfo.LastOnlineTime > 0 ? Localization.Instance.GetText("LOC_LAST_PLAYED", UXHelpers.FormatTime(previousInfo.LastOnlineTime)) : string.Empty : string.Empty;
-            _currentGame.LastPlayed.text = currentInfo != null ? currentInfo.LastOnlineTime > 0 ? Localization.Instance.GetText("LOC_LAST_PLAYED", UXHelpers.FormatTime(currentInfo.LastOnlineTime)) : string.Empty : string.Empty;
+            _previousGame.LastPlayed.text = previousInfo != null ? previousInfo.LastOnlineTime > 0 ? Localization.Instance.GetText("LOC_LAST_PLAYED", UXHelpers.FormatTime(GameManager.Instance.Pipeline.Time - previousInfo.LastOnlineTime)) : string.Empty : string.Empty;
+            _currentGame.LastPlayed.text = currentInfo != null ? currentInfo.LastOnlineTime > 0 ? Localization.Instance.GetText("LOC_LAST_PLAYED", UXHelpers.FormatTime(GameManager.Instance.Pipeline.Time - currentInfo.LastOnlineTime)) : string.Empty : string.Empty;
             // The current game's last-played line stays hidden even when its text was filled
             // above.
             _currentGame.LastPlayed.gameObject.SetActive(false);
