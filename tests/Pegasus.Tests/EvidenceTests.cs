@@ -32,10 +32,12 @@ namespace Pegasus.Tests
             {
                 EvidenceModel evidences = game.Model.EvidenceModelDynamic.Ref;
                 CashierModel cashier = game.Model.Cashier;
+                CaseProgressionModel current = game.Model.CaseContainerDynamic.Ref.GetCurrentCase(game.GameManager.Pipeline.ContentManager);
+                int cash = cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time);
                 Assert.Empty(evidences.Evidences);
 
-                // After an hour two evidences have recharged; the map places them, one on each open location.
-                game.AdvanceClock(TimeSpan.FromHours(1));
+                // After an hour and a half three evidences have recharged; the map places two, one on each open location.
+                game.AdvanceClock(TimeSpan.FromMinutes(90));
                 game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
                 MapTests.OpenMap(game);
                 Assert.Equal(new[] { "Location_Docks", "Location_Downtown" }, evidences.Evidences.Select(e => e.MapLocationId).OrderBy(id => id));
@@ -56,7 +58,26 @@ namespace Pegasus.Tests
                 Assert.True(reward.AvailableToPlayer);
                 Assert.Equal(new[] { (ItemType.Currency, "Cash", 20), (ItemType.Intel, "Intel", 25) },
                     reward.RewardItems.Select(i => (i.RewardType, i.RewardId, i.RewardAmount)).OrderBy(i => i.RewardType));
-                Assert.Equal(1, cashier.GetCurrencyAmount(CurrencyType.Evidence, game.GameManager.Pipeline.Time));
+                Assert.Equal(2, cashier.GetCurrencyAmount(CurrencyType.Evidence, game.GameManager.Pipeline.Time));
+                Assert.True(reward.IsConsumed);
+                Assert.Equal(cash + 20, cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time));
+                Assert.Equal(25, current.Intel);
+
+                // Half an hour later the freed Docks takes a new one; the second collected fills the
+                // case's intel and opens its first mission.
+                game.AdvanceClock(TimeSpan.FromMinutes(30));
+                game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
+                MapTests.OpenMap(game);
+                docks = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Docks");
+                GameHarness.Field<Button>(docks, "_button").onClick.Invoke();
+                game.Popups.Get<MapInfoPopup>(popup => GameHarness.Field<Button>(popup, "_travelButton").onClick.Invoke());
+                Assert.True(game.RunUntil(() => (item = Object.FindObjectOfType<EvidenceItem>()) != null, 2000));
+                item.OnMouseUp();
+                Assert.True(game.RunUntil(() => item == null, 10));
+                Assert.Equal(cash + 40, cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time));
+                Assert.Equal(50, current.Intel);
+                Assert.Equal(CaseProgressionModel.CaseStatus.JustGotFullIntel, current.Status);
+                Assert.False(string.IsNullOrEmpty(current.CurrentMissionMapLocationId));
             }
         }
 

@@ -49,6 +49,7 @@ namespace Pegasus.Location
         public void Collect()
         {
             GameManager.Instance.Pipeline.ExecuteCommand(new CollectEvidenceCommand(_evidenceModel, _evidence, GameManager.Instance.PegasusModel.Cashier, _locationModel));
+            GameManager.Instance.ConsumeReward(_evidence.RewardEntryId);
 
             AudioEventManager.Instance.PlayEvent(c_collectSoundEvent);
 
