@@ -50,12 +50,16 @@ namespace Pegasus.Tests
                 Assert.Equal((2, 1), (kept.Progression.Rarity, kept.Progression.Level));
                 Assert.Equal(0, model.EvolutionMaterialsDynamic.Ref.Materials.Sum(material => material.Amount));
 
+                cash = model.Cashier.GetCurrencyAmount(CurrencyType.Cash);
                 alphas[1].OnClicked();
                 roster.OnClickScrap();
                 game.WaitFor<ScrapConfirmationPopup>().OnButtonOkClick();
                 Assert.DoesNotContain(spare, model.CharacterInventoryDynamic.Ref.Inventory);
                 Assert.Contains(kept, model.CharacterInventoryDynamic.Ref.Inventory);
-                Assert.Contains(model.Cashier.RewardEntries, entry => entry.RewardSource == RewardSource.ScrappingCharacter && entry.AvailableToPlayer);
+                Assert.Contains(model.Cashier.RewardEntries, entry => entry.RewardSource == RewardSource.ScrappingCharacter && entry.AvailableToPlayer && entry.IsConsumed);
+                // The scrap box (GachaBox_CharacterScrapEnforcerRarity1) gives 100 cash and a material.
+                Assert.Equal(cash + 100, model.Cashier.GetCurrencyAmount(CurrencyType.Cash));
+                Assert.Equal(1, model.EvolutionMaterialsDynamic.Ref.Materials.Sum(material => material.Amount));
             }
         }
 

@@ -112,6 +112,7 @@ namespace Pegasus.UX.Popup
             // The roster is refreshed after the command, so it shows the inventory without the
             // scrapped character.
             GameManager.Instance.Pipeline.ExecuteCommand(new ScrapCharacterCommand(_inventory, GameManager.Instance.PegasusModel.Cashier, _character));
+            GameManager.Instance.ConsumeReward(GameManager.Instance.PegasusModel.Cashier.RewardEntryCount - 1);
             _roster.UpdateRosterVisualisation();
             _roster.OpenTab(0);
             SingletonMonoBehaviour<QuareTor.Sdk.UX.Popup.PopupManager>.Instance.Close<ScrapConfirmationPopup>();
