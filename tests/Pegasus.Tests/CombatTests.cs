@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using System.Linq;
 using Pegasus.Combat;
 using Pegasus.Core;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.Model.Combat;
+using Pegasus.Model.Discovery;
+using Pegasus.UX;
 using Pegasus.UX.CharacterRoster;
 using Pegasus.UX.Popup;
 using UnityEngine;
@@ -95,6 +98,12 @@ namespace Pegasus.Tests
                 // Once the victory screen shows, Continue: the combat ends, the reward is consumed,
                 // and the game goes back to the street.
                 Assert.True(game.RunUntil(() => GameHarness.Field<GameObject>(end, "_victoryRoot").activeSelf, 100));
+                // The XP bars run to each member's end amount; the loaned leader's, at max level, stays full.
+                List<ValueBar> bars = GameHarness.Field<List<ValueBar>>(end, "_xpBars");
+                List<float> ends = GameHarness.Field<List<float>>(end, "_characterXpEndAmount");
+                int members = model.CurrentEncounter.PlayerCharacters.Count;
+                Assert.True(game.RunUntil(() => ends.Count == members && Enumerable.Range(0, members).All(i => Mathf.Abs(bars[i].Value - ends[i]) < 0.001f), 1000));
+                Assert.Equal(1f, bars[members - 1].Value);
                 GameHarness.Field<Button>(end, "_victoryButton").onClick.Invoke();
                 Assert.True(game.RunUntil(() => game.Popups.IsOpen<StreetHUD>(), 2000));
                 Assert.Null(game.Model.Combat);
@@ -145,7 +154,9 @@ namespace Pegasus.Tests
         private static long[] StartSoloCombat(GameHarness game)
         {
             game.HostCombatScenes();
-            game.TapSoloClueGiver();
+            // The giver's leader, loaned to the team, is at its max level (3 at rarity 1), as most are.
+            PlayerDataInfoDiscovery leader = game.TapSoloClueGiver().PlayerProfile.PlayerDiscovery;
+            (leader.LeaderCharacterRarity, leader.LeaderCharacterLevel) = (1, 3);
             game.WaitFor<LocationCharacterPopup>().OnButtonContinueClick();
             TeamSelectionPopup3D popup = game.WaitFor<TeamSelectionPopup3D>();
             CharacterRosterItem[] roster = null;

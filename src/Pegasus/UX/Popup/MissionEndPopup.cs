@@ -188,8 +188,8 @@ namespace Pegasus.UX.Popup
 
             int charactersLoading = 0;
 
-            // Bar slots beyond the team size are hidden; the start and end lists only get entries
-            // for characters below max level.
+            // Bar slots beyond the team size are hidden; the start and end lists get an entry for
+            // every team slot.
             for (int i = 0; i < _xpBars.Count; i++)
             {
                 if (i < _playerTeam.Count)
@@ -199,10 +199,12 @@ namespace Pegasus.UX.Popup
 
                     if (_playerTeam[i].Progression.IsAtMaxLevel(SingletonMonoBehaviour<GameManager>.Instance.Pipeline.ContentManager))
                     {
-                        // Max-level characters show a full bar and a MAX label and add no start or
-                        // end amounts.
+                        // Max-level characters show a full bar and a MAX label; their start and
+                        // end amounts keep the bar full.
                         _xpBars[i].SetupValueAnimationTime(0, 1, 1.5f);
                         _characterLabelXp[i].text = Localization.Instance.GetText("LOC_STATS_EXP_MAX");
+                        _characterXpStartAmount.Add(1);
+                        _characterXpEndAmount.Add(1);
                     }
                     else
                     {
@@ -317,8 +319,7 @@ namespace Pegasus.UX.Popup
 
             for (int i = 0; i < _playerTeam.Count; i++)
             {
-                // Indexes the start and end lists by team slot, so this lines up only when no team
-                // member is at max level.
+                // Indexes the start and end lists by team slot.
                 _xpBars[i].SetupValueAnimationTime(_characterXpStartAmount[i], _characterXpEndAmount[i], _xpBarTime);
             }
         }
