@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Pegasus.Map;
 using Pegasus.Model;
@@ -110,15 +111,28 @@ namespace Pegasus.Tests
                 MapTests.OpenMap(game);
                 MapLocation training = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_DailyTraining");
                 GameHarness.Field<Button>(training, "_button").onClick.Invoke();
-                DailyDungeonListPopup list = game.WaitFor<DailyDungeonListPopup>();
-                DailyDungeonItem item = null;
-                Assert.True(game.RunUntil(() => (item = list.GetComponentsInChildren<DailyDungeonItem>(true).FirstOrDefault()) != null, 200));
-                GameHarness.Field<Button>(item, "_selectButton").onClick.Invoke();
-                DailyDungeonMission mission = GameHarness.Field<DailyDungeonMission>(item, "_dailyDungeonMission");
-                list.OnStartClick();
-                Assert.False(game.Popups.IsOpen<DailyDungeonListPopup>());
-                TeamFor(game, "_dailyDungeonMission", mission);
+                DailyDungeonMission first = StartDailyDungeon(game);
+
+                // The next day the street's button lists that day's dungeon.
+                game.WaitFor<TeamSelectionPopup3D>().Close();
+                game.AdvanceClock(TimeSpan.FromDays(1));
+                game.WaitFor<StreetHUD>().ButtonFClick();
+                Assert.NotEqual(first.Data.WeekDay, StartDailyDungeon(game).Data.WeekDay);
             }
+        }
+
+        /// <summary>Picks the open dungeon list's first dungeon and starts it; returns its mission.</summary>
+        private static DailyDungeonMission StartDailyDungeon(GameHarness game)
+        {
+            DailyDungeonListPopup list = game.WaitFor<DailyDungeonListPopup>();
+            DailyDungeonItem item = null;
+            Assert.True(game.RunUntil(() => (item = list.GetComponentsInChildren<DailyDungeonItem>(true).FirstOrDefault()) != null, 200));
+            GameHarness.Field<Button>(item, "_selectButton").onClick.Invoke();
+            DailyDungeonMission mission = GameHarness.Field<DailyDungeonMission>(item, "_dailyDungeonMission");
+            list.OnStartClick();
+            Assert.False(game.Popups.IsOpen<DailyDungeonListPopup>());
+            TeamFor(game, "_dailyDungeonMission", mission);
+            return mission;
         }
 
         [Fact]

@@ -299,7 +299,7 @@ namespace Pegasus.UX.Popup
 
         public void OnButtonDailyTrainingClick()
         {
-            SingletonMonoBehaviour<PopupManager>.Instance.Open<DailyDungeonListPopup>(PopupManager.OpenFlags.Additive);
+            SingletonMonoBehaviour<PopupManager>.Instance.Open<DailyDungeonListPopup>(PopupManager.OpenFlags.Additive, (popup) => popup.Init(null));
         }
 
         /// <summary>

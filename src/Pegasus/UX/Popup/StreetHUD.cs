@@ -692,7 +692,7 @@ namespace Pegasus.UX.Popup
 
         public void ButtonFClick()
         {
-            PopupManager.Instance.Open<DailyDungeonListPopup>(PopupManager.OpenFlags.Additive);
+            PopupManager.Instance.Open<DailyDungeonListPopup>(PopupManager.OpenFlags.Additive, (popup) => popup.Init(null));
         }
 
         public void ButtonGClick()
