@@ -35,6 +35,7 @@ namespace Pegasus.Tests
                 Assert.True(game.RunUntil(() => model.MemoryInventoryDynamic.Ref.Inventory.Count == 1, 100));
                 Assert.True(model.Cashier.GetRewardEntryById(shop.GetItemById("Product_Memory").RewardEntryIds.Single()).IsConsumed);
                 game.Popups.Get<RewardPopup>(popup => popup.ButtonCloseClick());
+                Assert.True(game.Popups.IsOpen<ShopPopup>() && game.Popups.IsOpen<StreetHUD>());
 
                 int entries = model.Cashier.RewardEntries.Count;
                 Tap(diamondsTile);

@@ -133,7 +133,7 @@ namespace Pegasus.UX.Popup
         protected virtual void ShowRewards(List<RewardEntry> rewardEntries)
         {
             //Although this will show delayed, we wish to do the rewards getting in the background so the viewing of them is not a requirement to keep your progression safe
-            SingletonMonoBehaviour<PopupManager>.Instance.Open<RewardPopup>(popup =>
+            SingletonMonoBehaviour<PopupManager>.Instance.Open<RewardPopup>(PopupManager.OpenFlags.Additive, popup =>
             {
                 popup.Init(rewardEntries, null);
             });
