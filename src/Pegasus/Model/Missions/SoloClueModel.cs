@@ -7,7 +7,8 @@ namespace Pegasus.Model.Missions
 	/// <summary>
 	/// Solo clues: location challenges running at unlocked map locations, each a chain of grind
 	/// missions. Sets run for SoloLocationDurationMins; up to MissionLocations of them run at once
-	/// and empty slots are filled at most every LocationChallengeIntervalInMins.
+	/// and empty slots are filled at most every LocationChallengeIntervalInMins, or at once by the
+	/// street's own refresh.
 	/// </summary>
 	public class SoloClueModel : Brivatec.Sdk.Model
 	{
@@ -39,7 +40,8 @@ namespace Pegasus.Model.Missions
 
 		/// <summary>
 		/// Drops the sets that are no longer active, cancelling their ungiven rewards, and fills the
-		/// free slots with new sets at unlocked locations other than ignoreLocation.
+		/// free slots with new sets at unlocked locations other than ignoreLocation. Without one (the
+		/// street's own refresh, run when its location has no running set) the slots are filled at once.
 		/// </summary>
 		public void RefreshMissions(ModelCommandContext context, string ignoreLocation, CashierModel cashier, int playerLevel, CaseContainerModel caseContainerModel)
 		{
@@ -58,7 +60,7 @@ namespace Pegasus.Model.Missions
 				}
 			}
 
-			if (context.Time >= NextRefreshTime)
+			if (context.Time >= NextRefreshTime || ignoreLocation == null)
 			{
 				FillMissionSets(context, ignoreLocation, cashier, playerLevel, caseContainerModel);
 			}
