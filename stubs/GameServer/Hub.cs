@@ -53,6 +53,18 @@ namespace GameServer
       }
     }
 
+    /// <summary>The analytics events the commands sent, oldest first; changed under the lock.</summary>
+    public List<AnalyticsEvent> AnalyticsEvents { get; } = new List<AnalyticsEvent>();
+
+    /// <summary>Stand-in only: the analytics events of a type sent so far, for tests.</summary>
+    public List<AnalyticsEvent> GetAnalyticsEvents(string eventType)
+    {
+      lock (_lock)
+      {
+        return AnalyticsEvents.Where(e => e.EventType == eventType).ToList();
+      }
+    }
+
     /// <summary>Stand-in only: copies of the discoverables of a type saved in a sink, for tests.</summary>
     public List<T> GetDiscoverables<T>(DiscoverySink sink) where T : IDiscoverable
     {

@@ -1,7 +1,8 @@
 // Stands in for the game's server: the services a command runs with on the server, for one player.
 // Shared commands, shared models, broker calls and inbox messages are handed to the hub, which
-// carries them out once the frame being handled is done; discoverables are saved at once. Without
-// a player (the server's own copy of a shared model) every service does nothing.
+// carries them out once the frame being handled is done; discoverables are saved at once, analytics
+// events kept on the hub. Without a player (the server's own copy of a shared model) every other
+// service does nothing.
 using System;
 using System.Collections.Generic;
 using Brivatec.Sdk;
@@ -14,7 +15,7 @@ namespace GameServer
     public PlayerContext(Hub hub, Player player, ILoggingService log)
     {
       LoggingService = log;
-      AnalyticService = new NoAnalyticService();
+      AnalyticService = new PlayerAnalyticService(hub);
       BrokerService = new PlayerBrokerService(hub, player, this);
       ContentService = new PlayerContentService(Content);
       DiscoveryService = new PlayerDiscoveryService(hub, player);
@@ -273,8 +274,16 @@ namespace GameServer
       }
     }
 
-    private sealed class NoAnalyticService : IAnalyticService
+    /// <summary>The events the commands send (model_event...) are kept on the hub, for tests.</summary>
+    private sealed class PlayerAnalyticService : IAnalyticService
     {
+      private readonly Hub _hub;
+
+      public PlayerAnalyticService(Hub hub)
+      {
+        _hub = hub;
+      }
+
       public Guid SendEvent(string eventType, Dictionary<string, string> properties)
       {
         return Guid.Empty;
@@ -282,6 +291,7 @@ namespace GameServer
 
       public void SendEvent(AnalyticsEvent analyticsEvent)
       {
+        _hub.AnalyticsEvents.Add(analyticsEvent);
       }
     }
 

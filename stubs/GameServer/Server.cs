@@ -45,6 +45,12 @@ namespace GameServer
       return _hub.GetDiscoverables<T>(sink);
     }
 
+    /// <summary>Stand-in only: the analytics events of a type (model_event...) the players' commands sent.</summary>
+    public List<AnalyticsEvent> AnalyticsEvents(string eventType)
+    {
+      return _hub.GetAnalyticsEvents(eventType);
+    }
+
     /// <summary>A loopback port no one listens on now.</summary>
     public static int FindFreePort()
     {

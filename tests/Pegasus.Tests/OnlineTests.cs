@@ -24,7 +24,7 @@ namespace Pegasus.Tests
     /// started in-process on a free loopback port with the shipped content. Players start one after
     /// the other on their own device folders, each signing in to the stand-in's one Google Play
     /// account: the jobs that run only online (guilds found by others (23), underfire missions (18),
-    /// the account's save restore (5), the leaderboard (26)).
+    /// the account's save restore (5), the leaderboard (26)), and the server's model_event (30).
     /// </summary>
     [Collection("Engine")]
     public class OnlineTests
@@ -99,6 +99,9 @@ namespace Pegasus.Tests
                 Rename(first, "Sherlock");
                 Assert.True(first.RunUntil(() => server.Discoverables<PlayerDataInfoDiscovery>(DiscoverySink.Player)
                     .Any(i => i.PlayerId == firstId && i.PlayerName == "Sherlock")), "the first player's name was not saved");
+                // Job 30: the server sent the command's model_event, its Treemap holding the renamed player's records.
+                Assert.Contains(server.AnalyticsEvents("model_event"), e => e.Properties["command_type"] == "SetNameCommand"
+                    && e.Treemap.GetValueOrDefault("PlayerModel", new List<Dictionary<string, string>>()).Any(r => r.GetValueOrDefault("Player_Name") == "Sherlock"));
                 first.Quit();
 
                 string offered = null;

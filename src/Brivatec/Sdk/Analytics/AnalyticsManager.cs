@@ -137,6 +137,7 @@ namespace Brivatec.Sdk.Analytics {
     }
 
     public void RegisterAnalyzable(IAnalyzable analyzable, IRecordable recordable = null) {
+      temp.Add(new AnalyzableContainer { Analyzable = analyzable, Properties = recordable as Recordable });
     }
 
     static class FieldNames {
