@@ -6,6 +6,8 @@ using Pegasus.Model.Character;
 using Pegasus.Model.Combat;
 using Pegasus.UX.CharacterRoster;
 using Pegasus.UX.Popup;
+using QuareTor.Sdk.Audio;
+using QuareTor.Sdk.Audio.Experimental;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -17,7 +19,8 @@ namespace Pegasus.Tests
     /// <summary>
     /// Team selection and combat start (job 10), combat (job 11), combat end and rewards (job 12):
     /// from a solo clue giver in the street through TeamSelectionPopup3D, the combat scene hosted as
-    /// Combat_Logic would be, CombatVisualization playing the model's turns, to MissionEndPopup.
+    /// Combat_Logic would be, CombatVisualization playing the model's turns, to MissionEndPopup and
+    /// the victory or defeat music the end starts (job 29).
     /// </summary>
     [Collection("Engine")]
     public class CombatTests
@@ -63,13 +66,20 @@ namespace Pegasus.Tests
                 Assert.Equal(1, model.Units[used.TargetIndex].Team);
                 Assert.True(model.Units[used.TargetIndex].Stats[StatName.Health].FinalValue < model.Units[used.TargetIndex].Stats[StatName.MaxHealth].FinalValue);
 
-                // Pause, forfeit, confirm: the combat ends in defeat and the mission end popup opens.
+                // Pause, forfeit, confirm: the combat ends in defeat and the mission end popup opens;
+                // the defeat track, out through the group the music setting mutes, replaces the one playing.
+                MusicManager.Instance.StartTrack("Combat/Music/MUS_Victory");
                 game.Popups.Get<CombatHUD>(hud => hud.OnPauseClicked());
                 game.Popups.Get<CombatSettingsPopup>(settings => settings.ButtonForfeitClicked());
                 game.Popups.Get<ConfirmationPopup>(confirmation => confirmation.OnButtonPositiveClick());
                 Assert.Equal(CombatModel.ActionType.Defeat, model.TurnActions.Last().Type);
                 Assert.True(game.RunUntil(() => game.Popups.IsOpen<MissionEndPopup>(), 2000));
                 Assert.False(game.Popups.IsOpen<CombatHUD>());
+                MusicTrack defeat = MusicManager.Instance.PlayingTracks.Single();
+                Assert.Equal("Combat/Music/MUS_Defeat", defeat.DefinitionId);
+                Assert.Same(AudioConfigurationData.Instance.DefaultMusicAudioMixerGroup, defeat.AudioMixerGroup);
+                // Its part starts on the track's first bar (2 s at the track's 120 beats a minute).
+                Assert.True(game.RunUntil(() => defeat.CurrentParts.Count > 0, 3000));
             }
         }
 
@@ -89,6 +99,7 @@ namespace Pegasus.Tests
                 game.Popups.Get<CombatHUD>(hud => hud.OnAutoplayClicked());
                 MissionEndPopup end = game.WaitFor<MissionEndPopup>(5000);
                 Assert.Equal(CombatModel.ActionType.Victory, model.TurnActions.Last().Type);
+                Assert.Equal("Combat/Music/MUS_Victory", MusicManager.Instance.PlayingTracks.Single().DefinitionId);
                 RewardEntry reward = GameHarness.Field<RewardEntry>(end, "_reward");
                 Assert.False(reward.IsConsumed);
 

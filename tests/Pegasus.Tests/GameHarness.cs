@@ -311,7 +311,7 @@ namespace Pegasus.Tests
         /// <summary>
         /// Builds what a battle scene and Combat_Logic hold: the camera rig, the arena's navigation
         /// graph (for each team and wave a spawn node and five combat nodes, all joined), the input
-        /// handler and the CombatVisualization.
+        /// handler and the CombatVisualization, naming the music tracks the combat's end starts.
         /// </summary>
         public GameObject[] HostCombatScene()
         {
@@ -356,7 +356,9 @@ namespace Pegasus.Tests
             navigationObject.SetActive(true);
 
             GameObject combat = new GameObject("CombatVisualization");
-            combat.AddComponent<CombatVisualization>();
+            CombatVisualization visualization = combat.AddComponent<CombatVisualization>();
+            typeof(CombatVisualization).GetField("_victoryMusicTrack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(visualization, "Combat/Music/MUS_Victory");
+            typeof(CombatVisualization).GetField("_defeatMusicTrack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(visualization, "Combat/Music/MUS_Defeat");
             return new[] { camera, input, navigationObject, combat };
         }
 
