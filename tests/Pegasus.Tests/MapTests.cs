@@ -13,7 +13,7 @@ namespace Pegasus.Tests
     /// <summary>
     /// Map and travel (job 9): the HUD's map button opens MapPopup, which places the locations;
     /// choosing one opens its MapInfoPopup, whose travel button moves the player there
-    /// (SetLocationCommand) and loads its scene with a new HUD.
+    /// (SetLocationCommand) and loads its scene with a new HUD; from there the map leads back.
     /// </summary>
     [Collection("Engine")]
     public class MapTests
@@ -41,7 +41,7 @@ namespace Pegasus.Tests
         }
 
         [Fact]
-        public void MapTravelsToTheChosenLocation()
+        public void MapTravelsToTheChosenLocationAndBack()
         {
             using (GameHarness game = new GameHarness().Start().EnterStreet())
             {
@@ -56,6 +56,15 @@ namespace Pegasus.Tests
                 Assert.Equal("Location_Docks", game.Model.LocationModelDynamic.Ref.CurrentLocationId);
                 Assert.False(game.Popups.IsOpen<MapPopup>());
                 Assert.True(game.RunUntil(() => SceneManager.LastLoadedSceneName == "Street_Docks" && game.Popups.IsOpen<StreetHUD>(), 2000));
+
+                // The first street is on the map too: the player travels back.
+                game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
+                OpenMap(game);
+                MapLocation downtown = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Downtown");
+                GameHarness.Field<Button>(downtown, "_button").onClick.Invoke();
+                GameHarness.Field<Button>(game.WaitFor<MapInfoPopup>(), "_travelButton").onClick.Invoke();
+                Assert.Equal("Location_Downtown", game.Model.LocationModelDynamic.Ref.CurrentLocationId);
+                Assert.True(game.RunUntil(() => SceneManager.LastLoadedSceneName == "Street_Downtown" && game.Popups.IsOpen<StreetHUD>(), 2000));
             }
         }
     }
