@@ -1,6 +1,7 @@
 using System.Linq;
 using Pegasus.Combat;
 using Pegasus.Core;
+using Pegasus.Location;
 using Pegasus.Model;
 using Pegasus.Model.Character;
 using Pegasus.Model.Combat;
@@ -17,7 +18,8 @@ namespace Pegasus.Tests
     /// <summary>
     /// Team selection and combat start (job 10), combat (job 11), combat end and rewards (job 12):
     /// from a solo clue giver in the street through TeamSelectionPopup3D, the combat scene hosted as
-    /// Combat_Logic would be, CombatVisualization playing the model's turns, to MissionEndPopup.
+    /// Combat_Logic would be, CombatVisualization playing the model's turns, to MissionEndPopup; and
+    /// back in the street, the solo clue giver's walk-out and its successor (job 13).
     /// </summary>
     [Collection("Engine")]
     public class CombatTests
@@ -79,6 +81,7 @@ namespace Pegasus.Tests
             using (GameHarness game = new GameHarness().Start().EnterStreet())
             {
                 StartSoloCombat(game);
+                long played = game.Model.LocationModelDynamic.Ref.Characters.Values.Single().MissionRefId;
                 CombatModel model = game.Model.Combat;
                 long cash = game.Model.Cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time);
                 int playerXp = game.Model.Player.CurrentLevelXP;
@@ -103,6 +106,11 @@ namespace Pegasus.Tests
                     game.Model.Cashier.GetCurrencyAmount(CurrencyType.Cash, game.GameManager.Pipeline.Time));
                 Assert.Contains(reward.RewardItems, i => i.RewardType == ItemType.PlayerXp);
                 Assert.True(game.Model.Player.Level > playerLevel || game.Model.Player.CurrentLevelXP > playerXp);
+
+                // Back in the street (job 13) the mission's giver walks out and a new giver walks in with the next mission.
+                CharacterNode next = null;
+                Assert.True(game.RunUntil(() => (next = Object.FindObjectsOfType<CharacterNode>().FirstOrDefault(node => node.SoloClue != null)) != null, 2000));
+                Assert.NotEqual(played, next.SoloClue.RefId);
             }
         }
 

@@ -264,8 +264,8 @@ namespace Pegasus.Tests
 
         /// <summary>
         /// Builds what a location scene holds, as its load would: the camera rig, the street's
-        /// navigation graph with one node a character spot, and the LocationController with its
-        /// CharacterNode spots and its evidence spots.
+        /// navigation graph with one node a character spot and an exit node (Spawn, Escape), and
+        /// the LocationController with its CharacterNode spots and its evidence spots.
         /// </summary>
         public GameObject[] HostLocationScene(int spots = 3)
         {
@@ -275,13 +275,18 @@ namespace Pegasus.Tests
             GameObject navigationObject = new GameObject("UnitNavigation");
             navigationObject.SetActive(false);
             UnitNavigation navigation = navigationObject.AddComponent<UnitNavigation>();
+            UnitNavigationTagNames tags = UnitNavigationTagNames.Instance;
             for (int i = 0; i < spots; i++)
             {
-                navigation.Nodes.Add(new UnitNavigation.Node { Name = "Spot" + i, Position = new Vector3(i, 0, 0), Rotation = Quaternion.identity, Radius = 1 });
+                navigation.Nodes.Add(new UnitNavigation.Node { Name = "Spot" + i, Tags = tags.TagToMask("Default"), Position = new Vector3(i, 0, 0), Rotation = Quaternion.identity, Radius = 1, Connections = { spots } });
             }
+            // The street's way in and out, joined to every spot: givers walk in from it and out to it.
+            navigation.Nodes.Add(new UnitNavigation.Node { Name = "Exit", Tags = tags.TagsListToMask(new[] { "Spawn", "Escape" }), Position = new Vector3(-5, 0, 0), Rotation = Quaternion.identity, Radius = 1, Connections = Enumerable.Range(0, spots).ToList() });
             navigationObject.SetActive(true);
 
             LocationController location = new GameObject("LocationController").AddComponent<LocationController>();
+            // The name tag prefab holds its text on a child; a giver walking out takes the tag away with it.
+            new GameObject("Name").AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(location.CharacterNamePrefab.transform, false);
             for (int i = 0; i < spots; i++)
             {
                 GameObject spot = new GameObject("CharacterNode" + i);
