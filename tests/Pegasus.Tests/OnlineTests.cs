@@ -11,6 +11,7 @@ using Pegasus.Model.Discovery;
 using Pegasus.Model.Guilds;
 using Pegasus.Model.Missions;
 using Pegasus.UX;
+using Pegasus.UX.CharacterRoster;
 using Pegasus.UX.Popup;
 using QuareTor.Sdk.UX.Popup;
 using UnityEngine;
@@ -31,7 +32,7 @@ namespace Pegasus.Tests
     {
         /// <summary>
         /// Two new players: the first creates a guild and an underfire mission, the second finds
-        /// both and asks to join the guild.
+        /// both, asks to join the guild and sends a team to help on the mission.
         /// </summary>
         [Fact]
         public void TwoPlayersShareAGuildAndAnUnderfireMission()
@@ -81,6 +82,25 @@ namespace Pegasus.Tests
                 game.SocialMissionsController.SearchUnderfireMissions();
                 Assert.True(second.RunUntil(() => game.SocialMissionsController.HasUnderfireMission(missionId)),
                     "the second player's search did not load the mission");
+
+                // Its popup, opened as the map's marker opens it over the street (hosted as a location
+                // scene holds it): the first support mission's team selection takes a character of
+                // the alignment it needs, and the team joins.
+                second.HostLocationScene();
+                UnderfireMissionSharedModel mission = game.SocialMissionsController.GetUnderfireMission(missionId);
+                second.Popups.Open<UnderfireMissionPopup>(PopupManager.OpenFlags.Additive, popup => popup.Init(mission, null));
+                UnderfireMissionPopup underfire = second.WaitFor<UnderfireMissionPopup>();
+                underfire.SupportMissionClicked(1);
+                underfire.SendTeamToSupportMissionClicked();
+                TeamSelectionPopup3D team = second.WaitFor<TeamSelectionPopup3D>();
+                CharacterRosterItem helper = null;
+                Assert.True(second.RunUntil(() => (helper = team.GetComponentsInChildren<CharacterRosterItem>(true).FirstOrDefault(item => item.Character != null
+                    && item.Character.GetAlignment(game.Pipeline.ContentManager) == mission.SupportMissions[0].AlignmentRequirement)) != null, 200));
+                helper.OnClicked();
+                Assert.True(helper.IsSelected);
+                team.StartMission();
+                Assert.True(second.RunUntil(() => mission.Participants.Any(p => p.PlayerId == secondId && p.SupportMission == 1) && !second.Popups.IsOpen<TeamSelectionPopup3D>()),
+                    "the second player's team did not join");
                 second.Quit();
             });
         }
