@@ -260,6 +260,8 @@ namespace Pegasus.Tests
                 Assert.True(invited.RunUntil(() => game.GuildController.GuildState == GuildState.Normal && invited.Model.Player.GuildId == guildIds[0]));
                 Assert.True(invited.RunUntil(() => trusted && game.InboxController.Inbox.GuildInvitations.Keys.SequenceEqual(new[] { guildIds[1] })),
                     "the trusted success command did not run, or the accepted invitation stayed in the inbox");
+                // The joined guild's pending invitation is withdrawn; the other guild's stays.
+                Assert.Equal(new[] { false, true }, new[] { "first", "second" }.Select(name => server.SharedModels<GuildModel>().Single(g => g.Name == name).PendingInvites.ContainsKey(invitedId)));
 
                 game.GuildController.LeaveGuild();
                 Assert.True(invited.RunUntil(() => game.GuildController.GuildState == GuildState.None));
