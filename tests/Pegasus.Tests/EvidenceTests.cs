@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using Pegasus.Location;
-using Pegasus.Map;
 using Pegasus.Model;
 using Pegasus.Model.Missions;
 using Pegasus.UX.Popup;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -45,9 +43,7 @@ namespace Pegasus.Tests
                 RewardEntry reward = cashier.GetRewardEntryById(docksEvidence.RewardEntryId);
                 Assert.False(reward.AvailableToPlayer);
 
-                MapLocation docks = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Docks");
-                GameHarness.Field<Button>(docks, "_button").onClick.Invoke();
-                game.Popups.Get<MapInfoPopup>(popup => GameHarness.Field<Button>(popup, "_travelButton").onClick.Invoke());
+                MapTests.TravelTo(game, "Location_Docks");
                 EvidenceItem item = null;
                 Assert.True(game.RunUntil(() => SceneManager.LastLoadedSceneName == "Street_Docks" && (item = Object.FindObjectOfType<EvidenceItem>()) != null, 2000));
                 Assert.NotNull(item.GetComponentInParent<EvidenceSpot>());
@@ -68,9 +64,7 @@ namespace Pegasus.Tests
                 game.AdvanceClock(TimeSpan.FromMinutes(30));
                 game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
                 MapTests.OpenMap(game);
-                docks = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Docks");
-                GameHarness.Field<Button>(docks, "_button").onClick.Invoke();
-                game.Popups.Get<MapInfoPopup>(popup => GameHarness.Field<Button>(popup, "_travelButton").onClick.Invoke());
+                MapTests.TravelTo(game, "Location_Docks");
                 Assert.True(game.RunUntil(() => (item = Object.FindObjectOfType<EvidenceItem>()) != null, 2000));
                 item.OnMouseUp();
                 Assert.True(game.RunUntil(() => item == null, 10));

@@ -40,6 +40,14 @@ namespace Pegasus.Tests
             return map;
         }
 
+        /// <summary>Chooses a location's marker on the open map and travels there with its MapInfoPopup's button.</summary>
+        internal static void TravelTo(GameHarness game, string locationId)
+        {
+            MapLocation marker = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == locationId);
+            GameHarness.Field<Button>(marker, "_button").onClick.Invoke();
+            GameHarness.Field<Button>(game.WaitFor<MapInfoPopup>(), "_travelButton").onClick.Invoke();
+        }
+
         [Fact]
         public void MapTravelsToTheChosenLocationAndBack()
         {
@@ -48,10 +56,7 @@ namespace Pegasus.Tests
                 game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
                 OpenMap(game);
 
-                MapLocation docks = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Docks");
-                GameHarness.Field<Button>(docks, "_button").onClick.Invoke();
-                MapInfoPopup info = game.WaitFor<MapInfoPopup>();
-                GameHarness.Field<Button>(info, "_travelButton").onClick.Invoke();
+                TravelTo(game, "Location_Docks");
 
                 Assert.Equal("Location_Docks", game.Model.LocationModelDynamic.Ref.CurrentLocationId);
                 Assert.False(game.Popups.IsOpen<MapPopup>());
@@ -60,9 +65,7 @@ namespace Pegasus.Tests
                 // The first street is on the map too: the player travels back.
                 game.Popups.Open<MapInfoPopup>(QuareTor.Sdk.UX.Popup.PopupManager.OpenFlags.Additive, popup => GameHarness.WithAnalyticsButtons(popup));
                 OpenMap(game);
-                MapLocation downtown = Object.FindObjectsOfType<MapLocation>().Single(location => location.Id == "Location_Downtown");
-                GameHarness.Field<Button>(downtown, "_button").onClick.Invoke();
-                GameHarness.Field<Button>(game.WaitFor<MapInfoPopup>(), "_travelButton").onClick.Invoke();
+                TravelTo(game, "Location_Downtown");
                 Assert.Equal("Location_Downtown", game.Model.LocationModelDynamic.Ref.CurrentLocationId);
                 Assert.True(game.RunUntil(() => SceneManager.LastLoadedSceneName == "Street_Downtown" && game.Popups.IsOpen<StreetHUD>(), 2000));
             }
