@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 using Brivatec.Sdk.Analytics;
 using Brivatec.Sdk.Math;
@@ -18,10 +19,20 @@ public class BlackboardModelAnalytics : Analyzable<BlackboardModel>
         return new BlackboardModel()
         {
             RefId = o.RefId,
-            LongValues = o.LongValues,
-            FixedPointValues = o.FixedPointValues,
-            StringValues = o.StringValues
+            LongValues = CopyValues(o.LongValues),
+            FixedPointValues = CopyValues(o.FixedPointValues),
+            StringValues = CopyValues(o.StringValues)
         };
+    }
+
+    private static T CopyValues<T>(T source) where T : IDictionary, new()
+    {
+        var result = new T();
+        foreach (DictionaryEntry entry in source)
+        {
+            result.Add(entry.Key, entry.Value);
+        }
+        return result;
     }
 
     protected override int HashCode()
