@@ -49,15 +49,15 @@ namespace Brivatec.Sdk {
             this.offset = offset;
             this.headerSize = headerSize;
 
-            // If the array is shorter than a length field or headerSize is 0, the whole array is
-            // payload read from index 0. MessageLengthSize then drops to 0, so the end-of-payload
+            // If less than a length field follows the header or headerSize is 0, the rest of the
+            // array is payload read from offset. MessageLengthSize then drops to 0, so the end-of-payload
             // sums below leave it out. Otherwise the layout is header, 4-byte length, payload.
             // Example: offset 0 and headerSize 1 take the length from bytes 1 to 4 and start
             // reading at 5.
-            if (message.Length < MessageLengthSize || headerSize == 0) {
+            if (message.Length - offset - headerSize < MessageLengthSize || headerSize == 0) {
                 MessageLengthSize = 0;
-                this.readOffset = 0;
-                this.messageLength = message.Length;
+                this.readOffset = offset;
+                this.messageLength = message.Length - offset - headerSize;
             } else {
                 this.readOffset = offset + headerSize + MessageLengthSize;
                 this.messageLength = BitConverter.ToInt32(message, offset + headerSize);
