@@ -58,7 +58,7 @@ namespace Brivatec.Sdk.Serializers
             }
             // A null TypeName or Payload concatenates as empty text, and the inner exception text
             // appears only when one exists.
-            return "SdkSerializerException for type " + this.TypeName + ". " + innerMessage + " The payload is: " + this.Payload;
+            return "SdkSerializerException for type " + this.TypeName + ". " + this.Message + " " + innerMessage + " The payload is: " + this.Payload + Environment.NewLine + this.StackTrace;
         }
     }
 }
