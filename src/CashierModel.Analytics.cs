@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Brivatec.Sdk.Analytics;
 
@@ -17,11 +18,11 @@ public class CashierModelAnalytics : Analyzable<CashierModel>
         return new CashierModel()
         {
             RefId = o.RefId,
-            Currencies = o.Currencies,
-            RewardEntries = o.RewardEntries,
+            Currencies = o.Currencies.ToList(),
+            RewardEntries = o.RewardEntries.ToList(),
             RewardEntryCount = o.RewardEntryCount,
             RandomModel = o.RandomModel,
-            RandomStates = o.RandomStates
+            RandomStates = o.RandomStates.ToDictionary(e => e.Key, e => e.Value)
         };
     }
 
