@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Brivatec.Sdk.Analytics;
 
@@ -19,7 +20,7 @@ public class CharacterInventoryModelAnalytics : Analyzable<CharacterInventoryMod
             RefId = o.RefId,
             Capacity = o.Capacity,
             MaxCapacity = o.MaxCapacity,
-            Inventory = o.Inventory
+            Inventory = o.Inventory?.ToList()
         };
     }
 
