@@ -33,6 +33,10 @@ public class CharacterInventoryModel_0_0_0_to_0_10_0 : IModelMigration<Character
 		// Every character is overwritten, with no check for an existing VisualId.
 		foreach (CharacterModel character in model.Inventory)
 		{
+			if (character == null)
+			{
+				continue;
+			}
 			character.VisualId = character.Id;
 		}
 
