@@ -38,6 +38,11 @@ public class CharacterInventoryModel_0_10_0_to_0_11_0 : IModelMigration<Characte
 
 		foreach (CharacterModel character in model.Inventory)
 		{
+			if (character == null)
+			{
+				continue;
+			}
+
 			// Id and VisualId are checked separately, so a character with only one of them
 			// matching still gets that one renamed.
 			if (character.Id == c_oldCharacterId)
