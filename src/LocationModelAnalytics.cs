@@ -1,3 +1,4 @@
+using System.Linq;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model;
 
@@ -16,7 +17,7 @@ public class LocationModelAnalytics : Analyzable<LocationModel>
         {
             RefId = o.RefId,
             CurrentLocationId = o.CurrentLocationId,
-            Characters = o.Characters
+            Characters = o.Characters?.ToDictionary(kv => kv.Key, kv => kv.Value)
         };
     }
 
