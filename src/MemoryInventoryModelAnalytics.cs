@@ -1,3 +1,4 @@
+using System.Linq;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model.Character;
 
@@ -17,7 +18,7 @@ public class MemoryInventoryModelAnalytics : Analyzable<MemoryInventoryModel>
             RefId = o.RefId,
             Capacity = o.Capacity,
             MaxCapacity = o.MaxCapacity,
-            Inventory = o.Inventory
+            Inventory = o.Inventory?.ToList()
         };
     }
 
@@ -39,8 +40,8 @@ public class MemoryInventoryModelAnalytics : Analyzable<MemoryInventoryModel>
 
     protected override void RecordChange()
     {
-        // Inventory is shared with the copy, so adds and removes made in place to the same list
-        // produce equal strings.
+        // Inventory is copied into its own list, so adds and removes made in place to the live list
+        // produce different strings.
         recordable.RecordChange("MemoryInventory_Memory_RefIds", GetMemoryRefIds(copy), GetMemoryRefIds(actual));
         if (recordable.HasRecords)
         {
