@@ -141,6 +141,11 @@ namespace Pegasus
 		/// </summary>
 		private void OnEnable()
 		{
+			if (Instance == null)
+			{
+				Instance = this;
+			}
+
 			UpdateEnabled = true;
 			// The listeners are added again in DelayedInit on every enable, matching their removal
 			// in OnDisable.
@@ -149,6 +154,7 @@ namespace Pegasus
 			_dragScrollVelocity = 0f;
 
 			_dragVelocitySamples.Clear();
+			_dragVelocitySampleIndex = 0;
 		}
 
 		/// <summary>
@@ -176,6 +182,7 @@ namespace Pegasus
 		private void OnDragStart(InputHandler input)
 		{
 			_dragging = true;
+			_dragEndTimer = 0f;
 			_dragPrevDistance = ScrollDistance;
 			_dragSampleLastUpdate = Time.unscaledTime;
 			_dragPrevPosition = input.DragPosition;
