@@ -461,13 +461,12 @@ namespace Pegasus.Combat
                                     target != null && !target.Actor.Team.IsPlayerControlled,
                                     unit.CharacterId);
 
-            if (attackSplineData == null || attackSplineData.TotalLength <= 0f)
+            if (attackSplineData == null || attackSplineData.TotalLength <= 0f || target == null)
             {
                 return;
             }
 
-            // The target unit is used here without a null check, although it may be missing when
-            // the lookup above finds none.
+            // The target unit is known to be present here; a missing target returns above.
             attackSplineData._target = target.Actor.Navigator.transform;
             attackSplineData._user = unit.Actor.Navigator.transform;
             attackSplineData._camera = MainCamera.Instance.transform;
