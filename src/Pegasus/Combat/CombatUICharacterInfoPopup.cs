@@ -90,7 +90,7 @@ namespace Pegasus.Combat {
             if (rarity <= 0) {
                 activeCount = 0;
             } else if (rarity >= _rarityStars.Length) {
-                activeCount = _rarityStars.Length - 1;
+                activeCount = _rarityStars.Length;
             }
             for (int i = 0; i < _rarityStars.Length; ++i) {
                 _rarityStars[i].SetActive(i<activeCount);
