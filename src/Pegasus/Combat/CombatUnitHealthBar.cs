@@ -48,10 +48,9 @@ namespace Pegasus.Combat
                 {
                     if (_changeDuration > 0.0f)
                     {
-                        // On the first set this is NaN, which makes the comparisons below false,
-                        // so the first change goes down the positive-change branch with a NaN
-                        // start.
-                        _changeStart = _targetValue;
+                        // On the first set there is no previous value, so the change starts at the
+                        // new value.
+                        _changeStart = float.IsNaN(_targetValue) ? actualValue : _targetValue;
                         _changeTimer = _changeDuration;
 
                         if (_positiveBar == null || _negativeBar == null)
