@@ -452,8 +452,8 @@ namespace Pegasus.Combat
     {
       _selectButton.onClick.AddListener(OnSelectClicked);
       _selectButton.OnLongPress.AddListener(OnSelectLongPress);
-      // Tapping stays off until IsSelectionActive enables it.
-      _selectButton.interactable = false;
+      // Tapping follows IsSelectionActive, including a value set before Start.
+      _selectButton.interactable = _isSelectionActive;
 
       // A long press on the info button raises the same OnLongPress as the select button.
       _infoButton.OnLongPress.AddListener(OnSelectLongPress);
