@@ -596,7 +596,7 @@ namespace Pegasus.Combat
 
             // Plays the last chunk [lastIndex, endIndex] that the loop above only advanced to
             // without playing.
-            if (lastIndex < endIndex)
+            if (lastIndex <= endIndex)
             {
                 for (int i = lastIndex; i <= endIndex; i++)
                 {
@@ -774,6 +774,7 @@ namespace Pegasus.Combat
 
             _units[action.UnitIndex].Actor = CreateActor(combatUnit, team.Index, _currentWaveIndex);
             _units[action.UnitIndex].Actor.Level = action.UnitLevel;
+            _units[action.UnitIndex].Actor.UI.CharacterLevel = action.UnitLevel.ToString();
             _units[action.UnitIndex].Actor.Rarity = action.UnitRarity;
             // The live skill list starts as a copy of the skills defined for the unit; later add,
             // replace and remove callbacks edit only this copy.
