@@ -78,6 +78,8 @@ namespace Pegasus.Core
 
         private bool _isFading;
 
+        private int _fadeRequest;
+
         private bool _isActiveInDialogue = true;
 
         private static readonly int _anmIsDead = Animator.StringToHash("IsDead");
@@ -483,11 +485,12 @@ namespace Pegasus.Core
         }
 
         /// <summary>
-        /// Setting _isFading to false stops an earlier fade at its next step. Waiting one frame
-        /// lets it see that before this fade claims the flag.
+        /// Setting _isFading to false stops an earlier fade at its next step. Each fade also takes
+        /// a new request id, so an earlier fade stops even if it checks after this fade claims the flag.
         /// </summary>
         public IEnumerator FadeCharacterCoroutine(bool fadeOut, float fadeTime)
         {
+            int fadeRequest = ++_fadeRequest;
             if (_isFading)
             {
                 _isFading = false;
@@ -504,7 +507,7 @@ namespace Pegasus.Core
 
             // The value steps linearly. For example, with fadeTime 2, at 0.5 seconds a fade-out
             // gives Lerp(1, 0, 0.25) = 0.75.
-            while (currentTime < fadeTime && _isFading)
+            while (currentTime < fadeTime && _isFading && fadeRequest == _fadeRequest)
             {
                 var currentValue = Mathf.Lerp(startValue, targetValue, currentTime / fadeTime);
 
@@ -516,7 +519,7 @@ namespace Pegasus.Core
 
             // Skipped when a newer fade or an instant fade cleared the flag, so a cancelled fade
             // neither snaps its end value nor hides the object.
-            if (_isFading)
+            if (_isFading && fadeRequest == _fadeRequest)
             {
                 SetFadeValue(fadeOut ? 0 : 1);
 
@@ -604,6 +607,11 @@ namespace Pegasus.Core
                 _navigator.OnMovementSpeedChanged.AddListener(OnMovementSpeedChanged);
             }
 
+            if (_characterAnimEvent == null)
+            {
+                _characterAnimEvent = gameObject.GetComponent<PlayCharacterAnimationEvent>();
+            }
+
             // Without metadata there are no items, event overrides or initial ChangeItems call.
             if (_metadata == null)
             {
@@ -619,11 +627,6 @@ namespace Pegasus.Core
                 InstantiateEquipment();
                 // Starts with every per-type item hidden.
                 ToggleItems(Types.Undefined);
-            }
-
-            if (_characterAnimEvent == null)
-            {
-                _characterAnimEvent = gameObject.GetComponent<PlayCharacterAnimationEvent>();
             }
 
             _characterAnimEvent.Bodytype      = _metadata.Bodytype;
