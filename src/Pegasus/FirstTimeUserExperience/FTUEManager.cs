@@ -151,12 +151,13 @@ namespace Pegasus.FirstTimeUserExperience
         /// </summary>
         public void OnFTUEStepDone()
         {
-            if (_stepDoneCallback != null) 
-            {
-                _stepDoneCallback();
-            }
-
+            UnityAction callback = _stepDoneCallback;
             _stepDoneCallback = null;
+
+            if (callback != null) 
+            {
+                callback();
+            }
 
             // Checked after the callback, so a callback that clears the last step or battle count
             // is already counted here.
