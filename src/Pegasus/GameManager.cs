@@ -1153,9 +1153,11 @@ namespace Pegasus
                 }
                 catch (Exception e)
                 {
-                    // A failure is only shown in the loading text, and loading continues. The XP
-                    // subscription below then needs a non-null Player.
+                    // A failure is shown in the loading text, and loading stops. The XP
+                    // subscription below needs a non-null Player.
                     _loadingState = "Failed to create a new player\n" + e.Message + "\n" + e.StackTrace;
+                    StopAllCoroutines();
+                    yield break;
                 }
             }
             else
@@ -1218,16 +1220,23 @@ namespace Pegasus
             if (!AssetBundleManager.Instance.HasAssetBundlesForAsset(PegasusModel.CurrentBattleScene))
             {
                 bool downloading = true;
+                bool downloadFailed = false;
 
                 AssetBundleManager.Instance.DownloadAssetBundlesForAsset(PegasusModel.CurrentBattleScene,
                     () => { downloading = false; },
-                    error => { throw new Exception("Error downloading asset bundle"); },
+                    error => { downloadFailed = true; downloading = false; },
                     progress => { }
                 );
 
                 while (downloading)
                 {
                     yield return null;
+                }
+
+                if (downloadFailed)
+                {
+                    ErrorCallback(SdkTransportError.Unknown, "Error downloading asset bundle");
+                    yield break;
                 }
             }
 
