@@ -225,7 +225,7 @@ namespace Pegasus.Guilds {
 					return;
 				}
 				if (id == Player.GuildId) {
-					Pipeline.ExecuteCommand(new ForceLeaveGuildCommand() { GuildId = GuildId, Player = new ModelRef<PlayerModel>(_player) });
+					Pipeline.ExecuteCommand(new ForceLeaveGuildCommand() { GuildId = id, Player = new ModelRef<PlayerModel>(_player) });
 					ChangeState(GuildState.None);
 				}
 				return;
@@ -280,9 +280,7 @@ namespace Pegasus.Guilds {
 						if (Guild.HasMember(_pipeline.PublicId)) {
 							// Old messages from the previous chat broker are dropped before
 							// subscribing, so they do not mix with the new guild's chat.
-							if (CurrentChatBrokerId != Guid.Empty) {
-								ClearMessages(CurrentChatBrokerId);
-							}
+							_messages.Clear();
 							Pipeline.ExecuteCommand(new SubscribeGuildChatCommand() { GuildId = GuildId });
 						} else {
 							Pipeline.ExecuteCommand(new ForceLeaveGuildCommand() { GuildId = GuildId, Player = new ModelRef<PlayerModel>(_player) });
