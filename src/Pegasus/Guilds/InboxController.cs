@@ -40,8 +40,8 @@ namespace Pegasus.Guilds
 
 		public void ClearKickNotifications()
 		{
-			// Unlike the ban check, this does not test the list for null before reading Count.
-			if (Inbox != null && Inbox.GuildKickNotifications.Count > 0)
+			// Like the ban check, this tests the list for null before reading Count.
+			if (Inbox != null && Inbox.GuildKickNotifications != null && Inbox.GuildKickNotifications.Count > 0)
 			{
 				_pipeline.ExecuteCommand(new ClearKickNotificationsCommand(_player));
 			}
@@ -137,8 +137,8 @@ namespace Pegasus.Guilds
         {
             if (Inbox.GuildResponses != null && Inbox.GuildResponses.Count > 0)
             {
-                // Read once before the loop, so accepting several responses in one pass can call
-                // JoinOpenGuild more than once.
+                // Read once before the loop and cleared after the first join, so accepting several
+                // responses in one pass calls JoinOpenGuild at most once.
                 var canJoin = _player.GuildId == Guid.Empty;
                 var processedCount = 0;
                 foreach (var response in Inbox.GuildResponses)
@@ -165,6 +165,7 @@ namespace Pegasus.Guilds
                             {
                                 _log.Info(() => $"Guild join request accepted, joining guild {response.GuildId}...");
                                 guildController.JoinOpenGuild(response.GuildId);
+                                canJoin = false;
                             }
                         }
                         else
