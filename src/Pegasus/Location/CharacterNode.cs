@@ -427,10 +427,13 @@ namespace Pegasus.Location
             _navigator.RotateTo(_navigationNode.Rotation);
         
             var collider = gameObject.AddComponent<CapsuleCollider>();
-            // The capsule spans the model's full height, centred at half of it; this needs a
-            // CharacterAnimation on the model.
-            collider.height = animator.Height;
-            collider.center = new Vector3(0, animator.Height * 0.5f, 0);
+            // The capsule spans the model's full height, centred at half of it, when the model has
+            // a CharacterAnimation.
+            if (animator != null)
+            {
+                collider.height = animator.Height;
+                collider.center = new Vector3(0, animator.Height * 0.5f, 0);
+            }
             
             SetupAnimations();
            
