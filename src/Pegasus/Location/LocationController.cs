@@ -559,7 +559,7 @@ namespace Pegasus.Location
                                     }
 
                                     cn.FillWithCharacter(pip2.PlayerDiscovery.LeaderCharacterId, CharacterNamePrefab, pip2, true, 0.0f, true);
-                                    cn.SetAsSoloClueGiver(mission);
+                                    cn.SetAsSoloClueGiver(mission2);
                                 }
                             });
 
