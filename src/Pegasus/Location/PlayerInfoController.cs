@@ -393,7 +393,7 @@ namespace Pegasus.Location
 				IEnumerable<PlayerDataInfoDiscovery> guildPlayerInfos = cachedPlayerInfos.Where(info => info.GuildId == guildId);
 
 				// Filter duplicated leaderCharacters in this guildmates, then put them into players
-				IEnumerable<PlayerDataInfoDiscovery> filteredGuildPlayerInfos = guildPlayerInfos.Where(info => info.LastLocationId == locationId && !players.Contains(info));
+				IEnumerable<PlayerDataInfoDiscovery> filteredGuildPlayerInfos = guildPlayerInfos.Where(info => info.LastLocationId == locationId && !players.Contains(info)).ToList();
 				// i counts only players actually added, so a guild mate whose leader character is
 				// already shown does not use up one of the MaxGuildMatesPerLocation slots.
 				for (int i = 0; i < MaxGuildMatesPerLocation;)
@@ -416,7 +416,7 @@ namespace Pegasus.Location
 			_log.Info(() => $"Player count for location after matching guild: {players.Count()}");
 
 			// Gather others in location;
-			IEnumerable<PlayerDataInfoDiscovery> otherPlayerInfosInLocation = cachedPlayerInfos.Where(info => !players.Contains(info) && (guildId == Guid.Empty || guildId != info.GuildId) && info.LastLocationId == locationId);
+			IEnumerable<PlayerDataInfoDiscovery> otherPlayerInfosInLocation = cachedPlayerInfos.Where(info => !players.Contains(info) && (guildId == Guid.Empty || guildId != info.GuildId) && info.LastLocationId == locationId).ToList();
 			// Players whose leader character is already shown are skipped, so one leader character
 			// appears at most once in this stage.
 			while (players.Count() < requiredPlayerCount)
@@ -437,7 +437,7 @@ namespace Pegasus.Location
 			_log.Info(() => $"Player count for location after matching location: {players.Count()}");
 
 			// Gather others;
-			IEnumerable<PlayerDataInfoDiscovery> otherPlayerInfos = cachedPlayerInfos.Where(info => !players.Contains(info) && (guildId == Guid.Empty || guildId != info.GuildId));
+			IEnumerable<PlayerDataInfoDiscovery> otherPlayerInfos = cachedPlayerInfos.Where(info => !players.Contains(info) && (guildId == Guid.Empty || guildId != info.GuildId)).ToList();
 			while (players.Count() < requiredPlayerCount)
 			{
 				PlayerDataInfoDiscovery player = otherPlayerInfos.FirstOrDefault();
