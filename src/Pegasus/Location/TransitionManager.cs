@@ -64,19 +64,21 @@ namespace Pegasus.Location
             if (!AssetBundleManager.Instance.HasAssetBundlesForAsset(_currentLocationSceneName))
             {
                 bool downloading = true;
+                bool downloadFailed = false;
                 AssetBundleManager.Instance.DownloadAssetBundlesForAsset(_currentLocationSceneName,
                     () => downloading = false,
-                    (error) => throw new System.Exception("Error downloading asset bundle"),
+                    (error) => { downloadFailed = true; downloading = false; },
                     (progress) => { });
 
                 while (downloading) yield return null;
+                if (downloadFailed) throw new System.Exception("Error downloading asset bundle");
             }
 
             // Single-mode load of the placeholder scene unloads everything else before the
             // additive spinner and location are loaded.
             yield return SceneManager.LoadSceneAsync(_dummySceneIndex);
             AsyncOperation spinnerOp = SceneManager.LoadSceneAsync(_spinnerSceneIndex, LoadSceneMode.Additive);
-            spinnerOp.allowSceneActivation = false;
+            spinnerOp.allowSceneActivation = true;
 
             AsyncOperation locationOp = AssetBundleManager.Instance.LoadSceneAsync(_currentLocationSceneName, LoadSceneMode.Additive);
             locationOp.allowSceneActivation = false;
@@ -89,8 +91,8 @@ namespace Pegasus.Location
             }
 
             System.GC.Collect();
-            // Both scenes wait at 0.9 until here, so the spinner can activate first while the
-            // location waits for the caller.
+            // The spinner activates as soon as it loads, since a held load would stall the location
+            // load queued after it; the location waits at 0.9 for the caller.
             spinnerOp.allowSceneActivation = true;
             while (!spinnerOp.isDone)
             {
