@@ -72,6 +72,7 @@ namespace Pegasus
 			DepthOfFieldFocalSize = depthOfFieldFocalSize != null ? depthOfFieldFocalSize.Value : DepthOfFieldFocalSize;
 			DepthOfFieldAperture = depthOfFieldAperture != null ? depthOfFieldAperture.Value : DepthOfFieldAperture;
 			DepthOfFieldMaxBlurSize = depthOfFieldMaxBlurSize != null ? depthOfFieldMaxBlurSize.Value : DepthOfFieldMaxBlurSize;
+			DepthOfFieldFocalPosition = depthOfFieldFocalPosition != null ? depthOfFieldFocalPosition.Value : DepthOfFieldFocalPosition;
 
 			BloomEnabled = bloomEnabled != null ? bloomEnabled.Value : BloomEnabled;
 			BloomThreshold = bloomThreshold != null ? bloomThreshold.Value : BloomThreshold;
@@ -325,7 +326,7 @@ namespace Pegasus
 			get { return _depthOfField.focalPosition; }
 			private set
 			{
-				if (_depthOfField.focalPosition != default(Vector3))
+				if (_depthOfField.focalPosition != value)
 				{
 					_depthOfField.focalPosition = value;
 				}
