@@ -134,6 +134,7 @@ namespace Pegasus.Map
                 }
                 else
                 {
+                    UXHelpers.GameObjectSetActive(_availableRoot, false);
                     UXHelpers.GameObjectSetActive(_expiredRoot, true);
                 }
             }
