@@ -341,8 +341,8 @@ namespace Pegasus.Model.Character
 
 			this.AlignmentBonus = source.AlignmentBonus;
 
-			this.CharacterId = source.CharacterId;
-			this.LastSkillId = source.LastSkillId;
+			this.CharacterId.CopyFrom(source.CharacterId);
+			this.LastSkillId.CopyFrom(source.LastSkillId);
 		}
 
 		/// <summary>
@@ -976,7 +976,7 @@ namespace Pegasus.Model.Character
 				{
 					RemainingDuration = source.RemainingDuration;
 					StatusEffect = source.StatusEffect;
-					Damage = source.Damage;
+					Damage.CopyFrom(source.Damage);
 					TotalDamage = source.TotalDamage;
 					TotalStats = source.TotalStats;
 					Source = source.Source;
@@ -1130,6 +1130,7 @@ namespace Pegasus.Model.Character
 							{
 								yield return null;
 							}
+							effectsitem.EffectsIndex++;
 						}
 						else
 						{
@@ -1138,9 +1139,9 @@ namespace Pegasus.Model.Character
 							{
 								yield return null;
 							}
+							effectsitem.EffectsIndex = effectsitem.EffectsCount;
 						}
 
-						effectsitem.EffectsIndex = effectsitem.EffectsCount;
 						yield return null;
 							yield break;
 					}
@@ -1261,6 +1262,8 @@ namespace Pegasus.Model.Character
 					if (filter(context, Effects[i]))
 					{
 						RemoveEffect(context, i, false);
+						if (context.IsReadOnly)
+							i++;
 					}
 					else
 					{
