@@ -35,6 +35,11 @@ namespace Pegasus.Model.Character
             List<XpItemModel> xpItemsList = new List<XpItemModel>();
             for (int i = 0; i < XpItemRefs.Count; i++)
             {
+                if (XpItemRefs.IndexOf(XpItemRefs[i]) != i)
+                {
+                    throw new Exception("XpItem listed more than once");
+                }
+
                 if (!XpInventory.Ref.Contains(XpItemRefs[i]))
                 {
                     throw new Exception("XpItem not in inventory");
