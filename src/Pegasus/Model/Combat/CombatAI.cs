@@ -638,7 +638,7 @@ namespace Pegasus.Model.Combat
                         
                         // When the target is on the attacker's side the next team in order is
                         // treated as the opposing team.
-                        var opposingTeam = attacker.Team != target.Team ? teams[attacker.Team] : teams[(attacker.Team + 1) % teams.Count];
+                        var opposingTeam = attacker.Team != target.Team ? teams[target.Team] : teams[(attacker.Team + 1) % teams.Count];
 
                         var proxyContext = ProxyContext.Allocate(
                             new RandomGenerator(() => 65536),
