@@ -373,7 +373,7 @@ namespace Pegasus.Model.Combat
             TurnAction action = CreateTurnAction(ActionType.DefineUnit);
             action.TeamIndex = teamIndex;
             action.UnitIndex = unitIndex;
-            action.CharacterId = (int)Units[unitIndex].Stats.CharacterId.FinalValue;
+            action.CharacterId = (int)Teams[teamIndex].Units[unitIndex].Stats.CharacterId.FinalValue;
             EnqueueTurnAction(action);
         }
 
@@ -663,8 +663,8 @@ namespace Pegasus.Model.Combat
         {
             ActionSetActionClocks();
             TurnAction action = CreateTurnAction(ActionType.SetNextAttacker);
-            EnqueueTurnAction(action);
             action.UnitIndex = unitIndex;
+            EnqueueTurnAction(action);
         }
 
         /// <summary>
@@ -1342,7 +1342,7 @@ namespace Pegasus.Model.Combat
                             }
                             for (int tindex = 0; tindex < Units.Count; tindex++)
                             {
-                                if (tindex != turnAction.UnitIndex)
+                                if (Units[tindex].IsAlive && tindex != turnAction.UnitIndex)
                                 {
                                     Unit otherUnit = Units[tindex];
                                     SkillContext context = AllocateContext(new RandomGenerator(GenerateRandomValue), otherUnit.Stats, otherUnit.Stats, false);
@@ -1372,6 +1372,24 @@ namespace Pegasus.Model.Combat
                                     otherUnit.Stats.UpdateUnitTurnEnd(context);
                                     ReleaseContext(context);
                                 }
+                            }
+                            for (int tindex = 0; tindex < unitCount; ++tindex)
+                            {
+                                long tauntDuration = 0L;
+                                long disabledDuration = 0L;
+                                if (Units[tindex].Stats.HasEffectOn(StatName.TauntDuration, null))
+                                {
+                                    tauntDuration += 1L;
+                                }
+                                for (int otherIndex = 0; otherIndex < unitCount; otherIndex++)
+                                {
+                                    if (tindex != otherIndex && Units[otherIndex].Stats.HasEffectOn(StatName.DisabledDuration, Units[tindex].Stats))
+                                    {
+                                        disabledDuration += 1L;
+                                    }
+                                }
+                                Units[tindex].Stats.TauntCount.Value = tauntDuration;
+                                Units[tindex].Stats.DisableCount.Value = disabledDuration;
                             }
                             break;
                         }
