@@ -65,18 +65,18 @@ namespace Pegasus.Model.Combat
 
 		static long GetUnitMask(CharacterStats target, List<CharacterStats> targetTeam)
 		{
-			// Packs a unit as team index in bits 16 and up, list position in the low 16 bits; team
-			// 1, position 2 gives 0x10002. IndexOf returns -1 for a unit not in the list, which
-			// sets every bit.
-			long mask = ((long)target.TeamIndex.FinalValue) << 16;
+			// Sets one bit per unit at team index times 16 plus list position; team 1, position 2
+			// gives bit 18 (0x40000). IndexOf returns -1 for a unit not in the list, which then
+			// gets no bit of its own.
+			long bitIndex = ((long)target.TeamIndex.FinalValue) * 16;
 			long teamPosition = targetTeam.IndexOf(target);
-			return mask | teamPosition;
+			return 1L << (int)(bitIndex + teamPosition);
 		}
 
 		static long GetDamageMask(CharacterStats target, List<CharacterStats> targetTeam, CharacterStats source, List<CharacterStats> sourceTeam)
 		{
 			// Target in the low 32 bits, source shifted into the high 32; team 1 pos 2 hit by team
-			// 0 pos 3 gives 0x0000000300010002.
+			// 0 pos 3 gives 0x0000000800040000.
 			return GetUnitMask(target, targetTeam) | (GetUnitMask(source, sourceTeam) << 32);
 		}
 
