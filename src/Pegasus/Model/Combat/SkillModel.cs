@@ -16,7 +16,7 @@ namespace Pegasus.Model.Combat {
 
     /// <summary>
     /// Stack of skill ids being built, shared by every instance; LoadSkill pushes on entry and pops
-    /// on a normal return, so an exception leaves stale ids behind.
+    /// on exit, whether it returns or throws.
     /// </summary>
     private static readonly List<string> s_LoadingSkills = new List<string>();
 
@@ -45,6 +45,7 @@ namespace Pegasus.Model.Combat {
       // More than 16 nested loads aborts with the chain of ids, for example "A > B > C", to show
       // which skills loop.
       s_LoadingSkills.Add(id);
+      try {
       if (s_LoadingSkills.Count > 16) {
         var sequence = String.Empty;
         for (int i = 0; i < s_LoadingSkills.Count; ++i) {
@@ -175,8 +176,10 @@ namespace Pegasus.Model.Combat {
         skill.Effects.Add(effect);
       }
 
-      // Pops this skill's id; only reached when the load finishes without throwing.
-      s_LoadingSkills.RemoveAt(s_LoadingSkills.Count - 1);
+      } finally {
+        // Pops this skill's id, whether the load finishes or throws.
+        s_LoadingSkills.RemoveAt(s_LoadingSkills.Count - 1);
+      }
       return skill;
     }
 
