@@ -197,9 +197,11 @@ namespace Pegasus.Model.FirstTimeUserExperience
                 int rewardsCount = 0;
                 foreach(FTUEBattles ftueBattle in ftueBattles)
                 {
-                    // Gives one reserved entry per row, so the row count must not exceed the
-                    // reserved entries.
-                    cashier.GiveRewardEntryToPlayer(RewardEntriesForNextFTUEBattle[rewardsCount++], context);
+                    // Gives one reserved entry per row while reserved entries remain.
+                    if(rewardsCount < RewardEntriesForNextFTUEBattle.Count)
+                    {
+                        cashier.GiveRewardEntryToPlayer(RewardEntriesForNextFTUEBattle[rewardsCount++], context);
+                    }
                     if(!CompletedFTUEBattles.Contains(ftueBattle.Id))
                     {
                         CompletedFTUEBattles.Add(ftueBattle.Id);
