@@ -32,7 +32,7 @@ namespace Pegasus.Model.FirstTimeUserExperience
         public override void Execute(ModelCommandContext context)
         {
             // Ids other than the current step are ignored, so repeats do nothing.
-            if (Id.Equals(FTUEModel.Ref.RemainingFTUEList[0].Id))
+            if (FTUEModel.Ref.RemainingFTUEList.Count > 0 && Id.Equals(FTUEModel.Ref.RemainingFTUEList[0].Id))
             {
                 context.AnalyticsManager.Analytics.RecordField("FTUE", FTUEModel.Ref.RemainingFTUEList[0].Id);
                 
