@@ -75,6 +75,10 @@ namespace Pegasus.Model.Guilds
       {
         model.AddMember(this.PlayerId, Pegasus.Model.Guilds.GuildRank.Member);
       }
+      else
+      {
+        return;
+      }
       
       context.SendTrustedCommand(new Pegasus.Model.Guilds.AcceptJoinRequestSuccessCommand
           {
