@@ -19,7 +19,7 @@ namespace Pegasus.Model.Guilds
             }
 
             GuildModel guild = (GuildModel)context.SharedModel;
-            if(guild == null || !guild.HasMember(context.PublicId)) {
+            if(guild == null || guild.HasMember(context.SenderId)) {
                 return;
             }
 
