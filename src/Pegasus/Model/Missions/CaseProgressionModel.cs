@@ -273,6 +273,7 @@ namespace Pegasus.Model.Missions
         }
         CurrentMissionId = 1;
         Route = routeId;
+        RevealedTargets.Remove(routeId);
         AddTargetsRevealedAsStart(routeId, manager);
       }
     }
@@ -501,7 +502,6 @@ namespace Pegasus.Model.Missions
         return 0; // No bonus xp for lost combat
 
       cashier.GiveRewardEntryToPlayer(Reward.Id, context);
-      UpdateReward(context, cashier);
 
       StoryMissions currentSuspect = GetCurrentMissionDefinition(context.ContentManager);
       BattleXPBonusList battleXpBonuses = context.ContentManager.GetContent<BattleXPBonusList>("BinaryGed/BattleXPBonusList");
@@ -536,6 +536,8 @@ namespace Pegasus.Model.Missions
         }
       }
 
+      UpdateReward(context, cashier);
+
       MapTargetCoordinateX = 0;
       MapTargetCoordinateY = 0;
       Status = CaseStatus.MissionJustCompleted;
@@ -544,8 +546,8 @@ namespace Pegasus.Model.Missions
     }
 
     /// <summary>
-    /// Restarts the case at the next difficulty on the current route; the route entry is removed
-    /// first so Init can add it again.
+    /// Restarts the case at the next difficulty on the current route; all route entries are cleared
+    /// first so Init can add route 1 again.
     /// </summary>
     public void StartNextDifficulty(ModelCommandContext context, CashierModel cashierModel)
     {
@@ -554,7 +556,7 @@ namespace Pegasus.Model.Missions
 
       if(RevealedTargets.ContainsKey(Route))
       {
-        RevealedTargets.Remove(Route);
+        RevealedTargets.Clear();
       }
 
       Init(CaseId, Difficulty + 1, context, cashierModel);
