@@ -106,8 +106,8 @@ namespace Pegasus.Model.Missions
 			int currentWeekDay = this.GetCurrentWeekDay(context.ContentManager, currentTimeMs);
 			int maxDifficulty = PlayerLevelFeatures.GetUnlockedDailyDungeonDifficulty(context.ContentManager, level);
 
-			// Dungeons are rebuilt only when the weekday changes; a new unlocked difficulty only
-			// updates LastDifficulty and adds no dungeons here.
+			// Dungeons are rebuilt only when the weekday changes; a new unlocked difficulty
+			// updates LastDifficulty and adds the newly unlocked dungeons here.
 			if (this.CurrentDay != currentWeekDay)
 			{
 				this.LastDifficulty = maxDifficulty;
@@ -117,6 +117,7 @@ namespace Pegasus.Model.Missions
 			}
 			else if (this.LastDifficulty != maxDifficulty)
 			{
+				AddNewDifficultyDungeons(context, this.LastDifficulty, maxDifficulty);
 				this.LastDifficulty = maxDifficulty;
 			}
 		}
@@ -124,8 +125,10 @@ namespace Pegasus.Model.Missions
 		public void CreateTodaysDungeons(ModelCommandContext context, int maxDifficulty)
 		{
 			this.Missions.Clear();
+			// A DailyDungeon1 level of 0 means the dungeons have no level gate, so all are offered.
+			bool gated = PlayerLevelFeatures.GetLevelForLevelupFeature(context.ContentManager, LevelupFeature.DailyDungeon1) != 0;
 			List<DailyDungeons> dungeons = context.ContentManager.GetContent<DailyDungeonsList>("BinaryGed/DailyDungeonsList")
-				.FindAll(a => a.WeekDay == this.CurrentDay && a.WaveId == 1);
+				.FindAll(a => a.WeekDay == this.CurrentDay && a.WaveId == 1 && (!gated || a.Difficulty <= maxDifficulty));
 
 			AddMissions(dungeons, context);
 		}
