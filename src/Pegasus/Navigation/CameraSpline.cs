@@ -170,22 +170,21 @@ namespace Pegasus.Navigation
         }
 
         /// <summary>
-        /// Compares the world position with its own local-space transform of the same point, not
-        /// with another point.
+        /// Returns the cached distance along the path up to the control point at this index.
         /// </summary>
         public float FindDistanceByIndex(int index)
         {
             Vector3 vector = base.transform.InverseTransformPoint(ControlPoints[index].Position);
-            return (ControlPoints[index].Position - vector).sqrMagnitude;
+            return this.points[index].distance;
         }
 
         /// <summary>
-        /// Compares control points (world space after Awake) against the position in this
-        /// transform's local space. Returns -1 only when there are no control points.
+        /// Compares control points (world space after Awake) against the given world-space
+        /// position. Returns -1 only when there are no control points.
         /// </summary>
         public int FindClosestDistance(Vector3 position)
         {
-            Vector3 vector = base.transform.InverseTransformPoint(position);
+            Vector3 vector = position;
             float positiveInfinity = float.PositiveInfinity;
             int result = -1;
             for (int i = 0; i < ControlPoints.Length; i++)
