@@ -75,6 +75,8 @@ namespace Pegasus.Navigation
                 clone.Rotation = this.Rotation;
                 clone.Radius   = this.Radius;
                 clone.Flags    = this.Flags;
+                clone.Name     = this.Name;
+                clone.CharacterIndex = this.CharacterIndex;
 
                 clone.Connections.AddRange(this.Connections);
 
@@ -325,11 +327,20 @@ namespace Pegasus.Navigation
                         }
                         else
                         {
-                            Offsets[prevIndex].Position = Offsets[nextIndex].Position + distance * direction.normalized;
+                            Offsets[prevIndex].Position = Offsets[nextIndex].Position + distanceBhind * direction.normalized;
                             Offsets[prevIndex].Radius = 0f;
                             Offsets[prevIndex].Rotation = Quaternion.LookRotation(direction.normalized, Vector3.up);
                             Offsets.RemoveRange(prevIndex + 1, lastOffsetIndex - prevIndex);
                         }
+
+                        int endIndex = Offsets.Count - 1;
+                        if (endIndex > 0)
+                        {
+                            Offsets[endIndex - 1].Length = (Offsets[endIndex].Position - Offsets[endIndex - 1].Position).magnitude;
+                            Offsets[endIndex].Distance = Offsets[endIndex - 1].Distance + Offsets[endIndex - 1].Length;
+                        }
+                        Offsets[endIndex].Length = 0f;
+                        Length = Offsets[endIndex].Distance;
                         return;
                     }
                 }
@@ -399,6 +410,16 @@ namespace Pegasus.Navigation
                         node.Connections.RemoveAt(j);
                         --connectionCount;
                     }
+                }
+            }
+
+            foreach (var nodesByTag in _nodesByTag.Values)
+            {
+                nodesByTag.Remove(nodeIndex);
+                for (int k = 0; k < nodesByTag.Count; ++k)
+                {
+                    if (nodesByTag[k] > nodeIndex)
+                        --nodesByTag[k];
                 }
             }
 
