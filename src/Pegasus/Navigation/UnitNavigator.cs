@@ -100,11 +100,12 @@ namespace Pegasus.Navigation
 		public int CurrentNode
 		{
 			get { return _currentNode; }
-			// Every assignment leaves the old node and then enters the new one, even when the
-			// index is unchanged. Update assigns it every frame of movement, so both events fire
-			// each frame.
+			// An assignment that changes the index leaves the old node and then enters the new one.
+			// Update assigns it every frame of movement, but events fire only on an actual change.
 			set
 			{
+				if (value == _currentNode)
+					return;
 				var nav = UnitNavigation.Instance;
 				if (_currentNode != -1)
 				{
@@ -133,11 +134,12 @@ namespace Pegasus.Navigation
 			_ignoreTargetRotation = ignoreTargetRotation;
 			OnStartMoving.Invoke(this, CurrentNode != -1 ? nav.Nodes[CurrentNode] : null);
 			
-			// No path search here, so the previous path, offset and valid flag are left as they
-			// were.
+			// No path search here, so the previous path and offset are left as they were, but
+			// the path is no longer followed.
 			if (sourceIndex == targetIndex)
 			{
 				// We are already at the target node.
+				_pathOffsetIsValid = false;
 				CurrentNode = targetIndex;
 				OnEndMoving.Invoke(this, CurrentNode != -1 ? nav.Nodes[CurrentNode] : null);
 				DestinationReached.Invoke(this, targetIndex != -1 ? nav.Nodes[targetIndex] : null);
@@ -281,7 +283,7 @@ namespace Pegasus.Navigation
 			var currentNode = nav.FindClosestNode(transform.position, AllowedTags);
 			// Both lookups run before the checks, so this receives -1 when no source node was
 			// found.
-			var targetNode = nav.FindRandomNodeWithTag(AllowedTags, currentNode);
+			var targetNode = nav.FindRandomNodeWithTag(targetTag, currentNode);
 			
 			if (currentNode == -1)
 			{
