@@ -64,9 +64,8 @@ namespace Pegasus.Social
                     }
                     else
                     {
-                        // Add throws if the same id arrives twice, so each mission must be
-                        // delivered only once here.
-                        _underfireMissions.Add(id, mission);
+                        // The same id may arrive twice, so the latest model replaces any held one.
+                        _underfireMissions[id] = mission;
                     }
 
                     Debug.Log(string.Format("Owner={0} Players={1}/{2} TimeLeft={3}", mission.OwnerId, mission.Participants.Count, mission.MaxParticipants, (mission.Duration - (SingletonMonoBehaviour<GameManager>.Instance.Pipeline.Time - mission.StartTime))));
