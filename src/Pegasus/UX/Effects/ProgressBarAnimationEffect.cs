@@ -38,9 +38,11 @@ namespace Pegasus.UX.Effects
             while (timer <= animationLenght)
             {
                 float currentValue = from + animationCurve.Evaluate(timer / animationLenght) * (to - from);
-                // Adds one frame of linear progress and caps at the target; the cap assumes from
-                // <= to.
-                currentValue = Mathf.Min(currentValue + updateSpeed * Time.deltaTime, to);
+                // Adds one frame of linear progress towards the target and caps at the target in
+                // either direction.
+                currentValue = from <= to
+                    ? Mathf.Min(currentValue + updateSpeed * Time.deltaTime, to)
+                    : Mathf.Max(currentValue - updateSpeed * Time.deltaTime, to);
                 _barFill.fillAmount = currentValue;
                 timer += Time.deltaTime;
                 yield return null;
