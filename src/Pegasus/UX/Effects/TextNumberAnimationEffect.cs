@@ -41,8 +41,10 @@ namespace Pegasus.UX.Effects
             while (timer <= animationLenght)
             {
                 float currentValue = from + animationCurve.Evaluate(timer / animationLenght) * (to - from);
-                // The cap at to assumes counting upward.
-                currentValue = Mathf.Min(currentValue + updateSpeed * Time.deltaTime, (float)to);
+                // The value is capped at to in the direction of counting.
+                currentValue = to >= from
+                    ? Mathf.Min(currentValue + updateSpeed * Time.deltaTime, (float)to)
+                    : Mathf.Max(currentValue - updateSpeed * Time.deltaTime, (float)to);
                 SetupText(Mathf.FloorToInt(currentValue).ToString());
                 timer += Time.deltaTime;
                 yield return null;
