@@ -38,22 +38,22 @@ namespace Pegasus.UX
                     AsyncSetIcon(image, CurrencyIconCash);
                     break;
                 case CurrencyType.Diamonds:
-                    AsyncSetIcon(image, CurrencyIconCash);
+                    AsyncSetIcon(image, CurrencyIconGold);
                     break;
                 case CurrencyType.GachaTokenA:
-                    AsyncSetIcon(image, CurrencyIconCash);
+                    AsyncSetIcon(image, CurrencyGachaA);
                     break;
                 case CurrencyType.GachaTokenB:
-                    AsyncSetIcon(image, CurrencyIconCash);
+                    AsyncSetIcon(image, CurrencyGachaB);
                     break;
                 case CurrencyType.GachaTokenC:
-                    AsyncSetIcon(image, CurrencyIconCash);
+                    AsyncSetIcon(image, CurrencyGachaC);
                     break;
                 case CurrencyType.GachaTokenD:
-                    AsyncSetIcon(image, CurrencyIconCash);
+                    AsyncSetIcon(image, CurrencyGachaD);
                     break;
                 case CurrencyType.Gas:
-                    AsyncSetIcon(image, CurrencyIconCash);
+                    AsyncSetIcon(image, CurrencyIconEnergy);
                     break;
                 case CurrencyType.Evidence:
                     // Evidence has its own icon key rather than sharing one with the cases above.
