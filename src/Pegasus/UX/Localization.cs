@@ -208,7 +208,7 @@ namespace Pegasus.UX
 			string entryId = "LOC_CHARACTERS_SKILL_DESCRIPTION_" + id;
 			string formattedDescription;
 			// Cached text is keyed by skill id only, and a cached entry is returned unchanged for
-			// every later call with the same id.
+			// every later call with the same id until the language changes.
 			if (_cachedEntries.TryGetValue(entryId, out formattedDescription)) {
 				return formattedDescription;
 			}
@@ -649,6 +649,7 @@ namespace Pegasus.UX
         public event LanguageChangedCallback OnLocalizationLanguageChanged;
         public void OnLocalizationLanguageChangedCallback(string language)
         {
+            _cachedEntries.Clear();
             // An event with no subscribers is null, so invoking it without this check would throw.
             if (this.OnLocalizationLanguageChanged != null) {
 				this.OnLocalizationLanguageChanged.Invoke (language);
