@@ -47,6 +47,7 @@ namespace Pegasus.UX.Popup
         /// </summary>
         public void InitLocked(int caseId)
         {
+            _caseProgressionModel = null;
             _caseId = caseId;
             _animator.SetBool(_anmLocked, true);
             // The unlock trigger is cleared so that a trigger left pending from an earlier use of
