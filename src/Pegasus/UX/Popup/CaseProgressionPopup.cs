@@ -340,11 +340,11 @@ namespace Pegasus.UX.Popup
         private CaseTargetItem GetTargetItem(int totalTargetCount, int initializedTargets)
         {
             CaseTargetItem targetItem = null;
-            // Items are pooled: a new one is instantiated only while the pool is smaller than the
-            // total, and then it is appended, so its position in _targets matches
+            // Items are pooled: a new one is instantiated only when the pool has no item at this
+            // slot yet, and then it is appended, so its position in _targets matches
             // initializedTargets because filling goes in order. Later calls reuse the item at that
             // index and reactivate it.
-            if (_targets.Count < totalTargetCount)
+            if (_targets.Count <= initializedTargets)
             {
                 targetItem = InstantiateTarget(_targetsRoot);
                 _targets.Add(targetItem);
