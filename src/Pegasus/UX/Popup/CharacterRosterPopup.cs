@@ -515,10 +515,14 @@ namespace Pegasus.UX.Popup
             _statCRITText.text = ((float)_selectedCharacter.StatsModel.Stats[StatName.CriticalChance].FinalValue).ToString(STAT_FORMAT_ONE_DECIMAL) + "%";
             string critBonus = GetBonusForStat(memoryStats, StatName.CriticalChance);
             // The percent sign is only appended when there is a bonus, so an empty bonus stays
-            // empty. When there is no bonus, this label is not written at all.
+            // empty. When there is no bonus, this label is cleared.
             if (!string.IsNullOrEmpty(critBonus))
             {
                 _statCRITBonusText.text = critBonus + "%";
+            }
+            else
+            {
+                _statCRITBonusText.text = string.Empty;
             }
 
             UpdateXpBar();
