@@ -102,14 +102,14 @@ namespace Pegasus.UX.Popup
         {
             // The item is placed at the origin of the display root, on the "Dialogue" layer, and
             // turns slowly about Y.
+            Init(narrativeId, dialogDoneCallback, currentDialoguePhase, clearCharacters, retirement, shouldDarkenBackground);
+
             var go = Instantiate(itemToDisplay, _displayItemRoot.transform);
             go.transform.localPosition = Vector3.zero;
             go.transform.localRotation = Quaternion.identity;
             go.layer = LayerMask.NameToLayer("Dialogue");
             var rotator = go.AddComponent<Rotator>();
             rotator.RotationSpeed = new Vector3(0, 10);
-
-            Init(narrativeId, dialogDoneCallback, currentDialoguePhase, clearCharacters, retirement, shouldDarkenBackground);
         }
 
         /// <summary>
@@ -226,12 +226,11 @@ namespace Pegasus.UX.Popup
         IEnumerator LoadCharacter(int position, float rotation, string characterId)
         {
             DisableCharacter(position);
-            // Cleared so that the wait below ends only when this request sets _character.
+            // Cleared before this request starts loading, then set to this request's character.
             _character = null;
 
-            StartCoroutine(InstantiateCharacter(characterId));
-            while (_character == null)
-                yield return null;
+            yield return StartCoroutine(InstantiateCharacter(characterId));
+            _character = _characterCache[characterId];
 
             _character.gameObject.ChangeAllLayersInGameObject(LayerMask.NameToLayer("PopupCharacters"));
             // The parent keeps the world pose, and the local pose is reset straight after, so the
