@@ -25,8 +25,8 @@ namespace Pegasus.UX.Popup
             Additional
         }
 
-        private const string c_laterDownloadTextKey = "LOC_UI_INSTRUCTION_INITIAL_DOWNLOAD";
-        private const string c_initialDownloadTextKey = "LOC_UI_INSTRUCTION_LATER_DOWNLOAD";
+        private const string c_laterDownloadTextKey = "LOC_UI_INSTRUCTION_LATER_DOWNLOAD";
+        private const string c_initialDownloadTextKey = "LOC_UI_INSTRUCTION_INITIAL_DOWNLOAD";
         private const string c_showPopupKey = "SHOW_DOWNLOAD_POPUP_KEY";
 
         [SerializeField] private GameObject _hasWifi;
@@ -121,6 +121,7 @@ namespace Pegasus.UX.Popup
                 {
                     if (ShouldShowPopup)
                     {
+                        _downloadMode = DownloadMode.Initial;
                         UpdateInitialDownloadTexts(downloadSize);
                         // The initial size is shown and the download starts straight away, without
                         // waiting for Continue.
