@@ -112,6 +112,12 @@ namespace Pegasus.UX.Popup
                     _evidences.Add(instance);
                 }
             }
+
+            // With no regular evidence spawned, the final item is shown right away.
+            if (_evidences.Count == 0 && _lastEvidence != null)
+            {
+                _lastEvidence.gameObject.SetActive(true);
+            }
         }
 
         private void OnEvidenceCollected()
@@ -136,8 +142,11 @@ namespace Pegasus.UX.Popup
             }
             else if (_evidences.Count == 0)
             {
-                // This assumes a final item was spawned. If none was, _lastEvidence is null here.
-                _lastEvidence.gameObject.SetActive(true);
+                // If no final item was spawned, _lastEvidence is null and the popup closes here.
+                if (_lastEvidence == null)
+                    Close();
+                else
+                    _lastEvidence.gameObject.SetActive(true);
             }
         }
 
