@@ -65,9 +65,8 @@ namespace Pegasus.UX.Popup
             _description.gameObject.SetActive(false);
             _descriptionCredits.gameObject.SetActive(true);
             _title.text = Localization.Instance.GetText("LOC_CREDITS_TITLE");
-            // Credits text still goes into _description, which is hidden here; _descriptionCredits
-            // does not receive it.
-            _description.text = Localization.Instance.GetText("LOC_CREDITS_TEXT");
+            // Credits text goes into _descriptionCredits, the field shown here.
+            _descriptionCredits.text = Localization.Instance.GetText("LOC_CREDITS_TEXT");
         }
 
         /// <summary>
