@@ -50,7 +50,7 @@ namespace Pegasus.UX.Popup
 		
 		public void Close()
 		{
-			PopupManager.Instance.Close<BattleDebugSelectionPopup>();
+			PopupManager.Instance.Close<GachaSimulatorPopup>();
 		}
 
 		public void OnStartClicked()
