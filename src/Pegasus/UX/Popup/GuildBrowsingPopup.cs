@@ -110,6 +110,10 @@ namespace Pegasus.UX.Popup
         //Tab
         private SelectedTab _selectedTab = SelectedTab.Suggestion;
 
+        //Running discovery coroutines
+        private Coroutine _discoveryRoutine;
+        private Coroutine _searchRoutine;
+
         /// <summary>
         /// Safe to call more than once. Handlers on any previously stored controller are removed
         /// before subscribing again, so repeated Init calls never leave the same handler attached
@@ -287,12 +291,27 @@ namespace Pegasus.UX.Popup
             _searchParamsContainer.SetActive(false);
             _requestsTitle.SetActive(false);
             _invitationsTitle.SetActive(false);
+            // Any earlier discovery or search run is stopped through its stored handle, so it
+            // cannot call its completion callback on this tab.
+            StopDiscovery();
             _loadingIndicator.SetActive(true);
-            // StopCoroutine by name only stops coroutines started by that name. This coroutine is
-            // started from an IEnumerator, so an earlier discovery run can keep going and call
-            // SuggestionSearchCompleted again.
-            StopCoroutine("CoDefaultGuildDiscovery");
-            StartCoroutine(_guildController.CoDefaultGuildDiscovery(SuggestionSearchCompleted));
+            _discoveryRoutine = StartCoroutine(_guildController.CoDefaultGuildDiscovery(SuggestionSearchCompleted));
+        }
+
+        private void StopDiscovery()
+        {
+            if (_discoveryRoutine != null)
+            {
+                StopCoroutine(_discoveryRoutine);
+                _discoveryRoutine = null;
+                _loadingIndicator.SetActive(false);
+            }
+            if (_searchRoutine != null)
+            {
+                StopCoroutine(_searchRoutine);
+                _searchRoutine = null;
+                _loadingIndicator.SetActive(false);
+            }
         }
 
         /// <summary>
@@ -449,6 +468,7 @@ namespace Pegasus.UX.Popup
         public void OnSearchViewClick()
         {
             _selectedTab = SelectedTab.SearchInput;
+            StopDiscovery();
             SetButtonColors(1);
             _guildListContainer.SetActive(false);
             _searchParamsContainer.SetActive(true);
@@ -468,17 +488,18 @@ namespace Pegasus.UX.Popup
             _searchParamsContainer.SetActive(false);
             _requestsTitle.SetActive(false);
             _invitationsTitle.SetActive(false);
+            // Earlier runs are stopped through their stored handles, as for the suggestion tab.
+            StopDiscovery();
             _loadingIndicator.SetActive(true);
-            // Has the same name-based stop limitation as the suggestion coroutine above.
-            StopCoroutine("CoDiscoverGuildsByName");
             // The search uses the stored filter values. Level 0 is sent when the slider has not
             // been moved.
-            StartCoroutine(_guildController.CoDiscoverGuildsByName(SearchCompleted, _searchTerm.text, (GuildPurpose)_selectedAmbition, (GuildJoinType)_selectedType, _selectedLevel));
+            _searchRoutine = StartCoroutine(_guildController.CoDiscoverGuildsByName(SearchCompleted, _searchTerm.text, (GuildPurpose)_selectedAmbition, (GuildJoinType)_selectedType, _selectedLevel));
         }
         #region InvitationsRequests
         public void OnInvitationsClick()
         {
             _selectedTab = SelectedTab.Invites;
+            StopDiscovery();
             Clear();
             SetButtonColors(2);
             _guildListContainer.SetActive(true);
