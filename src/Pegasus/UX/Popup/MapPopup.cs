@@ -336,7 +336,7 @@ namespace Pegasus.UX.Popup
             var underfireMissionsUnlocked = PlayerLevelFeatures.HasUnlockedFeature(GameManager.Instance.Pipeline.ContentManager, LevelupFeature.EscalationsUnderFire, GameManager.Instance.PegasusModel.Player.Level);
             // Unlike timed missions, underfire markers are not spawned at all until this feature
             // unlocks.
-            if (underfireMissionsUnlocked)
+            if (underfireMissionsUnlocked && _socialMissionsModel != null)
             {
                 for (int i = 0; i < _socialMissionsModel.UnderfireMissions.Count; ++i)
                 {
@@ -407,7 +407,7 @@ namespace Pegasus.UX.Popup
                                     {
                                         yield return GetCoordinatesForLocation(mission.SafeMargin, (value) =>
                                             {
-                                                _underFireMissionPosition = (Vector3)value;
+                                                _underFireMissionPosition = new Vector3(value.x, 0, value.y);
                                             });
                                         // Scales to hundredths, as the command and the division
                                         // below expect: 3.47 becomes 347.
@@ -1088,6 +1088,10 @@ namespace Pegasus.UX.Popup
         void SpawnCaseTarget()
         {
             var caseProgress = _caseContainerModel.GetCurrentCase(GameManager.Instance.Pipeline.ContentManager);
+            if (caseProgress == null)
+            {
+                return;
+            }
             var requiredIntel = caseProgress.GetNextIntelRequirement(GameManager.Instance.Pipeline.ContentManager);
             // The target appears only while the case is open and intel has reached the next
             // requirement, for example intel 40 against a requirement of 40.
