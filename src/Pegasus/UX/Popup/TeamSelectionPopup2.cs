@@ -512,7 +512,7 @@ namespace Pegasus.UX.Popup
                 _buttonStartText.text = Localization.Instance.GetText("LOC_UI_MISSION_START");
                 _buttonStart.interactable = _selectedCharacters.Count > 0 && canAfford;
             }
-            else if (_storyBattle != null)
+            else if (_storyBattle != null && _soloClueMission == null)
             {
                 bool canAfford = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.CanAfford(
                     _storyBattle[0].CostType,_currentCase.GetCost(_storyBattle[0], _currentCase.Difficulty)
@@ -815,7 +815,7 @@ namespace Pegasus.UX.Popup
                 selectedTeam.Add(_selectedCharacters[i].Character.RefId);
             }
 
-            if (_storyBattle != null)
+            if (_storyBattle != null && _soloClueMission == null)
             {
                 bool canAfford = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.CanAfford(
                     _storyBattle[0].CostType, _currentCase.GetCost(_storyBattle[0], _currentCase.Difficulty)
