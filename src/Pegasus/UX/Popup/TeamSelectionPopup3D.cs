@@ -161,6 +161,8 @@ namespace Pegasus.UX.Popup
 
         private List<CharacterRosterItem> _characterRosterItems = new List<CharacterRosterItem>();
 
+        private Dictionary<Transform, int> _holderClearCounts = new Dictionary<Transform, int>();
+
         private int _currentTeam = 0;
         /// <summary>
         /// Four team presets, each with five slots; a slot holds a character RefId, or -1 when
@@ -638,9 +640,12 @@ namespace Pegasus.UX.Popup
 
             _characterAmountMax = supportMission.TeamSize;
             
-            // AlignmentRequirement is 1-based and indexes _alignmentIcons directly, so a
-            // requirement of 0 gives index -1.
-            _underfireMissionAlignmentIcon.sprite = _alignmentIcons[supportMission.AlignmentRequirement - 1];
+            // AlignmentRequirement is 1-based and indexes _alignmentIcons directly; a
+            // requirement of 0 sets no icon.
+            if(supportMission.AlignmentRequirement > 0)
+            {
+                _underfireMissionAlignmentIcon.sprite = _alignmentIcons[supportMission.AlignmentRequirement - 1];
+            }
 
             long timeRemaining = _underfireMission.TimeRemaining(SingletonMonoBehaviour<GameManager>.Instance.Pipeline.Time);
             _underfireMissionDurationText.text = UXHelpers.FormatTime((long)timeRemaining);
@@ -1011,7 +1016,7 @@ namespace Pegasus.UX.Popup
                 {
                     UnderfireMissionSharedModel.SupportMission supportMission = _underfireMission.SupportMissions[_underfireSupportMissionIndex];
                     if(_characterRoster[i].Progression.Rarity < supportMission.MinimumRarityRequirement ||
-                            _characterRoster[i].GetAlignment(cm) != supportMission.AlignmentRequirement)
+                            (supportMission.AlignmentRequirement > 0 && _characterRoster[i].GetAlignment(cm) != supportMission.AlignmentRequirement))
                     {
                         suitable = false;
                     } 
@@ -1362,7 +1367,7 @@ namespace Pegasus.UX.Popup
                 maxAmount = supportMission.TeamSize;
 
                 if(item.Character.Progression.Rarity < supportMission.MinimumRarityRequirement ||
-                        item.Character.GetAlignment(SingletonMonoBehaviour<GameManager>.Instance.Pipeline.ContentManager) != supportMission.AlignmentRequirement)
+                        (supportMission.AlignmentRequirement > 0 && item.Character.GetAlignment(SingletonMonoBehaviour<GameManager>.Instance.Pipeline.ContentManager) != supportMission.AlignmentRequirement))
                 {
                     return;
                 }
@@ -1410,7 +1415,7 @@ namespace Pegasus.UX.Popup
 
                 // The trailing "|| isSelected" binds looser than the "&&" chain, so a tap on a
                 // character already in the team always deselects it, even when the team is full.
-                if(currentCharacters < maxAmount && _characterRosterItems.Count > minAmount && !alreadyInTeam || isSelected)
+                if(currentCharacters < maxAmount && freeSlotIndex >= 0 && _characterRosterItems.Count > minAmount && !alreadyInTeam || isSelected)
                 {
                     item.SetSelected(!item.IsSelected);
                     if(isSelected)
@@ -1445,10 +1450,16 @@ namespace Pegasus.UX.Popup
         {
             ClearHolder(_characterSlots[position].transform);
             bool ready = false;
+            Transform slot = _characterSlots[position].transform;
+            int clearCount = _holderClearCounts[slot];
             // The load callback may fire after a later ShowCharacter or a clear has emptied this
-            // slot. ClearHolder runs only before the load, so two quick calls can leave two models
-            // in one slot.
+            // slot, so the model is added only if the slot was not cleared since the load began.
             SingletonMonoBehaviour<CharacterLoader>.Instance.LoadCharacter(CharacterHelpers.GetCharacterVisualId(characterId), (GameObject prefab) => {
+                if(_holderClearCounts[slot] != clearCount)
+                {
+                    ready = true;
+                    return;
+                }
                 GameObject model = GameObject.Instantiate(prefab);
                 model.transform.localPosition = Vector3.zero;
                 model.transform.localRotation = Quaternion.identity;
@@ -1489,6 +1500,9 @@ namespace Pegasus.UX.Popup
 
         private void ClearHolder(Transform t)
         {
+            int count;
+            _holderClearCounts.TryGetValue(t, out count);
+            _holderClearCounts[t] = count + 1;
             for(int i = t.childCount-1; i >= 0; --i)
             {
                 Destroy(t.GetChild(i).gameObject);
@@ -1658,10 +1672,14 @@ namespace Pegasus.UX.Popup
         {
             SingletonMonoBehaviour<GameManager>.Instance.Pipeline.ExecuteCommand(new StoreTeamCompositionCommand(SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Blackboard, _currentTeam, _selectedCharacters[_currentTeam]));
 
-            // Slot 0 is the team leader. SaveTeam runs only after StartMission has checked that at
-            // least one character is chosen, but it expects slot 0 to be filled, because the
-            // lookup uses that ref directly.
-            CharacterModel leaderCharacter = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.CharacterInventoryDynamic.Ref.GetItemByModelRef(_selectedCharacters[_currentTeam][0]);
+            // The first filled slot is the team leader. SaveTeam runs only after StartMission has
+            // checked that at least one character is chosen, so a filled slot is always found.
+            long leaderRef = _selectedCharacters[_currentTeam][0];
+            for(int i = 1; i < _characterAmountMax && leaderRef < 0; ++i)
+            {
+                leaderRef = _selectedCharacters[_currentTeam][i];
+            }
+            CharacterModel leaderCharacter = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.CharacterInventoryDynamic.Ref.GetItemByModelRef(leaderRef);
             SingletonMonoBehaviour<GameManager>.Instance.PlayerInfoController.UpdatePlayerInfo((Model.Discovery.PlayerDataInfoDiscovery info) => {
                     info.LeaderCharacterId = leaderCharacter.Id;
                     info.LeaderCharacterLevel = leaderCharacter.Progression.Level;
