@@ -114,8 +114,10 @@ namespace Pegasus.UX.Popup
                 callback();
             }
             yield return TransitionTimer(duration: fadeTime, reverse: true);
-            PopupManager.Instance.Close<TransitionPopup>();
+            Texture screenshot = _transitionImage.texture;
             _transitionImage.texture = null;
+            Destroy(screenshot);
+            PopupManager.Instance.Close<TransitionPopup>();
         }
 
         private IEnumerator FadeIn(TransitionEffectHolder.TransitionData data, Action callback = null)
