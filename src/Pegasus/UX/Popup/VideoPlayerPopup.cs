@@ -25,18 +25,23 @@ namespace Pegasus.UX.Popup
             _targetTime = targetTimeSeconds;
             _player.clip = Resources.Load<VideoClip>("Video/" + videoName);
             _player.Play();
+            if (_callback != null)
+                _player.loopPointReached -= _callback;
+            _callback = callback;
             if (callback != null)
             {
-                _callback = callback;
-                // Handlers are added to the player on every Init, so a reused popup keeps earlier
-                // callbacks too.
+                // The earlier callback is detached first, so a reused popup keeps only the current
+                // one.
                 _player.loopPointReached += callback;
             }
 
-            _player.loopPointReached += videoPlayer =>
-            {
-                SingletonMonoBehaviour<PopupManager>.Instance.Close<VideoPlayerPopup>();
-            };
+            _player.loopPointReached -= OnLoopPointReached;
+            _player.loopPointReached += OnLoopPointReached;
+        }
+
+        private void OnLoopPointReached(VideoPlayer videoPlayer)
+        {
+            SingletonMonoBehaviour<PopupManager>.Instance.Close<VideoPlayerPopup>();
         }
 
         private void Update()
