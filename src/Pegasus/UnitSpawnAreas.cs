@@ -126,7 +126,7 @@ namespace Pegasus
 						}
 
 						float dist01 = Vector3.Dot(halfStride, Areas[n].Position) - halfStride01;
-						float halfSize = 0.5f * Vector3.Dot(halfStride, Areas[n].Size);
+						float halfSize = 0.5f * Vector3.Dot(halfStride, new Vector3(Areas[n].Size.x, 0f, Areas[n].Size.y));
 
 						float dist01min = dist01 - halfSize;
 						if (dist01min > 0f && dist01min < nextHalfStrideDistance)
