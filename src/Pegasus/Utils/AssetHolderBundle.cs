@@ -29,10 +29,9 @@ namespace Pegasus.Utils
 			{
 				if (s_instance == null)
 				{
-					// Runs the loading coroutine synchronously in a busy loop on the calling
-					// thread until it ends, so it blocks for the whole download and load.
-					IEnumerator coroutine = LoadInstance();
-					while (coroutine.MoveNext()) ;
+					// Starts the loading coroutine in the background; the instance stays null
+					// until the download and load have finished.
+					SingletonMonoBehaviour<GameManager>.Instance.StartCoroutine(LoadInstance());
 				}
 
 				return s_instance;
