@@ -128,8 +128,9 @@ namespace Pegasus.Utils
         {
             // Splits requests into assets this call loads itself and assets already being loaded
             // elsewhere, which it only waits on.
-            string[] characterIds = characters.Select(x => String.Format("Character_{0}_Prefab", x)).Where(x => !_characterLoadsOngoing.Contains(x)).ToArray();
-            string[] downloadingIds = characters.Select(x => String.Format("Character_{0}_Prefab", x)).Where(x => _characterLoadsOngoing.Contains(x)).ToArray();
+            string[] characterIds = characters.Distinct().Select(x => String.Format("Character_{0}_Prefab", x)).Where(x => !_characterLoadsOngoing.Contains(x)).ToArray();
+            string[] rawIds = characters.Distinct().Where(x => !_characterLoadsOngoing.Contains(String.Format("Character_{0}_Prefab", x))).ToArray();
+            string[] downloadingIds = characters.Distinct().Where(x => _characterLoadsOngoing.Contains(String.Format("Character_{0}_Prefab", x))).ToArray();
             AddToDownloadingCharacters(characterIds);
 
             bool failed = false;
@@ -164,18 +165,18 @@ namespace Pegasus.Utils
                     yield break;
                 }
 
-                // Entries added here are keyed by asset name, unlike the raw ids used in
+                // Entries added here are keyed by raw id, as in
                 // AssetLoad.
-                _characterCache.Add(characterIds[i], character);
+                _characterCache[rawIds[i]] = character;
 
-                // Indexes characters by i, which lines up with characterIds only when no asset was
-                // skipped as already loading.
-                AssetBundleManager.Instance.UnloadAssetBundle(String.Format("character_{0}", characters[i]));
+                // Indexes rawIds by i, which lines up with characterIds since both skip the same
+                // assets as already loading.
+                AssetBundleManager.Instance.UnloadAssetBundle(String.Format("character_{0}", rawIds[i]));
             }
 
             for (int i = 0; i < downloadingIds.Length; i++)
             {
-                while (_characterLoadsOngoing.Contains(downloadingIds[i])) { yield return null; }
+                while (_characterLoadsOngoing.Contains(String.Format("Character_{0}_Prefab", downloadingIds[i]))) { yield return null; }
 
                 if (!_characterCache.ContainsKey(downloadingIds[i]))
                 {
