@@ -99,7 +99,7 @@ namespace Pegasus.Utils
                 yield return _attackMovementDelayWait;
             }
 
-            if (gameObject)
+            if (gameObject && _nav)
             {
                 _nav.TravelToTag((int)UnitNavigationTags.NameToNavigationTag("Default").Value);
                 animation.IsMoving = true;
