@@ -136,10 +136,10 @@ namespace Pegasus.VFX
                 if (_typeCache.ContainsKey(_defaultTransitions[i].Popup) == false)
                 {
                     DefaultTransitions data = _defaultTransitions[i];
-                    // Enum names must match a Type in _transitions exactly, None included, or this
-                    // lookup throws KeyNotFoundException.
-                    data.IntroData = _cache[data.Intro.ToString()];
-                    data.OutroData = _cache[data.Outro.ToString()];
+                    // Enum names are matched against Type in _transitions exactly; a name with no
+                    // entry, such as None, resolves to null data.
+                    data.IntroData = this[data.Intro.ToString()];
+                    data.OutroData = this[data.Outro.ToString()];
                     _typeCache.Add(data.Popup, data);
                 }
             }
