@@ -67,7 +67,7 @@ namespace QuareTor.Sdk.Analytics
             var sessionId1 = BitConverter.ToInt32(sessionToken, 10);
             var sessionId2 = BitConverter.ToInt32(sessionToken, 14);
             
-            var sessionId = ((long) sessionId1 << 32) + sessionId2;
+            var sessionId = ((long) sessionId1 << 32) + (uint) sessionId2;
 
             // The hex fields are padded to 4, 16 and 16 digits and joined by dashes.
             return string.Format("{0:x4}-{1:x16}-{2:x16}", gameId, customerBayTime, sessionId);            
