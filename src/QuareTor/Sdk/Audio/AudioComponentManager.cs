@@ -140,6 +140,7 @@ namespace QuareTor.Sdk.Audio
                     //Release the source
                     AudioComponent component = source.Component;
                     _oneShotSourcePool.ReleaseSource(source.Source, component.DynamicUnload);
+                    _playingOneShotSources.Remove(source);
 			
                     // A random delay between the min and max loop delays; replay happens only if
                     // the event is not stopping.
@@ -150,7 +151,6 @@ namespace QuareTor.Sdk.Audio
                         PlayComponent(component, repeatedSoundTime, evt, evt.Target);
                     }
                     if (evt != null) evt.SetComponentStopped(source);
-                    _playingOneShotSources.Remove(source);
                 }
                 else if (evt != null)
                 {
@@ -420,11 +420,11 @@ namespace QuareTor.Sdk.Audio
         /// <returns></returns>
         private IEnumerator FadeIn(AudioSourceAndComponent source, float time)
         {
-            // Instigator is dereferenced here, so a fade needs a source that was started by an
-            // event.
-            while (source.Source.volume < source.Component.Volume * source.Instigator.Volume && source.IsFadingIn)
+            // Without an event the event volume is taken as 1.
+            float eventVolume = source.Instigator != null ? source.Instigator.Volume : 1f;
+            while (source.Source.volume < source.Component.Volume * eventVolume && source.IsFadingIn)
             {
-                source.Source.volume += Time.unscaledDeltaTime * (source.Component.Volume * source.Instigator.Volume / time);
+                source.Source.volume += Time.unscaledDeltaTime * (source.Component.Volume * eventVolume / time);
                 yield return new WaitForEndOfFrame();
             }
             source.IsFadingIn = false;
@@ -443,9 +443,9 @@ namespace QuareTor.Sdk.Audio
             int count = 0;
 
             List<AudioSourceAndComponent> targetList = new List<AudioSourceAndComponent>();
-            // Random looping components with RandomizeLoops play from the one-shot list but are
-            // counted in the looping list.
-            if (component.Loop)
+            // Random looping components with RandomizeLoops play from the one-shot list and are
+            // counted there.
+            if (component.Loop && !(component.Type == AudioComponentType.Random && component.RandomizeLoops))
             {
                 targetList = _playingLoopingSources;
             }
@@ -458,9 +458,10 @@ namespace QuareTor.Sdk.Audio
             {
                 AudioSourceAndComponent ass = targetList[i];
 
-                // Matches by Clip; Random components leave Clip unset, so they are matched by a
-                // null clip.
-                if (ass.Source.clip == component.Clip)
+                // Matches by Clip; Random components are matched by any of their Clips.
+                if (component.Type == AudioComponentType.Random
+                    ? System.Array.IndexOf(component.Clips, ass.Source.clip) >= 0
+                    : ass.Source.clip == component.Clip)
                 {
                     count += 1;
                 }
