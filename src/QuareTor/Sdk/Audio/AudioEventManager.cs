@@ -53,10 +53,9 @@ namespace QuareTor.Sdk.Audio
         /// </summary>
         public bool IsEventPlaying(string eventName)
         {
-            // This returns the stored definition, not a playing copy, so this overload only finds
-            // a match if that exact object was added to the playing list.
-            AudioEvent instance = AssetHolder<AudioEventHolder>.Instance.FindEventByDefinitionId(eventName);
-            bool result = IsEventPlaying(instance);
+            // Matches the playing copies by their definition name, since the stored definition
+            // itself is never added to the playing list.
+            bool result = _playingEvents.Exists(e => e != null && e.DefinitionID == eventName);
             return result;
         }
 
