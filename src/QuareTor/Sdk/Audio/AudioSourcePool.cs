@@ -45,7 +45,7 @@ namespace QuareTor.Sdk.Audio
         {
             _parent = parentObject;
             // With Steal mode, GetSource needs at least one used source when none are free, so an
-            // empty pool fails.
+            // empty pool returns null.
             _overloadMode = PoolOverloadMode.Steal; // Determines what to do when a new source is requested but there are no free ones to give. Steal = reuse the oldest active source.
             _listener = audioListener;
         }
@@ -122,12 +122,15 @@ namespace QuareTor.Sdk.Audio
             else if (_overloadMode == PoolOverloadMode.Expand)
             {
                 // Expand grows the pool by one with the stored mixer group and default settings,
-                // then recurses, and this time the free list has the new source.
+                // then recurses if the free list now has the new source.
                 CreateSources(1, MixerGroup);
-                requestedSource = GetSource();
+                if (_freeSources.Count > 0)
+                {
+                    requestedSource = GetSource();
+                }
             }
             // Steal a busy source and return it
-            else if (_overloadMode == PoolOverloadMode.Steal)
+            else if (_overloadMode == PoolOverloadMode.Steal && _usedSources.Count > 0)
             {
                 // Takes the oldest handed-out source but does not stop it; the caller gets a
                 // source that may still be playing its old clip.
@@ -168,7 +171,7 @@ namespace QuareTor.Sdk.Audio
                 _freeSources.Add(source);
             }
 
-            if (source.clip != null)
+            if (source.clip != null && s_countedSources.Remove(source))
             {
                 // Removes only one entry per release, so the list counts each clip once per play.
                 s_playingClips.Remove(source.clip);
@@ -237,6 +240,7 @@ namespace QuareTor.Sdk.Audio
                 // Counted here and removed again in ReleaseSource, so the clip stays loaded while
                 // any source still plays it.
                 s_playingClips.Add(source.clip);
+                s_countedSources.Add(source);
             }
         }
 
@@ -263,6 +267,7 @@ namespace QuareTor.Sdk.Audio
             if (source.clip != null)
             {
                 s_playingClips.Add(source.clip);
+                s_countedSources.Add(source);
             }
         }
 
@@ -290,5 +295,10 @@ namespace QuareTor.Sdk.Audio
         /// Static list for keeping track which clips to unload after the last instance ends
         /// </summary>
         private static List<AudioClip> s_playingClips = new List<AudioClip>();
+
+        /// <summary>
+        /// Static list of sources whose play added an entry to s_playingClips
+        /// </summary>
+        private static List<AudioSource> s_countedSources = new List<AudioSource>();
     }
 }
