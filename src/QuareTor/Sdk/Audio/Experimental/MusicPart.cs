@@ -84,13 +84,19 @@ namespace QuareTor.Sdk.Audio.Experimental
         public void Schedule(double time)
         {
             // The source can be stolen from other users in Steal mode and is null if the pool runs
-            // dry, so the lines below then throw.
+            // dry, so the part is then not scheduled.
             _currentSource = _sourcePool.GetSource();
+            if (_currentSource == null)
+            {
+                return;
+            }
             _nextSource = null;
 
             // Cancels any pending fade or scheduled stop, so an earlier stop cannot end the new
-            // playback; the stopping flag stays set, though.
+            // playback; the stopping flag and fade volume are reset with it.
             StopAllCoroutines();
+            _stopping = false;
+            _fadeVolume = 1f;
 
             CurrentBar = 0;
 
@@ -154,6 +160,7 @@ namespace QuareTor.Sdk.Audio.Experimental
         {
             StartCoroutine(FadeOutCoroutine(_currentSource, forceUnload));
             StopImmediate(_nextSource);
+            _nextSource = null;
             _isPlaying = false;
         }
 
@@ -172,6 +179,10 @@ namespace QuareTor.Sdk.Audio.Experimental
             _fadeVolume = 1f;
             _stopping = false;
             _isPlaying = false;
+            if (_currentSource == fadingSource)
+            {
+                _currentSource = null;
+            }
             StopImmediate(fadingSource, forceUnload);
         }
 
@@ -200,11 +211,13 @@ namespace QuareTor.Sdk.Audio.Experimental
             if (_currentSource != null)
             {
                 StopImmediate(_currentSource, true);
+                _currentSource = null;
             }
 
             if (_nextSource != null)
             {
                 StopImmediate(_nextSource, true);
+                _nextSource = null;
             }
         }
 
