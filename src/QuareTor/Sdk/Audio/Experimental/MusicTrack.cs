@@ -19,6 +19,7 @@ namespace QuareTor.Sdk.Audio.Experimental
         private bool _playTrack = false;
         private bool _startRequested = false;
         private AudioSourcePool _sourcePool;
+        private Coroutine _fadeInCoroutine;
 
         #endregion
 
@@ -229,11 +230,13 @@ namespace QuareTor.Sdk.Audio.Experimental
                 return;
             }
             CurrentVolume = 0;
-            StartCoroutine(FadeInCoroutine());
+            _fadeInCoroutine = StartCoroutine(FadeInCoroutine());
         }
 
         private void FadeOut()
         {
+            if (_fadeInCoroutine != null)
+                StopCoroutine(_fadeInCoroutine);
             CurrentVolume = _trackVolume;
             StartCoroutine(FadeOutCoroutine());
         }
@@ -321,7 +324,7 @@ namespace QuareTor.Sdk.Audio.Experimental
                             removeThese.Add(i);
                         }
                     }
-                    for (int i = 0; i < removeThese.Count; i++)
+                    for (int i = removeThese.Count - 1; i >= 0; i--)
                     {
                         if (CurrentParts.Count >= removeThese[i] + 1)
                         {
