@@ -87,6 +87,11 @@ namespace QuareTor.Sdk.UX.Input
 
         public void OnPointerClick(PointerEventData eventData)
         {
+            if (!Interactable)
+            {
+                return;
+            }
+
             if (OnClick != null)
             {
                 // Listeners run in the order they were added. Adding or removing one inside a
@@ -100,6 +105,11 @@ namespace QuareTor.Sdk.UX.Input
 
         public void OnPointerDown(PointerEventData eventData)
         {
+            if (!Interactable)
+            {
+                return;
+            }
+
             SetState(Button3DState.Pressed);
             _pressDown = true;
 
@@ -136,6 +146,12 @@ namespace QuareTor.Sdk.UX.Input
 
         public void OnPointerUp(PointerEventData eventData)
         {
+            if (!Interactable)
+            {
+                _pressDown = false;
+                return;
+            }
+
             SetState(Button3DState.Normal);
             _pressDown = false;
 
