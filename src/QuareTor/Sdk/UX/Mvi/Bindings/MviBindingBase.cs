@@ -391,8 +391,8 @@ namespace QuareTor.Sdk.UX.Mvi.Bindings
                     return true;
                 }
 
-                var member = item.GetType().GetMember(fieldPath[i]);
-                if (member.Length == 0)
+                var member = item?.GetType().GetMember(fieldPath[i]);
+                if (member == null || member.Length == 0)
                 {
                     break;
                 }
