@@ -59,7 +59,7 @@ namespace QuareTor.Sdk.UX.Mvi.Bindings
 
         /// <summary>
         /// Shared countdown across destroy and create. When it passes zero an exception is thrown,
-        /// which stops a runaway loop after about 1000 operations.
+        /// which stops a runaway loop after about 1000 operations beyond the expected number.
         /// </summary>
         private int _sanity = 0;
 
@@ -79,7 +79,7 @@ namespace QuareTor.Sdk.UX.Mvi.Bindings
             // Child 0 is the template, so it is not counted. With 5 clones present and count 3,
             // the delta is -2.
             _delta = count - (transform.childCount - 1);
-            _sanity = 1000;
+            _sanity = 1000 + count + transform.childCount;
 
             // Stop any instantiation still running from an earlier bind before the delta and index
             // are reset.
@@ -138,7 +138,7 @@ namespace QuareTor.Sdk.UX.Mvi.Bindings
         {
             while (_delta > 0)
             {
-                for (int i = 0; i < NewInstancesPerFrame; ++i)
+                for (int i = 0; i < Mathf.Max(1, NewInstancesPerFrame); ++i)
                 {
                     if (_delta <= 0) break;
 
