@@ -40,9 +40,9 @@ namespace QuareTor.Sdk.UX.Mvi.Bindings
             {
                 slider.maxValue = MaxValue;
                 slider.minValue = MinValue;
-                // A null value puts the slider at MinValue. Any other value must be a boxed float,
-                // or the cast throws.
-                slider.value = newValue == null ? MinValue : (float)newValue;
+                // A null value puts the slider at MinValue. Any other numeric value
+                // is converted to float.
+                slider.value = newValue == null ? MinValue : System.Convert.ToSingle(newValue);
             }
         }
     }
