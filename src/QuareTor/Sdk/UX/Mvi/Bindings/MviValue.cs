@@ -69,8 +69,8 @@ namespace QuareTor.Sdk.UX.Mvi.Bindings
             if (toggle != null)
             {
                 // Convert.ToBoolean accepts only "True" or "False" in any case. Null becomes an
-                // empty string, which throws here.
-                toggle.isOn = Convert.ToBoolean(s);
+                // empty string, which is treated as off.
+                toggle.isOn = !String.IsNullOrEmpty(s) && Convert.ToBoolean(s);
             }
 
             if (tmField != null)
