@@ -298,18 +298,19 @@ namespace QuareTor.Sdk
           return;
         }
 
+        // Removed before the chained callbacks run, so a callback that requests the same url
+        // starts a new request.
+        var onDownloaded = _onDownloaded[url];
+        _onDownloaded.Remove(url);
+
         if (resp2 != null && resp2.IsSuccess)
         {
-          _onDownloaded[url](resp2.Data);
+          onDownloaded(resp2.Data);
         }
         else
         {
-          _onDownloaded[url](null);
+          onDownloaded(null);
         }
-
-        // Removed only after every chained callback has run, so callbacks added during the
-        // invocation are not called.
-        _onDownloaded.Remove(url);
       });
       _requests.Add(req);
       req.Send();
