@@ -46,9 +46,9 @@ public class SpecialEvidenceItem : MonoBehaviour
         {
             Mesh mesh = meshFilter.mesh;
             sphereCollider.center = mesh.bounds.center;
-            // The distance from the mesh origin to the bounds' max corner gives a sphere large
+            // The distance from the bounds' center to its max corner gives a sphere large
             // enough to cover the whole mesh, which makes the object easier to tap.
-            sphereCollider.radius = mesh.bounds.max.magnitude; // yes we want the furthest corner, not exactly a radius
+            sphereCollider.radius = mesh.bounds.extents.magnitude; // yes we want the furthest corner, not exactly a radius
         }
     }
 
