@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model.Missions;
 
@@ -13,12 +14,12 @@ public class TimedMissionModelAnalytics : Analyzable<TimedMissionModel>
 
     protected override TimedMissionModel GetCopy(TimedMissionModel o)
     {
-        // Random and CurrentMissions are shared references. If Random is advanced in place,
+        // Random is a shared reference; CurrentMissions is copied. If Random is advanced in place,
         // copy.Random.State equals actual.Random.State and no change or delta is logged; only a
         // replaced Random object is seen.
         return new TimedMissionModel
         {
-            RefId = o.RefId, Random = o.Random, CurrentMissions = o.CurrentMissions, NextMissionSpawnTime = o.NextMissionSpawnTime
+            RefId = o.RefId, Random = o.Random, CurrentMissions = o.CurrentMissions.ToList(), NextMissionSpawnTime = o.NextMissionSpawnTime
         };
     }
 
