@@ -1,3 +1,4 @@
+using System.Linq;
 using Brivatec.Sdk;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model.Character;
@@ -11,13 +12,13 @@ public class XpItemInventoryModelAnalytics : Analyzable<XpItemInventoryModel>
 
 	protected override XpItemInventoryModel GetCopy(XpItemInventoryModel o)
 	{
-		// Inventory is assigned by reference, so in-place changes to the list also appear in the
+		// Inventory is copied into a new list, so in-place changes to the list do not appear in the
 		// copy.
 		return new XpItemInventoryModel{
 			RefId = o.RefId,
 			Capacity = o.Capacity,
 			MaxCapacity = o.MaxCapacity,
-			Inventory = o.Inventory,
+			Inventory = o.Inventory != null ? o.Inventory.ToList() : null,
 		};
 	}
 		
