@@ -241,6 +241,18 @@ namespace Pegasus.Tests
             Assert.False(next.TryReadNextMessage(out _));
         }
 
+        [Fact]
+        public void AShortTailAfterAFrameReadsAsItsOwnBytes()
+        {
+            byte[] frame = BrivatecMessageBuilder.Command().Write(1).BuildCopy();
+            BrivatecMessageReader reader = new BrivatecMessageReader(frame.Concat(new byte[] { 9, 8 }).ToArray());
+
+            Assert.True(reader.TryReadNextMessage(out BrivatecMessageReader tail));
+            Assert.Equal(9, tail.ReadByte());
+            Assert.Equal(8, tail.ReadByte());
+            Assert.False(tail.HasMoreData);
+        }
+
         // --- CommandPipeline ----------------------------------------------------------------------
 
         [Fact]
