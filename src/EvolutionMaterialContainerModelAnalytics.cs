@@ -1,3 +1,4 @@
+using System.Linq;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model.Character;
 
@@ -15,7 +16,7 @@ public class EvolutionMaterialContainerModelAnalytics : Analyzable<EvolutionMate
         return new EvolutionMaterialContainerModel()
         {
             RefId = o.RefId,
-            Materials = o.Materials
+            Materials = o.Materials?.ToList()
         };
     }
 
