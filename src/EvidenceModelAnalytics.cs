@@ -1,9 +1,10 @@
+using System.Linq;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model;
 
 /// <summary>
-/// Tracks which evidence items the model holds. Evidences is shared with the copy, so edits made in
-/// place to that list are not detected.
+/// Tracks which evidence items the model holds. Evidences is copied into its own list, so edits made
+/// in place to that list are detected.
 /// </summary>
 public class EvidenceModelAnalytics : Analyzable<EvidenceModel>
 {
@@ -16,7 +17,7 @@ public class EvidenceModelAnalytics : Analyzable<EvidenceModel>
         return new EvidenceModel()
         {
             RefId = o.RefId,
-            Evidences = o.Evidences
+            Evidences = o.Evidences?.ToList()
         };
     }
 
