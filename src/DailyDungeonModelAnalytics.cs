@@ -1,9 +1,10 @@
+using System.Linq;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model.Missions;
 
 /// <summary>
-/// Tracks the daily dungeon state. Random and Missions are copied by reference, so the baseline
-/// reads the same objects as the live model.
+/// Tracks the daily dungeon state. Random is copied by reference, so the baseline reads the same
+/// object as the live model; Missions is copied into its own list.
 /// </summary>
 public class DailyDungeonModelAnalytics : Analyzable<DailyDungeonModel>
 {
@@ -19,7 +20,7 @@ public class DailyDungeonModelAnalytics : Analyzable<DailyDungeonModel>
             Random = o.Random,
             CurrentDay = o.CurrentDay,
             LastDifficulty = o.LastDifficulty,
-            Missions = o.Missions
+            Missions = o.Missions?.ToList()
         };
     }
 
