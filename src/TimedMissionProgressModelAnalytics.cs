@@ -1,3 +1,4 @@
+using System.Linq;
 using Brivatec.Sdk;
 using Brivatec.Sdk.Analytics;
 using Pegasus.Model.Missions;
@@ -12,8 +13,8 @@ public class TimedMissionProgressModelAnalytics : Analyzable<TimedMissionProgres
 
 	protected override TimedMissionProgress GetCopy(TimedMissionProgress o)
 	{
-		// Participants and MissionData are assigned by reference, so if the live object mutates
-		// those in place, the copy sees the same values and no change is recorded for them.
+		// MissionData is assigned by reference, so if the live object mutates it in place, the copy
+		// sees the same values and no change is recorded for it. Participants is copied.
 		return new TimedMissionProgress {
 			RefId = o.RefId,
 			IsStarted = o.IsStarted,
@@ -30,7 +31,7 @@ public class TimedMissionProgressModelAnalytics : Analyzable<TimedMissionProgres
 			LowBonusTarget = o.LowBonusTarget,
 			HighBonusTarget = o.HighBonusTarget,
 			MissionData = o.MissionData,
-			Participants = o.Participants,
+			Participants = o.Participants?.ToList(),
 			MapCoordinateX = o.MapCoordinateX,
 			MapCoordinateY = o.MapCoordinateY,
 			RewardEntryId = o.RewardEntryId,
