@@ -10,6 +10,7 @@ using Pegasus.Model.Character;
 using Pegasus.Model.Discovery;
 using Pegasus.Model.Guilds;
 using Pegasus.Model.Missions;
+using Pegasus.Model.Shop;
 using Pegasus.UX;
 using Pegasus.UX.CharacterRoster;
 using Pegasus.UX.Popup;
@@ -138,6 +139,39 @@ namespace Pegasus.Tests
                 Assert.Equal(firstId, second.GameManager.Pipeline.PublicId);
                 Assert.Equal("Sherlock", second.Model.Player.Name);
                 second.Quit();
+            });
+        }
+
+        /// <summary>
+        /// Job 30: the model_events of a gacha pull bought and claimed online record what the
+        /// cashier and the inventories gained in place.
+        /// </summary>
+        [Fact]
+        public void AGachaPullBoughtAndClaimedOnlineIsRecordedInTheModelEvents()
+        {
+            WithServer((server, root) =>
+            {
+                GameHarness player = new GameHarness(Path.Combine(root, "first"), server.Port).Start();
+                PegasusModel state = player.Model;
+                ShopModel shop = null;
+                player.GameManager.SubscribeToModelLoading(state.ShopModelDynamic, m => shop = m);
+                Assert.True(player.RunUntil(() => shop != null));
+                player.GameManager.Pipeline.ExecuteCommand(new RefreshShopCommand(shop));
+                player.GameManager.Pipeline.ExecuteCommand(new BuyShopItemCommand(state, shop, state.Cashier, "Gacha_Recruit"));
+                long pull = shop.GetItemById("Gacha_Recruit").RewardEntryIds.Single();
+                player.GameManager.ConsumeReward(pull);
+                Assert.True(player.RunUntil(() => server.AnalyticsEvents("model_event").Any(e => e.Properties["command_type"] == "ConsumeRewardCommand")));
+
+                Func<string, string, string, string> recorded = (command, model, field) => server.AnalyticsEvents("model_event")
+                    .Where(e => e.Properties["command_type"] == command)
+                    .SelectMany(e => e.Treemap.GetValueOrDefault(model, new List<Dictionary<string, string>>()))
+                    .Select(r => r.GetValueOrDefault(field)).FirstOrDefault(v => v != null);
+                Assert.EndsWith(";" + pull + ";", recorded("BuyShopItemCommand", "CashierModel", "Cashier_RewardEntry_Ids"));
+                Assert.EndsWith(";" + state.CharacterInventoryDynamic.Ref.Inventory.Last().RefId + ";", recorded("ConsumeRewardCommand", "CharacterInventoryModel", "CharacterInventory_Character_RefIds"));
+                Assert.Equal(string.Concat(state.XpItemInventoryDynamic.Ref.Inventory.Select(i => i.RefId + ";")), recorded("ConsumeRewardCommand", "XpItemInventoryModel", "XpItemInventory_XpItem_RefIds"));
+                Assert.Equal(state.MemoryInventoryDynamic.Ref.Inventory.Single().RefId + ";", recorded("ConsumeRewardCommand", "MemoryInventoryModel", "MemoryInventory_Memory_RefIds"));
+                Assert.Equal(state.EvolutionMaterialsDynamic.Ref.Materials.Single().RefId + ";", recorded("ConsumeRewardCommand", "EvolutionMaterialContainerModel", "EvolutionMaterialContainer_EvolutionMaterial_RefIds"));
+                player.Quit();
             });
         }
 
