@@ -198,6 +198,29 @@ namespace Pegasus.Tests
             Assert.Throws<SdkException>(() => content.ConsumeContent("NoSuchType", "x", sheet));
         }
 
+        [Fact]
+        public void ADownloadRetriedFromItsOwnFailedCallbackIsSentAgainAndLoads()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                UnityEngine.Application.persistentDataPath = game.Folder;
+                string file = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(game.Folder).FullName, "retried.json");
+                string url = new Uri(file).AbsoluteUri;
+                bool? retried = null;
+
+                // The first load fails (no file yet); its callback writes the file and loads the same url again.
+                UnityContentService.Instance.LoadContent(Guid.NewGuid(), "Test", "p", new List<ClientContentItem> { new ClientContentItem { Url = url } }, loaded =>
+                {
+                    Assert.False(loaded);
+                    System.IO.File.WriteAllText(file, "{}");
+                    UnityContentService.Instance.LoadContent(Guid.NewGuid(), "Test", "p", new List<ClientContentItem> { new ClientContentItem { Url = url } }, again => retried = again);
+                });
+
+                Assert.True(game.RunUntil(() => retried.HasValue, 500));
+                Assert.True(retried);
+            }
+        }
+
         // --- BrivatecMessageBuilder / BrivatecMessageReader ----------------------------------------
 
         [Fact]
