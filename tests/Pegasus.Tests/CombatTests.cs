@@ -89,6 +89,23 @@ namespace Pegasus.Tests
         }
 
         [Fact]
+        public void EachUnitsOverlayShowsItsLevelAndHealth()
+        {
+            using (GameHarness game = new GameHarness().Start().EnterStreet())
+            {
+                StartSoloCombat(game);
+                // As the units walk in, their overlays' health bars are filled; once they stand
+                // ready, each overlay shows its unit's level.
+                CombatUnitUIOverlay[] shown = null;
+                Assert.True(game.RunUntil(() => (shown = Object.FindObjectsOfType<CombatUnitUIOverlay>()).Length > 0, 2000));
+                Assert.All(shown, ui => Assert.False(float.IsNaN(GameHarness.Field<Image>(GameHarness.Field<CombatUnitHealthBar>(ui, "_healthBar"), "_valueBar").fillAmount)));
+                Assert.True(game.RunUntil(() => CombatVisualization.Instance.CurrentAttacker != null, 2000));
+                List<CombatUnitUIOverlay> overlays = GameHarness.Field<List<CombatVisualization.Unit>>(CombatVisualization.Instance, "_units").Select(u => u.Actor?.UI).ToList();
+                Assert.All(overlays.Where(ui => ui != null), ui => Assert.Equal(game.Model.Combat.Units[overlays.IndexOf(ui)].Level.ToString(), ui.CharacterLevel));
+            }
+        }
+
+        [Fact]
         public void AutoplayWinsAndTheMissionEndPopupGrantsTheReward()
         {
             using (GameHarness game = new GameHarness().Start().EnterStreet())
