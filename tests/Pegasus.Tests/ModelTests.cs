@@ -286,6 +286,23 @@ namespace Pegasus.Tests
             Assert.Equal(1, materials.GetAmount("EvoMaterial_Enforcer", 1, 1));
         }
 
+        // --- UpgradeCharacterCommand ----------------------------------------------------------------
+
+        [Fact]
+        public void AnXpItemListedTwiceInOneUpgradeIsRefusedBeforeAnythingIsPaid()
+        {
+            ModelSession s = ModelSession.NewPlayer();
+            PegasusModel m = s.Model;
+            Buy(s, "Gacha_Recruit").RewardEntryIds.ForEach(id => Consume(s, id));
+            CharacterModel alpha = m.CharacterInventoryDynamic.Ref.Inventory[0];
+            long item = m.XpItemInventoryDynamic.Ref.Inventory[0].RefId;
+            int cash = m.Cashier.GetCurrencyAmount(CurrencyType.Cash);
+
+            Assert.ThrowsAny<Exception>(() => s.Run(new UpgradeCharacterCommand(new List<long> { item, item }, alpha, m.XpItemInventoryDynamic.Ref, m.Cashier)));
+            Assert.Equal(cash, m.Cashier.GetCurrencyAmount(CurrencyType.Cash));
+            Assert.Equal((1, 0), (alpha.Progression.Level, alpha.Progression.CurrentLevelXP));
+        }
+
         // --- Timed missions --------------------------------------------------------------------
 
         [Fact]
