@@ -103,6 +103,26 @@ namespace Pegasus.Tests
         }
 
         [Fact]
+        public void ACaseTakesBackAVisitedRouteAndStartsItsNextDifficultyFromAnotherRoute()
+        {
+            ModelSession s = ModelSession.NewPlayer();
+            CaseContainerModel cases = s.Model.CaseContainerDynamic.Ref;
+            s.Run(new SelectCaseCommand(1, cases, s.Model.Cashier));
+            CaseProgressionModel current = cases.GetCurrentCase(s.Content);
+
+            // A narrative choice switches to route 2, a later one back to route 1, then to 2 again.
+            s.Run(new SelectCaseRouteCommand(cases, 2));
+            s.Run(new SelectCaseRouteCommand(cases, 1));
+            Assert.Equal((1, 1), (current.Route, current.CurrentMissionId));
+            s.Run(new SelectCaseRouteCommand(cases, 2));
+
+            // The case closed on route 2, selecting it again restarts it on route 1 one difficulty up.
+            current.CaseClosed = true;
+            s.Run(new SelectCaseCommand(1, cases, s.Model.Cashier));
+            Assert.Equal((1, 1, false), (current.Difficulty, current.Route, current.CaseClosed));
+        }
+
+        [Fact]
         public void DailyDungeonFromTheMapLeadsToItsTeamSelection()
         {
             using (GameHarness game = new GameHarness().Start().EnterStreet())
