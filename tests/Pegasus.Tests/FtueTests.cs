@@ -85,5 +85,22 @@ namespace Pegasus.Tests
                 Assert.True(ftue.IsFTUEComplete());
             }
         }
+
+        [Fact]
+        public void TheLastStepsCompletionSentAgainAfterTheTutorialIsDoneIsIgnored()
+        {
+            ModelSession s = ModelSession.NewPlayer();
+            FTUEModel model = s.Model.FTUEModelDynamic.Ref;
+            string last = null;
+            while (model.RemainingFTUEList.Count > 0)
+            {
+                last = model.RemainingFTUEList[0].Id;
+                s.Run(new MarkFTUEStepCompleteCommand(model, null, last));
+            }
+
+            s.Run(new MarkFTUEStepCompleteCommand(model, null, last));
+            Assert.Equal(last, model.CompletedFTUESteps.Last());
+            Assert.Equal(model.CompletedFTUESteps.Count, model.CompletedFTUESteps.Distinct().Count());
+        }
     }
 }
