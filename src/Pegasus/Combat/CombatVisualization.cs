@@ -3161,7 +3161,7 @@ namespace Pegasus.Combat
                             IndexWithinTeam = team.Units.Count,
                             Actor = null
                         };
-                    unit.CharacterId = combat.GetCharacterId(action.UnitIndex);
+                    unit.CharacterId = combat.GetCharacterId(_units.Count);
                     _units.Add(unit);
                     _teams[action.TeamIndex].Units.Add(unit);
                     break;
