@@ -34,5 +34,25 @@ namespace Pegasus.Tests
                 Assert.Equal(0, guilds.NewMessageCount);
             }
         }
+
+        [Fact]
+        public void AFormerGuildsChatIsGoneAfterFoundingAnotherGuild()
+        {
+            using (GameHarness game = new GameHarness().Start())
+            {
+                GuildController guilds = game.GameManager.GuildController;
+                guilds.CreateNewGuild("Night Owls", "Detectives", 0, 0, 0, GuildPurpose.Casual, GuildJoinType.Open, 0);
+                Assert.True(game.RunUntil(() => guilds.GuildState == GuildState.Normal));
+                guilds.SendChatMessage("hello guild");
+                Assert.True(game.RunUntil(() => guilds.Messages.Any(m => m.Message.Message == "hello guild")));
+
+                guilds.LeaveGuild();
+                Assert.True(game.RunUntil(() => guilds.GuildState == GuildState.None));
+                guilds.CreateNewGuild("Early Birds", "Detectives", 0, 0, 0, GuildPurpose.Casual, GuildJoinType.Open, 0);
+                Assert.True(game.RunUntil(() => guilds.GuildState == GuildState.Normal));
+
+                Assert.DoesNotContain(guilds.Messages, m => m.Message.Message == "hello guild");
+            }
+        }
     }
 }
