@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using Pegasus.Map;
+using Pegasus.Model.Missions;
 using Pegasus.UX.Popup;
 using TMPro;
 using UnityEngine;
@@ -68,6 +70,23 @@ namespace Pegasus.Tests
                 TravelTo(game, "Location_Downtown");
                 Assert.Equal("Location_Downtown", game.Model.LocationModelDynamic.Ref.CurrentLocationId);
                 Assert.True(game.RunUntil(() => SceneManager.LastLoadedSceneName == "Street_Downtown" && game.Popups.IsOpen<StreetHUD>(), 2000));
+            }
+        }
+
+        [Fact]
+        public void ATimedMissionMarkerShowsOnlyExpiredOnceItsMissionExpires()
+        {
+            using (GameHarness game = new GameHarness().Start().EnterStreet())
+            {
+                OpenMap(game);
+                AreaOfInterest area = null;
+                Assert.True(game.RunUntil(() => (area = Object.FindObjectsOfType<AreaOfInterest>().FirstOrDefault()) != null, 500));
+                TimedMissionProgress mission = GameHarness.Field<TimedMissionProgress>(area, "_timedMissionProgress");
+                Assert.True(game.RunUntil(() => GameHarness.Field<GameObject>(area, "_availableRoot").activeSelf, 10));
+
+                game.AdvanceClock(TimeSpan.FromMilliseconds(mission.ExpirationTime - game.GameManager.Pipeline.Time + 1000));
+                Assert.True(game.RunUntil(() => GameHarness.Field<GameObject>(area, "_expiredRoot").activeSelf, 10));
+                Assert.False(GameHarness.Field<GameObject>(area, "_availableRoot").activeSelf);
             }
         }
     }
