@@ -307,6 +307,32 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
+        /// Job 23: a player who leaves the guild suggestions for the invitations tab before they
+        /// arrive does not get another player's guild listed there.
+        /// </summary>
+        [Fact]
+        public void SuggestionsArrivingAfterSwitchingToInvitationsAreNotListedThere()
+        {
+            WithServer((server, root) =>
+            {
+                GameHarness first = new GameHarness(Path.Combine(root, "first"), server.Port).Start();
+                GuildController guilds = first.GameManager.GuildController;
+                guilds.CreateNewGuild("Night Watch", "Online test", 1, 1, 1, GuildPurpose.Casual, GuildJoinType.Open, 0);
+                Assert.True(first.RunUntil(() => guilds.GuildState == GuildState.Normal));
+                first.Quit();
+
+                GameHarness second = new GameHarness(Path.Combine(root, "second"), server.Port).Start();
+                Assert.True(second.RunUntil(() => second.GameManager.InboxController.Inbox != null));
+                GameHarness.InactiveHud().ButtonGuildsClick();
+                GuildBrowsingPopup browsing = second.WaitFor<GuildBrowsingPopup>();
+                browsing.OnInvitationsClick();
+                second.RunUntil(() => false, 100);
+                Assert.Empty(GameHarness.Field<List<GuildListItem>>(browsing, "_guildItems"));
+                second.Quit();
+            });
+        }
+
+        /// <summary>
         /// Runs a test against a server stand-in on a free loopback port serving the shipped
         /// content; each player's device folder goes under the given root.
         /// </summary>
