@@ -333,6 +333,31 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
+        /// Job 18: two searches in a row both load the newest mission calling for help; its second
+        /// delivery leaves the session up.
+        /// </summary>
+        [Fact]
+        public void TwoSearchesLoadingTheSameUnderfireMissionKeepTheSession()
+        {
+            WithServer((server, root) =>
+            {
+                GameHarness first = new GameHarness(Path.Combine(root, "first"), server.Port).Start();
+                Guid missionId = CreateUnderfireMission(first, server);
+                first.Quit();
+
+                GameHarness second = new GameHarness(Path.Combine(root, "second"), server.Port).Start();
+                GameManager game = second.GameManager;
+                game.SocialMissionsController.SearchUnderfireMissions();
+                game.SocialMissionsController.SearchUnderfireMissions();
+                Assert.True(second.RunUntil(() => game.SocialMissionsController.HasUnderfireMission(missionId)));
+                second.RunUntil(() => false, 30);
+                Assert.True(game.PipelineActive);
+                Assert.False(second.Popups.IsOpen<NotificationPopup>());
+                second.Quit();
+            });
+        }
+
+        /// <summary>
         /// Runs a test against a server stand-in on a free loopback port serving the shipped
         /// content; each player's device folder goes under the given root.
         /// </summary>
