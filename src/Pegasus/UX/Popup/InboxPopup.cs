@@ -84,7 +84,7 @@ namespace Pegasus.UX.Popup
 				_inboxMessages.Add(guildItem);
 			}
 
-			for (int i = 0; i < _inboxController.Inbox.GuildKickNotifications.Count; i++)
+			for (int i = 0; _inboxController.Inbox.GuildKickNotifications != null && i < _inboxController.Inbox.GuildKickNotifications.Count; i++)
 			{
 				var kickItem = Instantiate(_inboxItemPrefab, _inboxContainer.transform);
 				kickItem.Init(_inboxController.Inbox.GuildKickNotifications[i], _inboxController.Inbox.GuildKickNotifications[i].GuildId);
