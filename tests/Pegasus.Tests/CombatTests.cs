@@ -182,6 +182,31 @@ namespace Pegasus.Tests
             }
         }
 
+        [Fact]
+        public void ATeamWithItsFirstSlotEmptiedBeginsItsCombat()
+        {
+            using (GameHarness game = new GameHarness().Start().EnterStreet())
+            {
+                game.HostCombatScenes();
+                game.TapSoloClueGiver();
+                game.WaitFor<LocationCharacterPopup>().OnButtonContinueClick();
+                TeamSelectionPopup3D popup = game.WaitFor<TeamSelectionPopup3D>();
+                CharacterRosterItem[] roster = null;
+                Assert.True(game.RunUntil(() => (roster = popup.GetComponentsInChildren<CharacterRosterItem>(true).Where(i => i.Character != null).ToArray()).Length > 1, 200));
+                foreach (CharacterRosterItem item in roster.Where(i => !i.IsSelected))
+                {
+                    item.OnClicked();
+                }
+
+                // The first slot's character is tapped out again; the team keeps the others.
+                long[] slots = GameHarness.Field<long[][]>(popup, "_selectedCharacters")[0];
+                roster.Single(i => i.Character.RefId == slots[0]).OnClicked();
+                Assert.True(slots[0] < 0);
+                popup.StartMission();
+                Assert.True(game.RunUntil(() => game.Model.Combat != null && !game.Popups.IsOpen<TeamSelectionPopup3D>(), 500));
+            }
+        }
+
         /// <summary>
         /// From the street to a begun solo clue combat: team selection opened for the first giver,
         /// the rest of the roster tapped into the saved team, Start, then frames until the combat
