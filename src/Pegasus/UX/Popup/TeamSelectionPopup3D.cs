@@ -1748,7 +1748,7 @@ namespace Pegasus.UX.Popup
             }
 
             // Check if user can afford the mission
-            if(_storyBattle != null)
+            if(_storyBattle != null && _soloClueMission == null)
             {
                 bool CanAfford = SingletonMonoBehaviour<GameManager>.Instance.PegasusModel.Cashier.CanAfford(_storyBattle[0].CostType, _caseProgressionModel.GetCost(_storyBattle[0], _caseProgressionModel.Difficulty), SingletonMonoBehaviour<GameManager>.Instance.Pipeline.Time);
                 if(!CanAfford) return;
