@@ -8,7 +8,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Analytics (job 30), offline: an event of ClientAnalyticsManager goes out as the pipeline's
+    /// Analytics, offline: an event of ClientAnalyticsManager goes out as the pipeline's
     /// ClientAnalytics command to the offline transport (LoggingManager, which the first scene hosts
     /// beside GameManager and the harness adds as it does, sends them each frame), and an analytics command goes out as a model
     /// command; the model_event of its fields is the server's to send.

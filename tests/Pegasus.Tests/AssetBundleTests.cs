@@ -8,7 +8,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Asset bundles (job 32): DownloadPopup fetches what a character needs through AssetBundleManager,
+    /// Asset bundles: DownloadPopup fetches what a character needs through AssetBundleManager,
     /// CharacterLoader then loads the character's prefab from its bundle, and a bundle-backed icon
     /// holder loads from the bundle listed for it. No bundle files exist: the engine stand-in's bundles
     /// hold placeholders named after the asset.

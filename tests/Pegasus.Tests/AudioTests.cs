@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Audio (job 29): the settings popup's music toggle mutes the mixer through AudioManager.SetMute
+    /// Audio: the settings popup's music toggle mutes the mixer through AudioManager.SetMute
     /// and keeps the choice in PlayerPrefs, which GameManager's SetAudioSettings applies at the next
     /// start; an event of the shipped AudioEventHolder plays on an AudioSource and ends.
     /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Guild chat (job 24): a message written in the chat popup comes back through the guild's chat
+    /// Guild chat: a message written in the chat popup comes back through the guild's chat
     /// broker and is shown, offline.
     /// </summary>
     [Collection("Engine")]

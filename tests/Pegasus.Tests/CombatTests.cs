@@ -21,11 +21,11 @@ using Object = UnityEngine.Object;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Team selection and combat start (job 10), combat (job 11), combat end and rewards (job 12):
+    /// Team selection and combat start, combat, combat end and rewards:
     /// from a solo clue giver in the street through TeamSelectionPopup3D, the combat scene hosted as
     /// Combat_Logic would be, CombatVisualization playing the model's turns, to MissionEndPopup and
-    /// the victory or defeat music the end starts (job 29); and back in the street, the solo clue
-    /// giver's walk-out and its successor (job 13).
+    /// the victory or defeat music the end starts; and back in the street, the solo clue
+    /// giver's walk-out and its successor.
     /// </summary>
     [Collection("Engine")]
     public class CombatTests
@@ -144,7 +144,7 @@ namespace Pegasus.Tests
                 Assert.Contains(reward.RewardItems, i => i.RewardType == ItemType.PlayerXp);
                 Assert.True(game.Model.Player.Level > playerLevel || game.Model.Player.CurrentLevelXP > playerXp);
 
-                // Back in the street (job 13) the mission's giver walks out and a new giver walks in with the next mission.
+                // Back in the street the mission's giver walks out and a new giver walks in with the next mission.
                 CharacterNode next = null;
                 Assert.True(game.RunUntil(() => (next = Object.FindObjectsOfType<CharacterNode>().FirstOrDefault(node => node.SoloClue != null)) != null, 2000));
                 Assert.NotEqual(played, next.SoloClue.RefId);

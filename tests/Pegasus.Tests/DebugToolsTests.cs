@@ -7,7 +7,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Debug tools (job 33): a debug build (BuildConfiguration.ShowDebugMenu) creates the DebugMenu
+    /// Debug tools: a debug build (BuildConfiguration.ShowDebugMenu) creates the DebugMenu
     /// and asks once whether to play the tutorial; the menu's reset starts the game over as a new player.
     /// </summary>
     [Collection("Engine")]

@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Evidence gathering (job 15): evidence recharges over time; the map places it on the open
+    /// Evidence gathering: evidence recharges over time; the map places it on the open
     /// locations (CheckEvidencePlacementsCommand), the location scene puts each of its evidences on
     /// a spot, and a tap collects it (CollectEvidenceCommand), giving the reward pulled from
     /// GB_Evidence when it was placed. Then the rules of placing and collecting, through the

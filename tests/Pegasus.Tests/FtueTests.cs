@@ -17,7 +17,7 @@ using Object = UnityEngine.Object;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The tutorial (job 6): a new player starts on the retirement step; once it is done, the street
+    /// The tutorial: a new player starts on the retirement step; once it is done, the street
     /// step's popup opens over the street HUD and its button completes the step; then the tutorial
     /// battle's giver, its start step over the combat HUD, and on victory its end step before the
     /// mission end popup, offline.

@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Gacha (job 19): the StreetHUD's gacha button opens the reveal and selection popups, a tap on a
+    /// Gacha: the StreetHUD's gacha button opens the reveal and selection popups, a tap on a
     /// product tile buys it (BuyShopItemCommand), the reveal shows the pull and, once dismissed, the
     /// rewards are claimed (ConsumeRewardCommand) into the player's inventories.
     /// </summary>

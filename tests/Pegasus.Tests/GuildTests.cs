@@ -6,7 +6,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Guilds (job 23): from the HUD's guild button to a guild the player founded, offline.
+    /// Guilds: from the HUD's guild button to a guild the player founded, offline.
     /// </summary>
     [Collection("Engine")]
     public class GuildTests

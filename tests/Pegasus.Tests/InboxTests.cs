@@ -6,7 +6,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Inbox (job 25): the start loads the player's inbox and records its id on the player; the chat
+    /// Inbox: the start loads the player's inbox and records its id on the player; the chat
     /// popup's inbox tab shows it, offline.
     /// </summary>
     [Collection("Engine")]

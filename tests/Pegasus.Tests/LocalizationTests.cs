@@ -14,7 +14,7 @@ using SdkLocalization = QuareTor.Sdk.UX.Globalization.Localization;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Localization (job 28): the settings popup's language choice runs SetLanguageCommand and
+    /// Localization: the settings popup's language choice runs SetLanguageCommand and
     /// GameManager.UpdateLanguage; ContentLocalizationProvider loads "Localization/de-DE" and the open
     /// popups and labels show the new language. The game ships en-US only, so the test plays on a copy
     /// of StreamingAssets with tests/Data/Localization/de-DE added and listed in ConfigList.

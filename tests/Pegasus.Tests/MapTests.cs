@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Map and travel (job 9): the HUD's map button opens MapPopup, which places the locations;
+    /// Map and travel: the HUD's map button opens MapPopup, which places the locations;
     /// choosing one opens its MapInfoPopup, whose travel button moves the player there
     /// (SetLocationCommand) and loads its scene with a new HUD; from there the map leads back.
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Save-model migrations (job 31): a saved character inventory of data version 0.0.0 is migrated
+    /// Save-model migrations: a saved character inventory of data version 0.0.0 is migrated
     /// by ModelManager through ModelMigrationService (0.0.0 -> 0.10.0 -> 0.11.0) when the game loads it.
     /// </summary>
     [Collection("Engine")]

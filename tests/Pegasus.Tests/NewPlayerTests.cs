@@ -6,7 +6,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// A new player (job 3): the character selection popup that GoToFirstLocation opens for a player
+    /// A new player: the character selection popup that GoToFirstLocation opens for a player
     /// without a name, and the enter-name popup, offline.
     /// </summary>
     [Collection("Engine")]

@@ -22,7 +22,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The start online (job 2; BuildConfiguration.OfflineMode off) against the server stand-in,
+    /// The start online (BuildConfiguration.OfflineMode off) against the server stand-in,
     /// started in-process on a free loopback port with the shipped content. Players start one after
     /// the other on their own device folders, each signing in to the stand-in's one Google Play
     /// account: the jobs that run only online (guilds found by others (23), underfire missions (18),
@@ -108,7 +108,7 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
-        /// Job 5: a second device that signs in with the account of the first is offered the first
+        /// A second device that signs in with the account of the first is offered the first
         /// player's save, and restoring it reloads the game as the first player.
         /// </summary>
         [Fact]
@@ -121,7 +121,7 @@ namespace Pegasus.Tests
                 Rename(first, "Sherlock");
                 Assert.True(first.RunUntil(() => server.Discoverables<PlayerDataInfoDiscovery>(DiscoverySink.Player)
                     .Any(i => i.PlayerId == firstId && i.PlayerName == "Sherlock")), "the first player's name was not saved");
-                // Job 30: the server sent the command's model_event, its Treemap holding the renamed player's records.
+                // The server sent the command's model_event, its Treemap holding the renamed player's records.
                 Assert.Contains(server.AnalyticsEvents("model_event"), e => e.Properties["command_type"] == "SetNameCommand"
                     && e.Treemap.GetValueOrDefault("PlayerModel", new List<Dictionary<string, string>>()).Any(r => r.GetValueOrDefault("Player_Name") == "Sherlock"));
                 first.Quit();
@@ -143,7 +143,7 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
-        /// Job 30: the model_events of a gacha pull bought and claimed online record what the
+        /// The model_events of a gacha pull bought and claimed online record what the
         /// cashier and the inventories gained in place.
         /// </summary>
         [Fact]
@@ -176,7 +176,7 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
-        /// Job 5's other choice: a device that keeps its current game takes the account over, so
+        /// The other choice: a device that keeps its current game takes the account over, so
         /// the next device signing in is offered that game, not the first.
         /// </summary>
         [Fact]
@@ -212,7 +212,7 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
-        /// Job 26: the leaderboard popup opened from the street HUD lists a row per player, the
+        /// The leaderboard popup opened from the street HUD lists a row per player, the
         /// higher score first.
         /// </summary>
         [Fact]
@@ -257,7 +257,7 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
-        /// Job 25: two guild leaders invite a third player, whose inbox lists both; he accepts the
+        /// Two guild leaders invite a third player, whose inbox lists both; he accepts the
         /// invite-only guild's (its trusted success command runs) and joins it, and the other
         /// invitation alone stays in his inbox until he joins that open guild outright.
         /// </summary>
@@ -307,7 +307,7 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
-        /// Job 23: a player who leaves the guild suggestions for the invitations tab before they
+        /// A player who leaves the guild suggestions for the invitations tab before they
         /// arrive does not get another player's guild listed there.
         /// </summary>
         [Fact]
@@ -333,7 +333,7 @@ namespace Pegasus.Tests
         }
 
         /// <summary>
-        /// Job 18: two searches in a row both load the newest mission calling for help; its second
+        /// Two searches in a row both load the newest mission calling for help; its second
         /// delivery leaves the session up.
         /// </summary>
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The retirement scene (job 7): a fresh save starts there (FTUE); RetirementController plays the
+    /// The retirement scene: a fresh save starts there (FTUE); RetirementController plays the
     /// prequel, the dialogue offers the story choice, the retire timeline ends, the conclusion
     /// completes the tutorial step, and the case-completed screen returns to the street.
     /// </summary>

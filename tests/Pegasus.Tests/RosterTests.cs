@@ -13,7 +13,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The character roster (job 21) and memories (job 22), opened by the StreetHUD's roster
+    /// The character roster and memories, opened by the StreetHUD's roster
     /// button. What they work on comes the way the game gives it: the recruit gacha pack
     /// (Gacha_Recruit, bought with cash) holds a second Alpha, six XP items, two evolution
     /// materials and a memory.

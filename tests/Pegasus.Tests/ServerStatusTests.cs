@@ -10,7 +10,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Server status and errors (job 4): frames as the transport delivers them reach
+    /// Server status and errors: frames as the transport delivers them reach
     /// GameManager.ServerStatusCallback and ErrorCallback, whose popups reload the game, offline.
     /// </summary>
     [Collection("Engine")]

@@ -6,7 +6,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// Settings (job 27): the HUD's settings button, then the terms handler, offline (the language
+    /// Settings: the HUD's settings button, then the terms handler, offline (the language
     /// choice is the localization's test, the music toggle the audio's).
     /// </summary>
     [Collection("Engine")]

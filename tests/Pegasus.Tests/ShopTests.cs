@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The shop (job 20): the StreetHUD's shop button opens the ShopPopup, whose pages hold a tile
+    /// The shop: the StreetHUD's shop button opens the ShopPopup, whose pages hold a tile
     /// per product; a tap buys it (BuyShopItemCommand) and the RewardPopup hands the rewards over.
     /// A real-money product goes through the app store's billing: refused unpaid, granted once paid.
     /// </summary>

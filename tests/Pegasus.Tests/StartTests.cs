@@ -4,7 +4,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The start (job 1) as example/ runs it: GameManager from Awake to the first scene, offline,
+    /// The start as example/ runs it: GameManager from Awake to the first scene, offline,
     /// on the engine stand-in.
     /// </summary>
     [Collection("Engine")]

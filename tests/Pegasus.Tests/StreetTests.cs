@@ -10,7 +10,7 @@ using Xunit;
 namespace Pegasus.Tests
 {
     /// <summary>
-    /// The street hub (job 8): the location scene's LocationController fills its spots with solo
+    /// The street hub: the location scene's LocationController fills its spots with solo
     /// clue givers and stores them (SetLocationCommand), the StreetHUD shows the player, and a tap
     /// on a giver opens its LocationCharacterPopup in place of the HUD.
     /// </summary>
