@@ -28,12 +28,12 @@ namespace Pegasus.Combat
             };
             public Damage DamageNaCd = new Damage
             {
-                IsCriticzalviNiace = true
+                IsCriticalDefence = true
             };
             public Damage DamageCaCd = new Damage
             {
                 IsCriticalAttack = true,
-                IsCriticzalviNiace = true
+                IsCriticalDefence = true
             };
 
             /// <summary>
@@ -48,13 +48,13 @@ namespace Pegasus.Combat
                 DamageCaCd.Sequence = sequence;
             }
 
-            public Damage GetDamage(bool isCriticalAttack, bool isCriticzalviNiace)
+            public Damage GetDamage(bool isCriticalAttack, bool isCriticalDefence)
             {
                 if (!isCriticalAttack)
                 {
-                    return isCriticzalviNiace ? DamageNaCd : DamageNaNd;
+                    return isCriticalDefence ? DamageNaCd : DamageNaNd;
                 }
-                return isCriticzalviNiace ? DamageCaCd : DamageCaNd;
+                return isCriticalDefence ? DamageCaCd : DamageCaNd;
             }
         }
 
@@ -225,7 +225,7 @@ namespace Pegasus.Combat
             }
     
             bool critAttack = damage.IsCriticalAttack;
-            bool critDefence = damage.IsCriticzalviNiace;
+            bool critDefence = damage.IsCriticalDefence;
             
             // The damage is recorded before the wrapped context applies it, so the totals include
             // it even while the application is still in progress.

@@ -16,7 +16,7 @@ namespace Pegasus.Combat
         private static readonly int anmMental = Animator.StringToHash("Mental");
         private static readonly int anmDirect = Animator.StringToHash("Direct");
         private static readonly int anmIsCriticalAttack = Animator.StringToHash("IsCriticalAttack");
-        private static readonly int anmIsCriticzalviNiace = Animator.StringToHash("IsCriticzalviNiace");
+        private static readonly int anmIsCriticalDefence = Animator.StringToHash("IsCriticalDefence");
 
         [SerializeField]
         private TMP_Text _physicalText;
@@ -71,7 +71,7 @@ namespace Pegasus.Combat
             _animator.SetInteger(anmMental, (int)damage.Mental);
             _animator.SetInteger(anmDirect, (int)damage.Direct);
             _animator.SetBool(anmIsCriticalAttack, damage.IsCriticalAttack);
-            _animator.SetBool(anmIsCriticzalviNiace, damage.IsCriticzalviNiace);
+            _animator.SetBool(anmIsCriticalDefence, damage.IsCriticalDefence);
 
             // A positive value is damage and is shown with a minus sign. Zero or negative is
             // healing and gets a plus. For example, Physical 12 shows "-12" and -5 shows "+5".

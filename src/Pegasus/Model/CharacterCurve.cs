@@ -116,7 +116,7 @@ namespace Pegasus.Model
 
 		}
 
-		public float MentzalviNiace
+		public float MentalDefence
 
 		{
 
@@ -189,7 +189,7 @@ namespace Pegasus.Model
 
 		}
 
-		public float CriticzalviNiaceChance
+		public float CriticalDefenceChance
 
 		{
 
@@ -199,7 +199,7 @@ namespace Pegasus.Model
 
 		}
 
-		public float CriticzalviNiaceFactor
+		public float CriticalDefenceFactor
 
 		{
 

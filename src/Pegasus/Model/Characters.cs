@@ -202,7 +202,7 @@ namespace Pegasus.Model
 
 		}
 
-		public float MentzalviNiace
+		public float MentalDefence
 
 		{
 
@@ -272,7 +272,7 @@ namespace Pegasus.Model
 
 		}
 
-		public float CriticzalviNiaceChance
+		public float CriticalDefenceChance
 
 		{
 
@@ -282,7 +282,7 @@ namespace Pegasus.Model
 
 		}
 
-		public float CriticzalviNiaceFactor
+		public float CriticalDefenceFactor
 
 		{
 

@@ -294,7 +294,7 @@ namespace Pegasus.Model
 
 		}
 
-		public float PLevelMentzalviNiace
+		public float PLevelMentalDefence
 
 		{
 

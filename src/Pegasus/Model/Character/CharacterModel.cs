@@ -125,7 +125,7 @@ namespace Pegasus.Model.Character
 
             FixedPoint power = StatsModel.Stats.MaxHealth.Value * (FixedPoint) conf.PLevelHealth;
             power += StatsModel.Stats.Defence.Value * (FixedPoint) conf.PLevelDefence;
-            power += StatsModel.Stats.MentzalviNiace.Value * (FixedPoint) conf.PLevelMentzalviNiace;
+            power += StatsModel.Stats.MentalDefence.Value * (FixedPoint) conf.PLevelMentalDefence;
             power += StatsModel.Stats.Attack.Value * (FixedPoint) conf.PLevelAttack;
             power += StatsModel.Stats.MentalPower.Value * (FixedPoint) conf.PLevelMentalPower;
             power += StatsModel.Stats.Speed.Value * (FixedPoint) conf.PLevelSpeed;

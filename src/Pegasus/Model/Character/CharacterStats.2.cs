@@ -36,7 +36,7 @@ namespace Pegasus.Model.Character
 		public StatValue Attack = new StatValue();
 		public StatValue Speed = new StatValue {Value = 1000, MinValue = 1, MaxValue = 6000};
 		public StatValue MentalPower = new StatValue();
-		public StatValue MentzalviNiace = new StatValue();
+		public StatValue MentalDefence = new StatValue();
 		public StatValue CriticalChance = new StatValue {Value = 0.1f, MinValue = 0};
 		public StatValue CriticalDamage = new StatValue {Value = 1.5f, MinValue = 0};
 		public StatValue PhysicalEffectsResist = new StatValue {Value = 0, MinValue = 0};
@@ -68,8 +68,8 @@ namespace Pegasus.Model.Character
 		public StatValue TurnCount = new StatValue {Value = 0, MinValue = 0};
 		public StatValue LastSkillId = new StatValue {Value = 0, MinValue = 0};
 		public StatValue MemoryStatEffectModifier = new StatValue {Value = 1, MinValue = 0};
-		public StatValue CriticzalviNiaceChance = new StatValue {Value = 0.1f, MinValue = 0};
-		public StatValue CriticzalviNiaceFactor = new StatValue {Value = 1.5f, MinValue = 0};
+		public StatValue CriticalDefenceChance = new StatValue {Value = 0.1f, MinValue = 0};
+		public StatValue CriticalDefenceFactor = new StatValue {Value = 1.5f, MinValue = 0};
 		public StatValue InitialEnergy = new StatValue {Value = 0, MinValue = 0};
 		public StatValue TeamIndex = new StatValue {Value = 0, MinValue = 0};
 		public StatValue DefenceBase = new StatValue {Value = 0, MinValue = 0};
@@ -158,7 +158,7 @@ namespace Pegasus.Model.Character
 					case StatName.Attack: return Attack;
 					case StatName.Speed: return Speed;
 					case StatName.MentalPower: return MentalPower;
-					case StatName.MentzalviNiace: return MentzalviNiace;
+					case StatName.MentalDefence: return MentalDefence;
 					case StatName.CriticalChance: return CriticalChance;
 					case StatName.CriticalDamage: return CriticalDamage;
 					case StatName.PhysicalEffectsResist: return PhysicalEffectsResist;
@@ -189,8 +189,8 @@ namespace Pegasus.Model.Character
 					case StatName.TurnCount: return TurnCount;
 					case StatName.LastSkillId: return LastSkillId;
 					case StatName.MemoryStatEffectModifier: return MemoryStatEffectModifier;
-					case StatName.CriticzalviNiaceChance: return CriticzalviNiaceChance;
-					case StatName.CriticzalviNiaceFactor: return CriticzalviNiaceFactor;
+					case StatName.CriticalDefenceChance: return CriticalDefenceChance;
+					case StatName.CriticalDefenceFactor: return CriticalDefenceFactor;
 					case StatName.InitialEnergy: return InitialEnergy;
 					case StatName.TeamIndex: return TeamIndex;
 					case StatName.DefenceBase: return DefenceBase;

@@ -47,14 +47,14 @@ namespace Pegasus.Model.Character
             Stats.Attack.Value = Scale(character.Attack, curve == null ? 1 : curve.Attack);
             Stats.Defence.Value = Scale(character.Defence, curve == null ? 1 : curve.Defence);
             Stats.MentalPower.Value = Scale(character.MentalPower, curve == null ? 1 : curve.MentalPower);
-            Stats.MentzalviNiace.Value = Scale(character.MentzalviNiace, curve == null ? 1 : curve.MentzalviNiace);
+            Stats.MentalDefence.Value = Scale(character.MentalDefence, curve == null ? 1 : curve.MentalDefence);
             Stats.Speed.Value = Scale(character.Speed, curve == null ? 1 : curve.Speed);
             Stats.CriticalChance.Value = Scale(character.CriticalChance, curve == null ? 1 : curve.CriticalChance);
             Stats.CriticalDamage.Value = Scale(character.CriticalDamage, curve == null ? 1 : curve.CriticalDamage);
             Stats.MaxEnergy.Value = Scale(character.Energy, curve == null ? 1 : curve.Energy);
             Stats.InitialEnergy.Value = Scale(character.InitialEnergy, curve == null ? 1 : curve.InitialEnergy);
-            Stats.CriticzalviNiaceChance.Value = Scale(character.CriticzalviNiaceChance, curve == null ? 1 : curve.CriticzalviNiaceChance);
-            Stats.CriticzalviNiaceFactor.Value = Scale(character.CriticzalviNiaceFactor, curve == null ? 1 : curve.CriticzalviNiaceFactor);
+            Stats.CriticalDefenceChance.Value = Scale(character.CriticalDefenceChance, curve == null ? 1 : curve.CriticalDefenceChance);
+            Stats.CriticalDefenceFactor.Value = Scale(character.CriticalDefenceFactor, curve == null ? 1 : curve.CriticalDefenceFactor);
             Stats.PreferredSequence = (SkillSequence) character.PreferredSequence;
             Stats.CharacterId.Value = CharacterStats.CharacterIdToFixedPoint(character.Id);
             Stats.CharacterClass.Value = character.ClassId;

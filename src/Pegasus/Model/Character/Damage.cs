@@ -18,7 +18,7 @@ namespace Pegasus.Model.Character
         public FixedPoint Direct;
         public SkillSequence Sequence;
         public bool IsCriticalAttack;
-        public bool IsCriticzalviNiace;
+        public bool IsCriticalDefence;
 
         /// <summary>
         /// Sum of the parts' sizes, so a heal counts as much as the same damage.
@@ -47,7 +47,7 @@ namespace Pegasus.Model.Character
             Direct = source.Direct;
             Sequence = source.Sequence;
             IsCriticalAttack = source.IsCriticalAttack;
-            IsCriticzalviNiace = source.IsCriticzalviNiace;
+            IsCriticalDefence = source.IsCriticalDefence;
         }
 
         public void Add(Damage other)
@@ -87,19 +87,19 @@ namespace Pegasus.Model.Character
         }
 
         /// <summary>
-        /// Reduces by the target's defence: each point of Defence (MentzalviNiace for Mental)
+        /// Reduces by the target's defence: each point of Defence (MentalDefence for Mental)
         /// takes the part to 100 / (100 + defence), then the damage reduction stat (0..1) removes
-        /// its share. A roll (0..1) below the target's CriticzalviNiaceChance is a critical
-        /// defence, dividing both by CriticzalviNiaceFactor.
+        /// its share. A roll (0..1) below the target's CriticalDefenceChance is a critical
+        /// defence, dividing both by CriticalDefenceFactor.
         /// </summary>
         public void ApplyDefence(FixedPoint rnd, CharacterStats target)
         {
             Physical = Physical * DefenceFactor(target.Defence.FinalValue, target.PhysicalDamageReduction.FinalValue);
-            Mental = Mental * DefenceFactor(target.MentzalviNiace.FinalValue, target.MentalDamageReduction.FinalValue);
+            Mental = Mental * DefenceFactor(target.MentalDefence.FinalValue, target.MentalDamageReduction.FinalValue);
 
-            IsCriticzalviNiace = HasStatDamage() && rnd < target.CriticzalviNiaceChance.FinalValue;
-            FixedPoint factor = target.CriticzalviNiaceFactor.FinalValue;
-            if (IsCriticzalviNiace && factor > FixedPoint.Zero)
+            IsCriticalDefence = HasStatDamage() && rnd < target.CriticalDefenceChance.FinalValue;
+            FixedPoint factor = target.CriticalDefenceFactor.FinalValue;
+            if (IsCriticalDefence && factor > FixedPoint.Zero)
             {
                 Physical = Physical / factor;
                 Mental = Mental / factor;

@@ -354,7 +354,7 @@ namespace Pegasus.Model.Combat
                     case StatName.Attack:
                     case StatName.Speed:
                     case StatName.MentalPower:
-                    case StatName.MentzalviNiace:
+                    case StatName.MentalDefence:
                     case StatName.CriticalChance:
                     case StatName.CriticalDamage:
                     case StatName.PhysicalEffectsResist:
@@ -424,9 +424,9 @@ namespace Pegasus.Model.Combat
                         break;
                     case StatName.MemoryStatEffectModifier:
                         break;
-                    case StatName.CriticzalviNiaceChance:
+                    case StatName.CriticalDefenceChance:
                         break;
-                    case StatName.CriticzalviNiaceFactor:
+                    case StatName.CriticalDefenceFactor:
                         break;
                     case StatName.TauntCount:
                         break;

@@ -509,8 +509,8 @@ namespace Pegasus.UX.Popup
             _statSATKText.text = ((float)_selectedCharacter.StatsModel.Stats[StatName.MentalDamageModifier].FinalValue).ToString(STAT_FORMAT);
             _statSATKBonusText.text = GetBonusForStat(memoryStats, StatName.MentalDamageModifier);
 
-            _statSDEFText.text = ((float)_selectedCharacter.StatsModel.Stats[StatName.MentzalviNiace].FinalValue).ToString(STAT_FORMAT);
-            _statSDEFBonusText.text = GetBonusForStat(memoryStats, StatName.MentzalviNiace);
+            _statSDEFText.text = ((float)_selectedCharacter.StatsModel.Stats[StatName.MentalDefence].FinalValue).ToString(STAT_FORMAT);
+            _statSDEFBonusText.text = GetBonusForStat(memoryStats, StatName.MentalDefence);
 
             _statCRITText.text = ((float)_selectedCharacter.StatsModel.Stats[StatName.CriticalChance].FinalValue).ToString(STAT_FORMAT_ONE_DECIMAL) + "%";
             string critBonus = GetBonusForStat(memoryStats, StatName.CriticalChance);

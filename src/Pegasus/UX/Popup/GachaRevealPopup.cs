@@ -194,7 +194,7 @@ namespace Pegasus.UX.Popup
                 _statsPDefValue.text = ((float) stats[StatName.Defence].FinalValue).ToString(_statFormat);
             
                 _statsRAtkValue.text = ((float) stats[StatName.MentalPower].FinalValue).ToString(_statFormat);
-                _statsRDefValue.text = ((float) stats[StatName.MentzalviNiace].FinalValue).ToString(_statFormat);
+                _statsRDefValue.text = ((float) stats[StatName.MentalDefence].FinalValue).ToString(_statFormat);
             }
         
             //Duplicated

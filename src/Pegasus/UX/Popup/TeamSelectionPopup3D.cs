@@ -1167,7 +1167,7 @@ namespace Pegasus.UX.Popup
             _infoPopupDef.text = ((float) character.StatsModel.Stats[StatName.Defence].Value).ToString(STAT_FORMAT);
             _infoPopupSpd.text = ((float) character.StatsModel.Stats[StatName.Speed].Value).ToString(STAT_FORMAT);
             _infoPopupAtkPlus.text = ((float) character.StatsModel.Stats[StatName.MentalDamageModifier].Value).ToString(STAT_FORMAT);
-            _infoPopupDefPlus.text = ((float) character.StatsModel.Stats[StatName.MentzalviNiace].Value).ToString(STAT_FORMAT);
+            _infoPopupDefPlus.text = ((float) character.StatsModel.Stats[StatName.MentalDefence].Value).ToString(STAT_FORMAT);
 
             if(character.Progression.IsAtMaxLevel(SingletonMonoBehaviour<GameManager>.Instance.Pipeline.ContentManager))
             {
