@@ -93,7 +93,6 @@ namespace Pegasus.Location
             System.GC.Collect();
             // The spinner activates as soon as it loads, since a held load would stall the location
             // load queued after it; the location waits at 0.9 for the caller.
-            spinnerOp.allowSceneActivation = true;
             while (!spinnerOp.isDone)
             {
                 yield return null;

@@ -174,7 +174,6 @@ namespace Pegasus.Navigation
         /// </summary>
         public float FindDistanceByIndex(int index)
         {
-            Vector3 vector = base.transform.InverseTransformPoint(ControlPoints[index].Position);
             return this.points[index].distance;
         }
 
@@ -184,12 +183,11 @@ namespace Pegasus.Navigation
         /// </summary>
         public int FindClosestDistance(Vector3 position)
         {
-            Vector3 vector = position;
             float positiveInfinity = float.PositiveInfinity;
             int result = -1;
             for (int i = 0; i < ControlPoints.Length; i++)
             {
-                float sqrMagnitude = (ControlPoints[i].Position - vector).sqrMagnitude;
+                float sqrMagnitude = (ControlPoints[i].Position - position).sqrMagnitude;
                 if (sqrMagnitude < positiveInfinity)
                 {
                     result = i;
