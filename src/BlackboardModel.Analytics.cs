@@ -1,5 +1,5 @@
 using System;
-using System.Collections;
+using System.Linq;
 
 using Brivatec.Sdk.Analytics;
 using Brivatec.Sdk.Math;
@@ -19,20 +19,10 @@ public class BlackboardModelAnalytics : Analyzable<BlackboardModel>
         return new BlackboardModel()
         {
             RefId = o.RefId,
-            LongValues = CopyValues(o.LongValues),
-            FixedPointValues = CopyValues(o.FixedPointValues),
-            StringValues = CopyValues(o.StringValues)
+            LongValues = o.LongValues.ToDictionary(e => e.Key, e => e.Value),
+            FixedPointValues = o.FixedPointValues.ToDictionary(e => e.Key, e => e.Value),
+            StringValues = o.StringValues.ToDictionary(e => e.Key, e => e.Value)
         };
-    }
-
-    private static T CopyValues<T>(T source) where T : IDictionary, new()
-    {
-        var result = new T();
-        foreach (DictionaryEntry entry in source)
-        {
-            result.Add(entry.Key, entry.Value);
-        }
-        return result;
     }
 
     protected override int HashCode()

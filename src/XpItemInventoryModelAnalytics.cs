@@ -18,7 +18,7 @@ public class XpItemInventoryModelAnalytics : Analyzable<XpItemInventoryModel>
 			RefId = o.RefId,
 			Capacity = o.Capacity,
 			MaxCapacity = o.MaxCapacity,
-			Inventory = o.Inventory != null ? o.Inventory.ToList() : null,
+			Inventory = o.Inventory?.ToList(),
 		};
 	}
 		

@@ -128,9 +128,9 @@ namespace Pegasus.Utils
         {
             // Splits requests into assets this call loads itself and assets already being loaded
             // elsewhere, which it only waits on.
-            string[] characterIds = characters.Distinct().Select(x => String.Format("Character_{0}_Prefab", x)).Where(x => !_characterLoadsOngoing.Contains(x)).ToArray();
             string[] rawIds = characters.Distinct().Where(x => !_characterLoadsOngoing.Contains(String.Format("Character_{0}_Prefab", x))).ToArray();
-            string[] downloadingIds = characters.Distinct().Where(x => _characterLoadsOngoing.Contains(String.Format("Character_{0}_Prefab", x))).ToArray();
+            string[] characterIds = rawIds.Select(x => String.Format("Character_{0}_Prefab", x)).ToArray();
+            string[] downloadingIds = characters.Distinct().Except(rawIds).ToArray();
             AddToDownloadingCharacters(characterIds);
 
             bool failed = false;
@@ -169,8 +169,7 @@ namespace Pegasus.Utils
                 // AssetLoad.
                 _characterCache[rawIds[i]] = character;
 
-                // Indexes rawIds by i, which lines up with characterIds since both skip the same
-                // assets as already loading.
+                // Indexes rawIds by i, which lines up with characterIds, its asset names.
                 AssetBundleManager.Instance.UnloadAssetBundle(String.Format("character_{0}", rawIds[i]));
             }
 
