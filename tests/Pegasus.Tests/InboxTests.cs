@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using Pegasus.Guilds;
+using Pegasus.Model.Guilds;
 using Pegasus.UX.Popup;
 using Xunit;
 
@@ -31,6 +33,27 @@ namespace Pegasus.Tests
 
                 inboxTab.OnClickClose();
                 Assert.False(game.Popups.IsOpen<ChatPopup>());
+            }
+        }
+
+        [Fact]
+        public void AKickLeftOutOfAConsumeStaysInTheInboxUntilItsBanIsRecorded()
+        {
+            using (GameHarness game = new GameHarness().Start())
+            {
+                InboxController inbox = game.GameManager.InboxController;
+                Assert.True(game.RunUntil(() => inbox.Inbox != null));
+                Guid first = Guid.NewGuid();
+                Guid second = Guid.NewGuid();
+                inbox.Inbox.GuildKicks.Add(new InboxModel.GuildKick { GuildId = first, Permanent = true });
+                inbox.Inbox.GuildKicks.Add(new InboxModel.GuildKick { GuildId = second, Permanent = true });
+
+                game.GameManager.Pipeline.ExecuteCommand(new ConsumeGuildKicksCommand(game.Model.Player, inbox.Inbox.GuildKicks.Take(1).ToList()));
+
+                // The inbox consumes what is left after the first kick's shared command.
+                Assert.True(game.RunUntil(() => inbox.Inbox.GuildKicks.Count == 0, 200));
+                Assert.Contains(first, game.Model.Player.BannedFromGuilds);
+                Assert.Contains(second, game.Model.Player.BannedFromGuilds);
             }
         }
     }

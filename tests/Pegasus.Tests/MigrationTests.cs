@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using Brivatec.Sdk;
+using Brivatec.Sdk.ModelMigration;
 using Brivatec.Sdk.Serializers;
 using Pegasus.Model.Character;
 using QuareTor.Sdk;
@@ -41,6 +43,38 @@ namespace Pegasus.Tests
                 Assert.Equal(saved.Inventory.Count, loaded.Inventory.Count);
                 Assert.All(loaded.Inventory, character => Assert.Equal(character.Id, character.VisualId));
             }
+        }
+
+        [Fact]
+        public void AChainWithAGapMarksTheDataWithTheVersionItReached()
+        {
+            ModelMigrationService service = new ModelMigrationService(new ModelMigrationContext(new JsonSerializer(), new UnityLoggingService("MigrationTests")))
+                .WithModel<GappedModel>();
+            ModelEnvelope envelope = new ModelEnvelope { ModelType = typeof(GappedModel), ModelVersion = "0.0.0", Payload = new byte[] { 0 } };
+
+            Assert.True(service.MigrateIfNeeded(envelope));
+
+            Assert.Equal(new byte[] { 1 }, envelope.Payload);
+            Assert.Equal("0.1.0", envelope.ModelVersion);
+        }
+
+        /// <summary>A model whose migrations run 0.0.0 -> 0.1.0 and 0.2.0 -> 0.3.0, with no step from 0.1.0.</summary>
+        public class GappedModel : Brivatec.Sdk.Model
+        {
+        }
+
+        public class GappedModelFirstStep : IModelMigration<GappedModel>
+        {
+            public Version[] MigratesFrom => new[] { new Version(0, 0, 0) };
+            public Version MigratesTo => new Version(0, 1, 0);
+            public byte[] Migrate(byte[] data, IModelMigrationContext context) => new byte[] { 1 };
+        }
+
+        public class GappedModelLastStep : IModelMigration<GappedModel>
+        {
+            public Version[] MigratesFrom => new[] { new Version(0, 2, 0) };
+            public Version MigratesTo => new Version(0, 3, 0);
+            public byte[] Migrate(byte[] data, IModelMigrationContext context) => new byte[] { 3 };
         }
     }
 }

@@ -107,6 +107,26 @@ namespace Pegasus.Tests
             Assert.False(held.IsConsumed);
         }
 
+        [Fact]
+        public void ClearingConsumedRewardsKeepsTheNewestUpToTheConfiguredLimit()
+        {
+            ModelSession s = ModelSession.NewPlayer();
+            CashierModel cashier = s.Model.Cashier;
+            List<long> ids = new List<long>();
+            for (int i = 0; i < 21; i++)
+            {
+                s.Time += Minute;
+                ids.Add(GrantXp(s, 1));
+                Consume(s, ids[i]);
+            }
+
+            s.Run(new ClearConsumedRewardsCommand(cashier));
+
+            Assert.Equal(20, cashier.GetConsumedRewardEntries().Count);
+            Assert.Null(cashier.GetRewardEntryById(ids.First()));
+            Assert.NotNull(cashier.GetRewardEntryById(ids.Last()));
+        }
+
         // --- CurrencyModel recharge -----------------------------------------------------------
 
         [Fact]
@@ -172,6 +192,23 @@ namespace Pegasus.Tests
 
             ShopItemModel item = Buy(s, "Gacha_Basic");
             Assert.Single(s.Model.Cashier.GetRewardEntryById(item.RewardEntryIds.Single()).RewardItems);
+
+            // The chances shown for two pulls of a box of forced entries alone: each is certain.
+            Assert.Equal(new[] { 1f, 1f }, s.Model.Cashier.GetChancesForGachaPull("GB_Mission", s.Content, 2).Values);
+        }
+
+        [Fact]
+        public void ADailyDungeonWaveOfAGivenAlignmentDrawsItsEnemiesFromThatClass()
+        {
+            ModelSession s = ModelSession.NewPlayer();
+            s.Content.GetContent<DailyDungeonsList>("BinaryGed/DailyDungeonsList").ForEach(dungeon => dungeon.EnemyAlignmentId = "2,2");
+            s.Time += Day;
+
+            s.Run(new CheckDailyDungeonsCommand(s.Model.DailyDungeonDynamic.Ref, s.Model.Player));
+
+            string[] enemies = s.Model.DailyDungeonDynamic.Ref.Missions.SelectMany(m => m.Waves).SelectMany(w => w.Enemy).ToArray();
+            Assert.NotEmpty(enemies);
+            Assert.All(enemies, id => Assert.Equal("0002_Character_Beta", id));
         }
 
         // --- BuyShopItemCommand ----------------------------------------------------------------

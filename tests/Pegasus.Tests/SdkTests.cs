@@ -130,6 +130,17 @@ namespace Pegasus.Tests
             Assert.Equal("0.0.0", loaded.ModelVersion);
             Assert.Equal(typeof(PegasusModel), loaded.ModelType);
             Assert.Same(plain, loaded.Payload);
+
+            byte[] shortPlain = Encoding.UTF8.GetBytes("{}");
+            Assert.Same(shortPlain, ModelEnvelope.Load(shortPlain, typeof(PegasusModel)).Payload);
+        }
+
+        [Fact]
+        public void AnEnvelopeLargerThanTheBuildersFirstBufferSavesAndLoadsBack()
+        {
+            byte[] payload = Enumerable.Repeat((byte)7, 600 * 1024).ToArray();
+
+            Assert.Equal(payload, ModelEnvelope.Load(ModelEnvelope.Save(typeof(PlayerModel), "1.1.1", payload)).Payload);
         }
 
         [Fact]
@@ -338,6 +349,22 @@ namespace Pegasus.Tests
             Assert.Empty(c.Errors);
         }
 
+        [Fact]
+        public void ANewSessionAfterALogoutHandlesItsFramesFromSequenceOneAgain()
+        {
+            Connection c = new Connection();
+            for (int session = 0; session < 2; session++)
+            {
+                c.Primary = null;
+                c.Pipeline.CreateSession(null);
+                c.AnswerCreateSession();
+                c.Acknowledge(c.Sequences(PlatformCommand.GetModelData).Last(), new byte[0], 1);
+                Assert.NotNull(c.Primary);
+                c.Pipeline.Logout();
+            }
+            Assert.Empty(c.Errors);
+        }
+
         /// <summary>
         /// A pipeline over a transport that records what the client sends; the test answers as the
         /// server would, outside Open and Send.
@@ -395,8 +422,11 @@ namespace Pegasus.Tests
                     .Write(new Dictionary<string, string>()));
             }
 
-            /// <summary>Acknowledges a sequence; result, when given, is the bytes a load returns.</summary>
-            public void Acknowledge(long sequence, byte[] result)
+            /// <summary>
+            /// Acknowledges a sequence; result, when given, is the bytes a load returns. The frame
+            /// carries messageSequence (0: unsequenced).
+            /// </summary>
+            public void Acknowledge(long sequence, byte[] result, long messageSequence = 0)
             {
                 Receive(PlatformCommand.CommandAcknowledgement, b =>
                 {
@@ -405,7 +435,7 @@ namespace Pegasus.Tests
                     {
                         b.Write(result);
                     }
-                });
+                }, messageSequence);
             }
 
             /// <summary>Reconnects and answers the resume with the last client sequence the server got.</summary>
@@ -422,9 +452,9 @@ namespace Pegasus.Tests
                 return Sent.Where(f => f[5] == (byte)kind).Select(f => BitConverter.ToInt64(f, 6)).ToList();
             }
 
-            private void Receive(PlatformCommand kind, Action<BrivatecMessageBuilder> fields)
+            private void Receive(PlatformCommand kind, Action<BrivatecMessageBuilder> fields, long messageSequence = 0)
             {
-                BrivatecMessageBuilder builder = BrivatecMessageBuilder.CommandResponse(0).Write((byte)kind);
+                BrivatecMessageBuilder builder = BrivatecMessageBuilder.CommandResponse(messageSequence).Write((byte)kind);
                 fields(builder);
                 _onData(builder.BuildCopy());
             }

@@ -5,9 +5,9 @@ using System.Text;
 namespace Brivatec.Sdk {
     /// <summary>
     /// Builds one frame laid out as header, then a 4-byte payload length, then the payload. Every
-    /// builder on a thread writes into the same thread-static 512 KB array, so a segment returned
-    /// by Build stays valid only until the next builder is created on that thread. Use BuildCopy to
-    /// keep the bytes.
+    /// builder on a thread writes into the same thread-static array (512 KB, grown to the largest
+    /// maximum size asked for), so a segment returned by Build stays valid only until the next
+    /// builder is created on that thread. Use BuildCopy to keep the bytes.
     /// </summary>
     public sealed class BrivatecMessageBuilder : IDisposable {
         private static readonly byte[] CommandHeader = new byte[] { 0 };
@@ -31,8 +31,8 @@ namespace Brivatec.Sdk {
                 throw new ArgumentException("Message header size exceeds maximum message size");
             }
 
-            if (clientBuffer == null) {
-                clientBuffer = new byte[DefaultBufferSize];
+            if (clientBuffer == null || clientBuffer.Length < maxSize) {
+                clientBuffer = new byte[System.Math.Max(DefaultBufferSize, maxSize)];
             }
             this.buffer = clientBuffer;
 

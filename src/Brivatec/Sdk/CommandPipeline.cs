@@ -265,8 +265,10 @@ namespace Brivatec.Sdk
             _reconnectAttempt = 0;
             _connectionState = ConnectionState.Connecting;
             // Clearing the session id makes the next CreateSession reply count as new rather than
-            // as a duplicate.
+            // as a duplicate; the new session numbers its messages from 1 again.
             _sessionId = null;
+            _lastHandledMessageSequence = 0;
+            _incomingMessageQueue.Clear();
 
             SendClientAnalytics("ConnectStart");
 

@@ -56,9 +56,9 @@ namespace Brivatec.Sdk
 
 		public static ModelEnvelope Load(byte[] data, Type defaultType = null)
 		{
-			// Null or empty input is never parsed; it becomes a legacy envelope with that same
-			// payload.
-			if (data == null || data.Length == 0) return LoadLegacyData(data, defaultType);
+			// Null input, or input too short to hold the header and envelope version, is never
+			// parsed; it becomes a legacy envelope with that same payload.
+			if (data == null || data.Length <= 13) return LoadLegacyData(data, defaultType);
 
 			// Check for the existance of the leading header
 			for (int i = 0; i < s_leadingBytes.Length; i++)

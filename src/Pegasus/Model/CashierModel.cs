@@ -427,11 +427,10 @@ namespace Pegasus.Model
                 amountOfPulls -= 1;
             
             List<int> accWeights = new List<int>();
-            for (int p = 0; p < amountOfPulls; p++)
+            // As in GenerateRewardsForGachaPull, the loop stops once no weighted entries remain.
+            for (int p = 0; p < amountOfPulls && gachaBox.Count > 0; p++)
             {
                 accWeights = CalculateWeights(gachaBox);
-                // When amountOfPulls is above zero and no weighted entries remain, the list is
-                // empty and indexing its last element throws.
                 float maxWeight = accWeights[accWeights.Count - 1];
                 for (int i = 0; i < accWeights.Count; i++)
                 {
@@ -737,15 +736,15 @@ namespace Pegasus.Model
             }
 
             List<RewardEntry> rewardEntries = GetConsumedRewardEntries();
-            // The sort is oldest first, so the entries kept are the oldest consumed ones and the
-            // most recently consumed ones beyond the limit are removed.
+            // The sort is newest first, so the entries kept are the most recently consumed ones and
+            // the oldest ones beyond the limit are removed.
             rewardEntries.StableSort((a, b) =>
             {
-                if (a.RewardConsumeTime > b.RewardConsumeTime)
+                if (a.RewardConsumeTime < b.RewardConsumeTime)
                 {
                     return 1;
                 }
-                if (a.RewardConsumeTime < b.RewardConsumeTime)
+                if (a.RewardConsumeTime > b.RewardConsumeTime)
                 {
                     return -1;
                 }

@@ -183,6 +183,10 @@ namespace Pegasus.Test
 			// start the encounter
 			combatModel.StartEncounter(encounter, null);
 
+			// advance once without anything to let status effects take effect (burning etc.);
+			// the pre-stats are stored after it, so only the skill's own changes are counted
+			combatModel.AdvanceCombat(null, null);
+
 			// store pre-stats
 			List<CharacterStats> preStats = new List<CharacterStats>();
 			List<int[]> preSkills = new List<int[]>();
@@ -197,9 +201,6 @@ namespace Pegasus.Test
 				}
 				preSkills.Add(cSkills);
 			}
-
-			// advance once without anything to let status effects take effect (burning etc.)
-			combatModel.AdvanceCombat(null, null);
 
 			var skillGed = _contentManager.GetContent<SkillsList>("BinaryGed/SkillsList").Find(i => i.Id == characterData.GetSkills()[skill]);
 			// Target 4 by default; bit 0x1 selects unit 1 and bit 0x4 selects unit 0, and when

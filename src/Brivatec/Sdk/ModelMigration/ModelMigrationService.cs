@@ -318,7 +318,8 @@ namespace Brivatec.Sdk.ModelMigration
 				migratedOnce.Add(currentMigrationType);
 			} while (dataVersion != currentModelVersion);
 
-			envelope.ModelVersion = currentModelVersion.ToString();
+			// The version reached, which is below the current one when the chain has a gap.
+			envelope.ModelVersion = dataVersion.ToString();
 			return true;
 		}
 	}

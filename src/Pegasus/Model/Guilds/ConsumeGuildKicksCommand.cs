@@ -22,7 +22,7 @@ namespace Pegasus.Model.Guilds
                     Player.Ref.BannedFromGuilds.Add(kick.GuildId);
                 }
             }
-            context.PublishCommand(Player.Ref.InboxId, new ConsumeGuildKicksSharedCommand());
+            context.PublishCommand(Player.Ref.InboxId, new ConsumeGuildKicksSharedCommand(KickedFromGuilds));
         }
 
         public override ModelRef[] GetModelRefs() {

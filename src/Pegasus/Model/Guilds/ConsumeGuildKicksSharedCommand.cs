@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Brivatec.Sdk;
 using Pegasus.Model.Guilds;
 
@@ -5,7 +6,13 @@ namespace Pegasus.Model.Guilds
 {
     public class ConsumeGuildKicksSharedCommand : ISharedCommand
     {
+        public List<InboxModel.GuildKick> KickedFromGuilds;
+
         public ConsumeGuildKicksSharedCommand() {}
+
+        public ConsumeGuildKicksSharedCommand(List<InboxModel.GuildKick> kickedFromGuilds) {
+            KickedFromGuilds = kickedFromGuilds;
+        }
 
         public void Execute(SharedCommandContext context) {
             if(!(context.SharedModel is InboxModel)) {
@@ -16,7 +23,8 @@ namespace Pegasus.Model.Guilds
             }
 
             InboxModel inbox = (InboxModel)context.SharedModel;
-            inbox.GuildKicks.Clear();
+            // Only the kicks whose bans the sender recorded are removed; others stay to be consumed.
+            inbox.GuildKicks.RemoveAll(kick => KickedFromGuilds.Exists(k => k.GuildId == kick.GuildId && k.Permanent == kick.Permanent));
         }
     }
 }

@@ -186,9 +186,9 @@ namespace Pegasus.Model.Missions
 						List<Characters> suitableEnemies = new List<Characters>();
 						for (int c = 0; c < characters.Count; c++)
 						{
-							// Enemies are taken from classes other than the chosen one, and must
-							// come in this slot's rarity.
-							if (characters[c].ClassId != randomClassId)
+							// Enemies are taken from the chosen class, and must come in this
+							// slot's rarity.
+							if (characters[c].ClassId == randomClassId)
 							{
 								int[] rarities = characters[c].GetRarities();
 								for (int r = 0; r < rarities.Length; r++)

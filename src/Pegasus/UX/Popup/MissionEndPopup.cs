@@ -251,9 +251,6 @@ namespace Pegasus.UX.Popup
                             // happens when a level was gained.
                             _xpBars[i].OnBarRefill.AddListener(LevelUpEvent);
                         }
-
-                        // Counts characters whose bars must wait for their model to load.
-                        charactersLoading++;
                     }
                     _characterLabelName[i].text = Localization.Instance.GetCharacterName(CharacterHelpers.GetCharacterVisualId(_playerTeam[i].Id));
 
@@ -268,6 +265,9 @@ namespace Pegasus.UX.Popup
 
                         Destroy(_characters[i]);
                     }
+
+                    // Counts characters whose bars must wait for their model to load.
+                    charactersLoading++;
 
                     // Loading is asynchronous, so the bar-to-animation mapping and the loading
                     // counter are updated in the callback.

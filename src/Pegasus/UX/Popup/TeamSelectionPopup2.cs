@@ -774,10 +774,9 @@ namespace Pegasus.UX.Popup
 
         public void StartMission()
         {
-            // The minimum team size differs by mode. For timed missions one member is enough; for
-            // underfire, the full TeamSize is needed; every other mode needs CampaignTeamSizeMax,
-            // so a smaller team makes Start do nothing even when the button is enabled.
-            int maxSize = _config.CampaignTeamSizeMax;
+            // The minimum team size differs by mode. For underfire, the full TeamSize is needed;
+            // every other mode needs one member, as the start button does.
+            int maxSize = 1;
             if (_timedMissionProgress != null)
             {
                 maxSize = 1;
